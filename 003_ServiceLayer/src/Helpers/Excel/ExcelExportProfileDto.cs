@@ -1,0 +1,16 @@
+using ExporterCommon;
+using ServiceLayer.Helpers.Enums;
+
+namespace ServiceLayer.Helpers.Excel;
+
+/// <summary>
+/// Saved spreadsheet export profile; Id identifies the profile for update and delete calls.
+/// </summary>
+public class ExcelExportProfileDto
+{
+    public int Id { get; set; }
+    public string Name { get; set; }
+    public string Description { get; set; }
+
+    public ZenvenoEnums.ReportType ReportType { get; set; }
+}
