@@ -1,0 +1,8 @@
+using FenveTix.Entities;
+
+namespace FenveTix.SqliteExporterEntities
+{
+    public class QueryTable : ReportQueryDataBaseClass
+    {
+    }
+}

@@ -1,0 +1,8 @@
+using FenveTix.Entities;
+
+namespace FenveTix.SqliteLabDataEntities
+{
+    public class SqliteLabData : ReportQueryDataBaseClass
+    {
+    }
+}
