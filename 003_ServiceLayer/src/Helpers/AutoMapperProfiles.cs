@@ -52,11 +52,16 @@ namespace ServiceLayer.Helpers
                 .ForMember(dest => dest.HostTags, opt => opt.MapFrom(s => s.Host.Tags))
                 ;
 
-            // These maps match members by name only, so none of the flattened host fields above is
-            // written back.
-            CreateMap<HostVulnerabilityDto, Vulnerability>();
-            CreateMap<HostVulnerabilityDto, HostDto>();
-            CreateMap<HostVulnerabilityDto, ReportQueryData>();
+            // These maps match members by name only; a row's own host fields become the host's.
+            CreateMap<HostVulnerabilityDto, Vulnerability>()
+                .ForMember(dest => dest.Host, opt => opt.Ignore());
+            CreateMap<HostVulnerabilityDto, HostDto>(MemberList.None)
+                .ForMember(dest => dest.Name, opt => opt.MapFrom(s => s.HostName))
+                .ForMember(dest => dest.Description, opt => opt.MapFrom(s => s.HostDescription))
+                .ForMember(dest => dest.Notes, opt => opt.MapFrom(s => s.HostNotes))
+                .ForMember(dest => dest.Tags, opt => opt.MapFrom(s => s.HostTags));
+            CreateMap<HostVulnerabilityDto, ReportQueryData>()
+                .ForMember(dest => dest.Host, opt => opt.Ignore());
             CreateMap<ReportQueryData, ReportQueryDataFullTable>()
                 .ReverseMap();
             CreateMap<ReportQueryData, FenveTix.SqliteLabDataEntities.SqliteLabData>()
@@ -82,7 +87,7 @@ namespace ServiceLayer.Helpers
 
             // Same trail starting one level up, so the VulnerabilityId and VulnerabilityName
             // members are left unset.
-            CreateMap<Host, BreadcrumbDto>()
+            CreateMap<Host, BreadcrumbDto>(MemberList.None)
                            .ForMember(dest => dest.HostId, opt => opt.MapFrom(s => s.Id))
                            .ForMember(dest => dest.HostName, opt => opt.MapFrom(s => s.Name))
                            .ForMember(dest => dest.AssessmentId, opt => opt.MapFrom(s => s.AssessmentId))
@@ -98,14 +103,14 @@ namespace ServiceLayer.Helpers
 
             // Only the assessment and project levels are filled; host and vulnerability members
             // stay unset.
-            CreateMap<Assessment, BreadcrumbDto>()
+            CreateMap<Assessment, BreadcrumbDto>(MemberList.None)
                 .ForMember(dest => dest.AssessmentId, opt => opt.MapFrom(s => s.Id))
                 .ForMember(dest => dest.AssessmentName, opt => opt.MapFrom(s => s.Name))
                 .ForMember(dest => dest.ProjectId, opt => opt.MapFrom(s => s.ProjectId))
                 .ForMember(dest => dest.ProjectName, opt => opt.MapFrom(s => s.Project.Name))
                 ;
 
-            CreateMap<Project, BreadcrumbDto>()
+            CreateMap<Project, BreadcrumbDto>(MemberList.None)
                .ForMember(dest => dest.ProjectId, opt => opt.MapFrom(s => s.Id))
                .ForMember(dest => dest.ProjectName, opt => opt.MapFrom(s => s.Name))
                ;
@@ -141,13 +146,17 @@ namespace ServiceLayer.Helpers
             // ApplicationUser direction. There Email is filled from UserName, and the DTO's own
             // Email value is never used.
             CreateMap<FenveTix.Entities.ApplicationUser, UserDto>()
+                .ForMember(dest => dest.Password, opt => opt.Ignore())
+                .ForMember(dest => dest.ConfirmPassword, opt => opt.Ignore())
+                .ForMember(dest => dest.IsUserAdministrator, opt => opt.Ignore())
                 .ReverseMap()
                 .ForMember(dest => dest.Email, opt => opt.MapFrom(s => s.UserName))
                 ;
             CreateMap<Template, TemplateDto>()
                 .ReverseMap();
 
-            CreateMap<License, LicenseDto>()
+            // Only the registered file name is stored; the rest is read from the licence file.
+            CreateMap<License, LicenseDto>(MemberList.None)
                 .ReverseMap();
 
             CreateMap<Importer, ImporterDto>()
@@ -175,7 +184,7 @@ namespace ServiceLayer.Helpers
                 .ReverseMap();
 
             // Copies members whose names match from a text rewrite onto a finding.
-            CreateMap<TransformTextRewrite, Vulnerability>();
+            CreateMap<TransformTextRewrite, Vulnerability>(MemberList.None);
 
             // Host is ignored, so exported query rows never carry a host object.
             CreateMap<ReportQueryData, FenveTix.SqliteExporterEntities.QueryTable>()
@@ -183,7 +192,9 @@ namespace ServiceLayer.Helpers
                 ;
 
 
-            CreateMap<FenveTix.Entities.ExcelExportProfile, ExcelExportProfileDto>().ReverseMap();
+            CreateMap<FenveTix.Entities.ExcelExportProfile, ExcelExportProfileDto>()
+                .ForMember(dest => dest.ReportType, opt => opt.Ignore())
+                .ReverseMap();
         }
     }
 }

@@ -1,4 +1,3 @@
-using FenveTix.Models;
 using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Xml;

@@ -189,7 +189,7 @@ public static class ReportHelpers
 
     public static void ChangeCellSeverityColors(WordprocessingDocument wordDoc, ChangeCellSeverityColorOptions changeCellSeverityColorOptions)
     {
-        var tables = wordDoc.MainDocumentPart.Document.Body.Descendants<Table>();
+        var tables = wordDoc.MainDocumentPart.Document.Body.Descendants<DocumentFormat.OpenXml.Wordprocessing.Table>();
 
         foreach (var table in tables)
         {

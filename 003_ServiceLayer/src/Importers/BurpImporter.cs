@@ -10,7 +10,6 @@ using System.Xml;
 using System.Xml.Linq;
 using FenveTix.Entities;
 using FenveTix.Helpers.EnumCollection;
-using ServiceLayer.Considerations;
 using ServiceLayer.Helpers;
 using ServiceLayer.Interfaces;
 using DocumentFormat.OpenXml.Bibliography;

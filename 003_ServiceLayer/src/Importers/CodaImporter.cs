@@ -2,7 +2,6 @@ using DocumentFormat.OpenXml;
 using Microsoft.Extensions.Logging;
 using FenveTix.Entities;
 using ServiceLayer.DTOs;
-using ServiceLayer.Exceptions;
 using ServiceLayer.Helpers;
 using ServiceLayer.Interfaces;
 using System;

@@ -6,6 +6,7 @@ namespace ServiceLayer.Importers
     using Microsoft.Extensions.Logging;
     using FenveTix.Entities;
     using FenveTix.Helpers;
+    using EnumCollection = FenveTix.Helpers.EnumCollection;
     using ServiceLayer.DTOs;
     using ServiceLayer.Helpers;
     using ServiceLayer.Interfaces;

@@ -1,9 +1,8 @@
 using FenveTix.Helpers;
-using FenveTix.Models;
+using EnumCollection = FenveTix.Helpers.EnumCollection;
 using ServiceLayer.DTOs;
 using ServiceLayer.Helpers;
 using ServiceLayer.Interfaces;
-using ServiceLayer.Security;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -300,7 +299,7 @@ namespace ServiceLayer.Importers
 
             
             // int.MaxValue as the page size asks for all hosts of the assessment in one call.
-            foreach (var hostDto in await hostService.GetAsync(assessmentId, FilterType.AssessmentId, true, new PaginationAndSortingParameters{ PageSize = int.MaxValue}))
+            foreach (var hostDto in await hostService.GetAsync(assessmentId, FilterType.Assessment, true, new PaginationAndSortingParameters{ PageSize = int.MaxValue}))
             {
                 // Dictionary.Add throws if two stored hosts share an IP, which aborts the whole
                 // import through the outer catch.

@@ -19,9 +19,9 @@ namespace ServiceLayer.Importers
     public class OwaspZapImporter : IImporter
     {
         private readonly IHostService _hostService;
-        private readonly ILogger<OpenVasImporter> _logger;
+        private readonly ILogger<OwaspZapImporter> _logger;
 
-        public OwaspZapImporter(IHostService hostService, ILogger<OpenVasImporter> logger)
+        public OwaspZapImporter(IHostService hostService, ILogger<OwaspZapImporter> logger)
         {
             _hostService = hostService;
             _logger = logger;

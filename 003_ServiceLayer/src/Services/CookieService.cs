@@ -63,10 +63,15 @@ public class CookieService: ICookieService
 
     public async Task<CookieHelpers> GetCookieValuesAsync(IRequestCookieCollection cookies)
     {
-        var currentAssessmentId = cookies["CurrentAssessmentId"];
         var model = new CookieHelpers()
         {
-            CurrentAssessmentId = Convert.ToInt32(currentAssessmentId)
+            ProjectIsSet = cookies.ContainsKey("CurrentProjectId"),
+            SelectedProjectId = Convert.ToInt32(cookies["CurrentProjectId"]),
+            SelectedProjectName = cookies["CurrentProjectName"],
+            SelectedAssessmentId = Convert.ToInt32(cookies["CurrentAssessmentId"]),
+            SelectedAssessmentName = cookies["CurrentAssessmentName"],
+            IsDemoMode = cookies["IsLicenseValid"] == true.ToString(),
+            IsUpdatesAvailable = cookies["IsUpdatesAvailable"] == true.ToString()
         };
         return model;
     }

@@ -3,7 +3,6 @@ using AutoMapper.QueryableExtensions;
 using Microsoft.EntityFrameworkCore;
 using FenveTix;
 using FenveTix.Entities;
-using ServiceLayer.Comparers;
 using ServiceLayer.DTOs;
 using ServiceLayer.Enums;
 using ServiceLayer.Exporters;

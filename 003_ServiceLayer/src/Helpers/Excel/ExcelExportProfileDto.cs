@@ -1,4 +1,3 @@
-using ExporterCommon;
 using ServiceLayer.Helpers.Enums;
 
 namespace ServiceLayer.Helpers.Excel;
@@ -11,6 +10,9 @@ public class ExcelExportProfileDto
     public int Id { get; set; }
     public string Name { get; set; }
     public string Description { get; set; }
+
+    public bool IncludeAllColumnsExcept { get; set; }
+    public List<string> SelectedColumns { get; set; } = new List<string>();
 
     public ZenvenoEnums.ReportType ReportType { get; set; }
 }

@@ -1,0 +1,18 @@
+using ServiceLayer.DTOs;
+
+namespace ServiceLayer.Interfaces;
+
+public interface ITemplateService
+{
+    Task<TemplateDto> GetAsync(int id);
+    Task<int> AddAsync(TemplateDto dto);
+    Task<int> UpdateAsync(TemplateDto dto);
+    Task<bool> DeleteAsync(TemplateDto dto);
+    Task<int> SetImageUrlAsync(int id, string ImageName);
+    string GenerateFileName(string currentFileName);
+    Task<byte[]> GetTemplateFileAsync(int id, string webroot);
+    Task<byte[]> GetImageFileAsync(int id, string webroot);
+    Task<int> DeleteTemplateImageAsync(int id, string webroot);
+    Task<bool> AddRemoveFavoriteAsync(bool addToFavorite, int templateId, string userId);
+    Task<byte[]> ConvertMeldeVexScanReportAssistantTemplate(byte[] templateByteArray);
+}

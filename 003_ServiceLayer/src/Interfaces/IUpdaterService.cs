@@ -1,0 +1,5 @@
+namespace ServiceLayer.Interfaces;
+
+public interface IUpdaterService
+{
+}
