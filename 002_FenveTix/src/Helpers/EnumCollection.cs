@@ -22,6 +22,7 @@ namespace FenveTix.Helpers.EnumCollection
         reviewed,
         closed,
         New,
-        Decommissioned
+        Decommissioned,
+        Fixed
     }
 }

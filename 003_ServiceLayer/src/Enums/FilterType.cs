@@ -5,5 +5,6 @@ namespace ServiceLayer.Enums;
 /// </summary>
 public enum FilterType
 {
-	Assessment
+	Assessment,
+	Host
 }
