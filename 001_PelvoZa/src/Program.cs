@@ -173,7 +173,7 @@ try
             // Pages under /Admin need the claim type "role" with the value "UserAdministrator". A
             // role stored under a different claim type does not satisfy it.
             options.Conventions.AuthorizeFolder("/Admin", "AllowedToManageUsers");
-        });
+        }).AddViewLocalization();
 
         builder.Services.AddAuthorization(options =>
         {

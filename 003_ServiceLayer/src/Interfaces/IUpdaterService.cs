@@ -2,4 +2,5 @@ namespace ServiceLayer.Interfaces;
 
 public interface IUpdaterService
 {
+    Task<bool> CheckIfNewVersionsAreAvailable();
 }

@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.Logging;
 using FenveTix;
 using FenveTix.Entities;
@@ -18,11 +19,13 @@ namespace ServiceLayer.Services
     {
         private readonly ILogger<UpdaterService> _logger;
         private readonly DataContext _dataContext;
+        private readonly string _changelogAddress;
 
-        public UpdaterService(ILogger<UpdaterService> logger, DataContext dataContext)
+        public UpdaterService(ILogger<UpdaterService> logger, DataContext dataContext, IConfiguration config)
         {
             _logger = logger;
             _dataContext = dataContext;
+            _changelogAddress = config["UpdateChangelogAddress"] ?? @"https://updates.example/portal_changelog.txt";
         }
 
         /// <summary>
@@ -36,7 +39,7 @@ namespace ServiceLayer.Services
                 _logger.LogInformation("Checking for available updates");
 
                 var httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(3) };
-                var response = await httpClient.GetByteArrayAsync(@"https://updates.example/portal_changelog.txt");
+                var response = await httpClient.GetByteArrayAsync(_changelogAddress);
                 var content = Encoding.UTF8.GetString(response);
                 var availableVersions = ParseChangeLog(content);
 

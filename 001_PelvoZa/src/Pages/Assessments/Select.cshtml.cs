@@ -2,21 +2,15 @@ using Microsoft.AspNetCore.Mvc;
 using PelvoZa.Helpers;
 using ServiceLayer.Interfaces;
 using Microsoft.Extensions.Logging;
-using PelvoZa.Helpers.LoggingHelpers;
 using System.Threading.Tasks;
-using static PelvoZa.Pages.Users.ListModel;
-using FenveTix.Models;
-using static PelvoZa.Helpers.UtilityHelpers;
 using Microsoft.AspNetCore.Identity;
-using PelvoZa.Configuration;
 using ServiceLayer;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 using Microsoft.AspNetCore.Localization;
 using System.Collections.Generic;
 using ServiceLayer.DTOs;
 using Microsoft.AspNetCore.Authorization;
-using ServiceLayer.IdentityAccessor.Extensions;
-using PelvoZa.Helpers.RedirectHelpers;
+using static PelvoZa.Helpers.RedirectHelpers;
 
 namespace PelvoZa.Pages.Assessments
 {

@@ -2,11 +2,12 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.ModelBinding;
 using Microsoft.Extensions.Logging;
 using PelvoZa.Helpers;
-using PelvoZa.Helpers.RedirectHelpers;
+using static PelvoZa.Helpers.RedirectHelpers;
 using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;
 using System.Threading.Tasks;
 using static PelvoZa.Helpers.LoggingHelpers;
+using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 
 namespace PelvoZa.Pages.Assessments;
 

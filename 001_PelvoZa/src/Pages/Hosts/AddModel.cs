@@ -5,6 +5,7 @@ using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;
 using static PelvoZa.Helpers.RedirectHelpers;
 using static PelvoZa.Helpers.LoggingHelpers;
+using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 
 namespace PelvoZa.Pages.Hosts
 {

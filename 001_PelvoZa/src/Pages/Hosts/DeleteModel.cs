@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using static PelvoZa.Helpers.RedirectHelpers;
 using static PelvoZa.Helpers.LoggingHelpers;
+using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 using PelvoZa.Helpers;
 using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;

@@ -4,6 +4,7 @@ using Serilog;
 using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;
 using static PelvoZa.Helpers.LoggingHelpers;
+using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 
 namespace PelvoZa.Pages.Vulnerabilities
 {

@@ -7,6 +7,7 @@ using ServiceLayer.Interfaces;
 using PelvoZa.Helpers;
 
 using static PelvoZa.Helpers.LoggingHelpers;
+using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 using static PelvoZa.Helpers.RedirectHelpers;
 
 namespace PelvoZa.Pages.Report.Templates

@@ -10,6 +10,7 @@ using ServiceLayer.Interfaces;
 using PelvoZa.Helpers;
 
 using static PelvoZa.Helpers.LoggingHelpers;
+using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 
 namespace PelvoZa.Pages.Report.Templates
 {
