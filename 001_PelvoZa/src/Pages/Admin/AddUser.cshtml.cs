@@ -62,7 +62,7 @@ namespace PelvoZa.Pages.Admin
             // The message and success flag travel as query-string route values, so the user
             // management page receives them on a fresh GET and a browser refresh does not resubmit
             // the form.
-            return RedirectToPage("./UserManagement", new { Message = message, succeeded});
+            return RedirectToPage("./UserManagement", new { resultMessage = message, actionSuccessful = succeeded });
         }
 
         
