@@ -1,5 +1,6 @@
 using AutoMapper;
 using FenveTix.Entities;
+using ServiceLayer.CombinedClasses;
 using ServiceLayer.DTOs;
 using ServiceLayer.Helpers.Excel;
 using System.Linq;
@@ -170,6 +171,7 @@ namespace ServiceLayer.Helpers
 
             CreateMap<TransformTextRewrite, TransformTextRewriteDto>()
                 .ReverseMap();
+            CreateMap<TransformTextRewriteDto, TransformTextRewriteDtoEdit>(MemberList.Source);
 
             CreateMap<Merge, MergeDto>()
                 .ReverseMap();

@@ -3,7 +3,7 @@
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.RazorPages;
 using Microsoft.Extensions.Configuration;
-using FenveTix.Models;
+using PelvoZa.Helpers;
 using ServiceLayer;
 using ServiceLayer.CombinedClasses;
 
@@ -52,7 +52,7 @@ namespace PelvoZa.Pages.Transforms.TextRewrites
             {
             }
 
-            return RedirectToAction("Index");
+            return RedirectToPage(RedirectHelpers.TransformsTextRewritesRedirects.List);
         }
     }
 }
