@@ -559,11 +559,13 @@ namespace ServiceLayer.Helpers
                         : assessmentData.OrderByDescending(x => x.Created);
                     break;
                 case "startdate":
+                case "start date":
                     assessmentData = sortDirection == "asc"
                         ? assessmentData.OrderBy(x => x.StartDate)
                         : assessmentData.OrderByDescending(x => x.StartDate);
                     break;
                 case "enddate":
+                case "end date":
                     assessmentData = sortDirection == "asc"
                         ? assessmentData.OrderBy(x => x.EndDate)
                         : assessmentData.OrderByDescending(x => x.EndDate);

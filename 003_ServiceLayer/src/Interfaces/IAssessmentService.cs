@@ -7,6 +7,7 @@ public interface IAssessmentService
 {
     Task<List<AssessmentDto>> GetAsync(int projectId, PaginationAndSortingParameters paginationAndSortingParameters);
     Task<AssessmentDto?> GetAsync(int id);
+    Task<int> CountAsync(int projectId);
     Task<int> UpdateAsync(AssessmentDto dto);
     Task<bool> DeleteAsync(AssessmentDto dto);
     Task<int> AddAsync(AssessmentDto dto);

@@ -81,7 +81,7 @@ namespace PelvoZa.Pages.Assessments
                 ResultMessage = LoggingHelpers.InfoActionOnObject(newId, _objectType, LoggingHelpers.OperationType.Add, LoggingHelpers.ActionResult.Successful);
                 _logger.LogInformation(ResultMessage);
 
-                return RedirectToPage(RedirectHelpers.AssessmentsRedirects.Select, new { id = newId });
+                return RedirectToPage(RedirectHelpers.AssessmentsRedirects.Select, new { assessmentId = newId });
             }
             catch (Exception ex)
             {

@@ -107,7 +107,7 @@ namespace PelvoZa.Pages.Assessments
                 ActionSuccessful = false;
             }
 
-            return RedirectToPage(RedirectHelpers.AssessmentsRedirects.View, new {id = Assessment.Id, resultMessage = ResultMessage, actionSuccessful=ActionSuccessful});
+            return RedirectToPage(RedirectHelpers.AssessmentsRedirects.View, new {assessmentId = Assessment.Id, resultMessage = ResultMessage, actionSuccessful=ActionSuccessful});
         }
     }
 }

@@ -19,7 +19,7 @@ namespace PelvoZa.Pages.Assessments
             _logger = logger;
         }
 
-        public List<string> TableColumns { get { return new List<string>() { "", "ID", "Name", "Customer", "Decription", "Notes", "Start date", "End date" }; } }
+        public List<string> TableColumns { get { return new List<string>() { "", "ID", "Name", "Customer", "Description", "Notes", "Start date", "End date" }; } }
 
         public List<string> HiddenColumnsInModul { get { return new List<string>() { "", "ID" }; } }
 

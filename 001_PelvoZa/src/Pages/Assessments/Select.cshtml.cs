@@ -45,7 +45,7 @@ namespace PelvoZa.Pages.Assessments
 					ActionSuccessful = false;
 					ResultMessage = LoggingHelpers.ErrorObjectCouldNotBeFound(assessmentId, _objectType);
 					_logger.LogError(ResultMessage);
-					return RedirectToPage(AssessmentsRedirects.Select, new { assessmentId, ResultMessage, ActionSuccessful });
+					return RedirectToPage(AssessmentsRedirects.List, new { ResultMessage, ActionSuccessful });
 				}
 
 				// The earlier assessment is cleared before the new one is written, so only the

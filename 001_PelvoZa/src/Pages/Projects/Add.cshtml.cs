@@ -1,0 +1,27 @@
+using Microsoft.AspNetCore.Mvc;
+using PelvoZa.Helpers;
+using ServiceLayer.DTOs;
+using ServiceLayer.Interfaces;
+
+namespace PelvoZa.Pages.Projects;
+
+/// <summary>
+/// Adds a project and returns to the project list with the outcome.
+/// </summary>
+public class AddModel(IProjectService projectService, ILogger<AddModel> logger) : MeldeVexPageModel
+{
+    [BindProperty]
+    public ProjectDto Project { get; set; }
+
+    public void OnGet()
+    {
+    }
+
+    public async Task<IActionResult> OnPostAsync()
+    {
+        int id = await projectService.AddAsync(Project);
+        ResultMessage = $"Add project with ID {id}: successful.";
+        logger.LogInformation(ResultMessage);
+        return RedirectToPage(RedirectHelpers.ProjectRedirects.List, new { resultMessage = ResultMessage, actionSuccessful = true });
+    }
+}
