@@ -183,6 +183,7 @@ namespace ServiceLayer.Helpers
                         : hostVulnData.OrderByDescending(x => x.PluginName);
                     break;
                 case "severity number":
+                case "severity":
                     hostVulnData = sortDirection == "asc"
                         ? hostVulnData.OrderByDescending(x => x.SeverityNumber)
                         : hostVulnData.OrderBy(x => x.SeverityNumber);

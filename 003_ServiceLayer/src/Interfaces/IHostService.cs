@@ -18,6 +18,7 @@ public interface IHostService
     Task<HostDto> GetAsync(int id);
     Task<HostDto> GetAsync(string ip, int assessmentId);
     Task<List<HostDto>> GetAsync(int assessmentId, FilterType filterType, bool userHasValidLicense, PaginationAndSortingParameters paginationAndSortingParameters);
+    Task<int> CountAsync(int id, bool isAssessment);
     Task<int> UpdateAsync(HostDto dto);
     Task<int> GetAssessmentIdAsync(int hostId);
     Task<int> IdentifyNewAndDecomissionedHostsAsync(int currentAssessmentId, int previousAssessmentId);

@@ -79,7 +79,7 @@ namespace PelvoZa.Pages.Vulnerabilities
             "Plugin Modification Date",
             "Compliance Info",
             "Compliance Result",
-            "Compliance Actual Name",
+            "Compliance Actual Value",
             "Compliance Check Name",
             "Compliance Check Id",
             "Compliance Audit File",
@@ -131,8 +131,8 @@ namespace PelvoZa.Pages.Vulnerabilities
         public int CurrentAssessmentId { get; private set; }
         public AssessmentDto PreviousAssessment { get; private set; }
         /// <summary>
-        /// Requests with assessmentId 0 redirect back to this same handler, again with assessmentId
-        /// 0. The result message and failure flag ride along in the query string.
+        /// Requests with assessmentId 0 get the page with no list, saying that the assessment is
+        /// unknown.
         /// </summary>
         public async Task<IActionResult> OnGetAsync(int assessmentId, int hostId, string resultMessage = "", bool actionSuccessful = true)
         {
@@ -146,13 +146,7 @@ namespace PelvoZa.Pages.Vulnerabilities
             {
                 this.ActionSuccessful = false;
                 this.ResultMessage = $"Could not load assessment, assessment ID {assessmentId} is unknown";
-                return RedirectToPage(RedirectHelpers.VulnerabilitiesRedirects.List, new
-                {
-                    assessmentId,
-                    hostId,
-                    this.ResultMessage,
-                    this.ActionSuccessful,
-                });
+                return Page();
             }
 
             // A host breadcrumb is more specific, so it wins when both IDs are set. With hostId 0
