@@ -183,6 +183,7 @@ namespace ServiceLayer.Helpers
                         : hostVulnData.OrderByDescending(x => x.PluginName);
                     break;
                 case "severity number":
+                case "severity":
                     hostVulnData = sortDirection == "asc"
                         ? hostVulnData.OrderByDescending(x => x.SeverityNumber)
                         : hostVulnData.OrderBy(x => x.SeverityNumber);
@@ -559,11 +560,13 @@ namespace ServiceLayer.Helpers
                         : assessmentData.OrderByDescending(x => x.Created);
                     break;
                 case "startdate":
+                case "start date":
                     assessmentData = sortDirection == "asc"
                         ? assessmentData.OrderBy(x => x.StartDate)
                         : assessmentData.OrderByDescending(x => x.StartDate);
                     break;
                 case "enddate":
+                case "end date":
                     assessmentData = sortDirection == "asc"
                         ? assessmentData.OrderBy(x => x.EndDate)
                         : assessmentData.OrderByDescending(x => x.EndDate);
