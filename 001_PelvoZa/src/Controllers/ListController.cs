@@ -37,15 +37,16 @@ public class ListController(
     }
 
     /// <summary>
-    /// The findings of one host when hostId is given, else of the assessment.
+    /// The findings of one host when hostId is given, else of the assessment, each with the host
+    /// fields the list shows.
     /// </summary>
     [HttpGet("vulnerabilities")]
-    public async Task<IActionResult> GetVulnerabilitiesAsync(int assessmentId, int hostId, [FromQuery] PaginationAndSortingParameters parameters, [FromServices] IVulnerabilityService vulnerabilityService)
+    public async Task<IActionResult> GetVulnerabilitiesAsync(int assessmentId, int hostId, [FromQuery] PaginationAndSortingParameters parameters, [FromServices] IVulnerabilityService vulnerabilityService, [FromServices] IHostVulnerabilityService hostVulnerabilityService)
     {
         var licensed = await IsUserLicensedAsync(parameters);
         var (targetId, filterType) = hostId != 0 ? (hostId, FilterType.Host) : (assessmentId, FilterType.Assessment);
         var count = await vulnerabilityService.CountAsync(targetId, filterType);
-        return Table(parameters, count, Shown(licensed, count), await vulnerabilityService.GetAsync(targetId, filterType, licensed, parameters));
+        return Table(parameters, count, Shown(licensed, count), await hostVulnerabilityService.GetAsync(targetId, filterType, licensed, parameters));
     }
 
     /// <summary>
