@@ -197,34 +197,38 @@ public static class ReportHelpers
 
             foreach (var cell in cells)
             {
+                // The text colour goes into the run properties, so a first run without them gets them.
+                var firstRun = cell.Descendants<Run>().FirstOrDefault();
+                if (firstRun != null && firstRun.RunProperties == null) firstRun.RunProperties = new RunProperties();
+
                 // Cells are matched on their whole trimmed text, ignoring case, against each
                 // severity name. Only the first matching name is applied, and cells that match
                 // none are left as they are.
                 if (cell.InnerText.Trim().ToLower() == changeCellSeverityColorOptions.InformationalSeverityName.Trim().ToLower())
                 {
-                    cell.TableCellProperties.Shading = new Shading() { Fill = changeCellSeverityColorOptions.InformationalSeverityBackgroundColor };
+                    cell.TableCellProperties.Shading = new Shading() { Val = ShadingPatternValues.Clear, Fill = changeCellSeverityColorOptions.InformationalSeverityBackgroundColor };
                     // Word expects a hex colour with no "#". This line fails if the cell has no
-                    // run properties or no cell properties.
+                    // cell properties.
                     cell.Descendants<RunProperties>().FirstOrDefault().Color = new Color { Val = changeCellSeverityColorOptions.InformationalSeverityTextColor.Replace("#", string.Empty) };
                 }
                 else if (cell.InnerText.Trim().ToLower() == changeCellSeverityColorOptions.LowSeverityName.Trim().ToLower())
                 {
-                    cell.TableCellProperties.Shading = new Shading() { Fill = changeCellSeverityColorOptions.LowSeverityBackgroundColor };
+                    cell.TableCellProperties.Shading = new Shading() { Val = ShadingPatternValues.Clear, Fill = changeCellSeverityColorOptions.LowSeverityBackgroundColor };
                     cell.Descendants<RunProperties>().FirstOrDefault().Color = new Color { Val = changeCellSeverityColorOptions.LowSeverityTextColor.Replace("#", string.Empty) };
                 }
                 else if (cell.InnerText.Trim().ToLower() == changeCellSeverityColorOptions.MediumSeverityName.Trim().ToLower())
                 {
-                    cell.TableCellProperties.Shading = new Shading() { Fill = changeCellSeverityColorOptions.MediumSeverityBackgroundColor };
+                    cell.TableCellProperties.Shading = new Shading() { Val = ShadingPatternValues.Clear, Fill = changeCellSeverityColorOptions.MediumSeverityBackgroundColor };
                     cell.Descendants<RunProperties>().FirstOrDefault().Color = new Color { Val = changeCellSeverityColorOptions.MediumSeverityTextColor.Replace("#", string.Empty) };
                 }
                 else if (cell.InnerText.Trim().ToLower() == changeCellSeverityColorOptions.HighSeverityName.Trim().ToLower())
                 {
-                    cell.TableCellProperties.Shading = new Shading() { Fill = changeCellSeverityColorOptions.HighSeverityBackgroundColor };
+                    cell.TableCellProperties.Shading = new Shading() { Val = ShadingPatternValues.Clear, Fill = changeCellSeverityColorOptions.HighSeverityBackgroundColor };
                     cell.Descendants<RunProperties>().FirstOrDefault().Color = new Color { Val = changeCellSeverityColorOptions.HighSeverityTextColor.Replace("#", string.Empty) };
                 }
                 else if (cell.InnerText.Trim().ToLower() == changeCellSeverityColorOptions.CriticalSeverityName.Trim().ToLower())
                 {
-                    cell.TableCellProperties.Shading = new Shading() { Fill = changeCellSeverityColorOptions.CriticalSeverityBackgroundColor };
+                    cell.TableCellProperties.Shading = new Shading() { Val = ShadingPatternValues.Clear, Fill = changeCellSeverityColorOptions.CriticalSeverityBackgroundColor };
                     cell.Descendants<RunProperties>().FirstOrDefault().Color = new Color { Val = changeCellSeverityColorOptions.CriticalSeverityTextColor.Replace("#", string.Empty) };
                 }
             }

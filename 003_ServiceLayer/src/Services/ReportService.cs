@@ -432,7 +432,7 @@ namespace ServiceLayer.Services
 
                                     ChartUpdater.UpdateChart(chartPart, data);
                                 }
-                                return rowContent.Descendants(w + "drawing").FirstOrDefault();
+                                return rowContent.Element(w + "sdtContent").Elements().FirstOrDefault(e => e.DescendantsAndSelf(w + "drawing").Any());
                             }
 
                             // Bar chart
@@ -495,7 +495,7 @@ namespace ServiceLayer.Services
 
 
 
-                                return rowContent.Descendants(w + "drawing").FirstOrDefault();
+                                return rowContent.Element(w + "sdtContent").Elements().FirstOrDefault(e => e.DescendantsAndSelf(w + "drawing").Any());
                             }
                         }
                     }

@@ -172,6 +172,13 @@ namespace ServiceLayer.Services
                 throw;
             }
         }
+        public async Task<List<int>> GetFavoriteIdsAsync(string userId)
+        {
+            return await _dataContext.Templates
+                .Where(x => x.MadeFavoriteByUsers.Any(u => u.Id == userId))
+                .Select(x => x.Id)
+                .ToListAsync();
+        }
         public async Task<byte[]> ConvertMeldeVexScanReportAssistantTemplate(byte[] templateByteArray)
         {
             try
@@ -185,11 +192,11 @@ namespace ServiceLayer.Services
                     {
                         foreach (OpenXmlElement element in doc.MainDocumentPart.Document.Body.Elements().ToList())
                         {
+                            RenameAliasAndTag(element);
+
                             //Remove the TemplateInfo element and its children
                             var parentName = "Top";
                             RemoveTemplateInfoElement(element, parentName);
-
-                            RenameAliasAndTag(element);
 
                             //remove the SdtContentBlock and detype it
                             MergeTextElements(element, parentName);

@@ -78,7 +78,7 @@ namespace PelvoZa.Pages.Report.Templates
 
                 _logger.LogInformation($"Downloaded image (ID: {id})");
 
-                return File(fileContent, "application/octet-stream", Template.TemplateFileName);
+                return File(fileContent, "application/octet-stream", Template.ImageName);
             }
             catch (Exception ex)
             {
