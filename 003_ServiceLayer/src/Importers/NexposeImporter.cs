@@ -302,7 +302,8 @@ namespace ServiceLayer.Importers
 
                                     var nexposeVulnerabiltyId = serviceFinding.Attribute("id").Value.Trim();
 
-                                    var hostVulnerability = GetVulnerabilityFromTemplateVulnerability(nexposeVulnerabiltyId);
+                                    var hostVulnerability = GetVulnerabilityFromTemplateVulnerability(nexposeVulnerabiltyId)
+                                        ?? throw new InvalidDataException($"Result contain a finding with ID {nexposeVulnerabiltyId}. Could not find vulnerability information for this ID.");
                                     hostVulnerability.ScanTool = ImporterHelpers.Nexpose;
                                     hostVulnerability.Port = port;
                                     hostVulnerability.Protocol = protocol;
@@ -593,15 +594,15 @@ namespace ServiceLayer.Importers
 
                 foreach (var reference in references)
                 {
-                    if (reference.Value == "BID")
+                    if ((string)reference.Attribute("source") == "BID")
                     {
                         vulnerabilityObject.AddBidNumber(reference.Value);
                     }
-                    else if (reference.Value == "CVE")
+                    else if ((string)reference.Attribute("source") == "CVE")
                     {
                         vulnerabilityObject.AddCveNumber(reference.Value);
                     }
-                    else if (reference.Value == "URL")
+                    else if ((string)reference.Attribute("source") == "URL")
                     {
                         vulnerabilityObject.MoreInformation = reference.Value;
                     }

@@ -106,7 +106,7 @@ namespace ServiceLayer.Importers
             // STOP STOPWATCH
             //
             stopwatchTotalExecutionTime.Stop();
-
+            importingResult.TotalExecutionTime = stopwatchTotalExecutionTime.Elapsed;
 
             return importingResult;
         }
