@@ -1,0 +1,163 @@
+using System.Xml.Linq;
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
+using FenveTix;
+using FenveTix.Entities;
+using Microsoft.Data.Sqlite;
+using Microsoft.EntityFrameworkCore;
+using ServiceLayer.Importers;
+using ServiceLayer.Interfaces;
+using Xunit;
+
+namespace PelvoZa.Tests;
+
+public class ImportExportTests
+{
+    /// <summary>
+    /// Each registered importer, by its name, reads a sample of its format. Expected: per host
+    /// (by IP) its name and its findings' severities.
+    /// </summary>
+    [Theory]
+    [InlineData("Nessus", "nessus.nessus", "192.0.2.50 web01.example.test: High,Medium | 192.0.2.60 192.0.2.60: Critical,Informational", "CVE-2017-0144")]
+    [InlineData("Nmap", "nmap.xml", "192.0.2.80 db01.example.test: Informational,Informational,Informational", null)]
+    [InlineData("Burp", "burp.xml", "192.0.2.90 https://shop.example.test: High,Informational,Low", null)]
+    [InlineData("OpenVAS", "openvas.xml", "192.0.2.10 www.example.test: High,Informational | 192.0.2.20 192.0.2.20: Low,Medium", "CVE-2016-2183")]
+    [InlineData("Nexpose", "nexpose.xml", "192.0.2.100 192.0.2.100: High,Informational,Low,Medium", "CVE-2016-2183")]
+    [InlineData("OwaspZap", "zap.xml", "192.0.2.110 http://192.0.2.110:8080: High,Medium", null)]
+    [InlineData("NCATS", "ncats.csv", "192.0.2.120 192.0.2.120: Critical,Medium | 192.0.2.130 192.0.2.130: Low", "CVE-2021-44228")]
+    [InlineData("Qualys", "qualys.xml", "192.0.2.30 mail.example.test: Informational,Low | 192.0.2.40 192.0.2.40: Critical,Medium", null)]
+    [InlineData("CSV", "csv.csv", "192.0.2.140 app01.example.test: High,Low | 192.0.2.150 app02.example.test: Medium", null)]
+    [InlineData("CODA", "coda.xlsx", "192.0.2.180 srv-a: Critical,High | 192.0.2.190 srv-b: Medium", "CVE-2023-48795")]
+    [InlineData("CrowdStrike", "crowdstrike.csv", "192.0.2.160 WS-0012: Critical,Medium | 192.0.2.170 WS-0034: Low", "CVE-2019-1552")]
+    public async Task ImporterPutsTheHostsAndFindingsIntoTheAssessment(string importer, string file, string expected, string cve)
+    {
+        using var portal = new PortalFactory();
+        var assessmentId = AddAssessment(portal);
+
+        var result = await ImportAsync(portal, importer, file, assessmentId);
+
+        Assert.True(result.ActionSuccessful, result.ErrorMessage);
+        Assert.True(result.TotalExecutionTime > TimeSpan.Zero);
+        var hosts = portal.Service<DataContext>().Hosts.Include(x => x.Vulnerabilities).Where(x => x.AssessmentId == assessmentId).OrderBy(x => x.Ip).ToList();
+        Assert.Equal(expected, string.Join(" | ", hosts.Select(h => $"{h.Ip} {h.Name}: {string.Join(",", h.Vulnerabilities.Select(x => x.Severity).Order())}")));
+        if (cve != null)
+        {
+            Assert.Contains(hosts.SelectMany(x => x.Vulnerabilities), x => x.CveNumbers?.Split(Environment.NewLine).Contains(cve) == true);
+        }
+    }
+
+    [Theory]
+    [InlineData("Nessus", "ncats.csv")]
+    [InlineData("Nmap", "ncats.csv")]
+    [InlineData("Burp", "ncats.csv")]
+    [InlineData("OpenVAS", "ncats.csv")]
+    [InlineData("Nexpose", "ncats.csv")]
+    [InlineData("OwaspZap", "ncats.csv")]
+    [InlineData("Qualys", "ncats.csv")]
+    [InlineData("CODA", "ncats.csv")]
+    [InlineData("NCATS", "nmap.xml")]
+    [InlineData("CSV", "nmap.xml")]
+    [InlineData("CrowdStrike", "nmap.xml")]
+    public async Task FileOfAnotherFormatComesBackAsAFailedResult(string importer, string file)
+    {
+        using var portal = new PortalFactory();
+
+        var result = await ImportAsync(portal, importer, file, AddAssessment(portal));
+
+        Assert.False(result.ActionSuccessful);
+        Assert.False(string.IsNullOrEmpty(result.ErrorMessage));
+    }
+
+    [Fact]
+    public async Task ExportsHoldTheUnlicensedRowsAndTheCsvExportImportsBack()
+    {
+        using var portal = new PortalFactory();
+        var assessmentId = AddAssessment(portal);
+        await ImportAsync(portal, "Nexpose", "nexpose.xml", assessmentId);
+        await ImportAsync(portal, "Nessus", "nessus.nessus", assessmentId);
+        var exportService = portal.Service<IExportService>();
+        var findings = Findings(portal, assessmentId);
+        Assert.Equal(8, findings.Count);
+
+        var copyId = AddAssessment(portal);
+        var csv = Path.GetTempFileName();
+        await File.WriteAllBytesAsync(csv, await exportService.ExportToCsvAsync(assessmentId, ";", false));
+        var reimport = await portal.Service<IImportService>().ImportCsvAsync(csv, ";", copyId, false, true, false, true, true, true, true, true);
+        Assert.True(reimport.ActionSuccessful, reimport.ErrorMessage);
+        var copied = Findings(portal, copyId);
+        Assert.Equal(5, copied.Count);
+        Assert.Subset(findings.ToHashSet(), copied.ToHashSet());
+
+        var nessus = XDocument.Parse(System.Text.Encoding.UTF8.GetString(await exportService.ExportToNessusAsync(assessmentId, false)));
+        Assert.Equal(5, nessus.Descendants("ReportItem").Count());
+
+        var sqlite = Path.GetTempFileName();
+        await File.WriteAllBytesAsync(sqlite, await exportService.ExportToSqliteAsync(assessmentId, false));
+        using (var connection = new SqliteConnection($"Data Source={sqlite};Pooling=False"))
+        {
+            connection.Open();
+            using var count = new SqliteCommand("SELECT COUNT(*) FROM QueryTable", connection);
+            Assert.Equal(5L, count.ExecuteScalar());
+        }
+
+        using var excel = SpreadsheetDocument.Open(new MemoryStream(await exportService.ExportToExcelAsync(assessmentId, false, false, false, null)), false);
+        Assert.Equal(6, excel.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Row>().Count());
+        File.Delete(csv);
+        File.Delete(sqlite);
+    }
+
+    [Fact]
+    public async Task ComparisonWithThePreviousAssessmentTagsNewAndFixedFindings()
+    {
+        using var portal = new PortalFactory();
+        var previousId = AddAssessment(portal);
+        var currentId = AddAssessment(portal);
+        var context = portal.Service<DataContext>();
+        context.Hosts.AddRange(HostWith(previousId, "kept", "fixed"), HostWith(currentId, "kept", "new"));
+        context.SaveChanges();
+
+        await portal.Service<IVulnerabilityService>().IdentifyNewAndFixedVulnerabilitiesAsync(currentId, previousId);
+
+        var tags = portal.Service<DataContext>().Vulnerabilities.Where(x => x.Host.AssessmentId == currentId).ToDictionary(x => x.PluginId, x => x.Tags);
+        Assert.Equal(3, tags.Count);
+        Assert.True(string.IsNullOrEmpty(tags["kept"]));
+        Assert.Equal("New", tags["new"]);
+        Assert.Equal("Fixed", tags["fixed"]);
+    }
+
+    private static Host HostWith(int assessmentId, params string[] pluginIds)
+    {
+        return new Host { Ip = "192.0.2.1", Name = "host", AssessmentId = assessmentId, Vulnerabilities = pluginIds.Select(x => new Vulnerability { PluginId = x }).ToList() };
+    }
+
+    private static int AddAssessment(PortalFactory portal)
+    {
+        var context = portal.Service<DataContext>();
+        var assessment = new Assessment { Name = "Assessment", Project = context.Projects.FirstOrDefault() ?? new Project { Name = "Project" } };
+        context.Add(assessment);
+        context.SaveChanges();
+        return assessment.Id;
+    }
+
+    private static List<string> Findings(PortalFactory portal, int assessmentId)
+    {
+        return portal.Service<DataContext>().Vulnerabilities.Where(x => x.Host.AssessmentId == assessmentId)
+            .Select(x => x.Host.Ip + " " + x.PluginId + " " + x.Port + " " + x.Severity).ToList();
+    }
+
+    /// <summary>
+    /// Imports a copy of the sample, as the Nessus importer rewrites its file; CSV goes through
+    /// ImportCsvAsync with its delimiter.
+    /// </summary>
+    private static async Task<ImportingResult> ImportAsync(PortalFactory portal, string importer, string file, int assessmentId)
+    {
+        var copy = Path.GetTempFileName();
+        File.Copy(Path.Combine("Data", file), copy, true);
+        var importService = portal.Service<IImportService>();
+        var result = importer == "CSV"
+            ? await importService.ImportCsvAsync(copy, ",", assessmentId, false, true, false, true, true, true, true, true)
+            : await importService.GetImporter(importer).ImportAsync(copy, assessmentId, false, true, false, true, true, true, true, true);
+        File.Delete(copy);
+        return result;
+    }
+}
