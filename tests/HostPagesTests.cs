@@ -68,6 +68,7 @@ public class HostPagesTests
         Assert.Contains("Error, no previous assessment configured.", await FollowAsync(browser, identify));
         await portal.Service<IAssessmentService>().ChangePreviousAssessment(second, first);
         Assert.Contains("Identified new and decommissioned hosts", await FollowAsync(browser, identify));
+        await FollowAsync(browser, identify);
 
         var tags = (await ApiAsync(browser, $"/api/hosts?assessmentId={second}&sortColumn=Name")).GetProperty("data").EnumerateArray()
             .Select(x => x.GetProperty("name").GetString() + ":" + x.GetProperty("tags").GetString());

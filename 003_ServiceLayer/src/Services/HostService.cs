@@ -281,10 +281,10 @@ public class HostService : IHostService
 			.Where(x => x.Id == previousAssessmentId)
 			.SelectMany(x => x.Hosts).ToListAsync();
 
-		// Matches the tag text case-insensitively across every assessment, not just the two being
-		// compared, and removes those hosts before new placeholders are created.
+		// Matches the tag text case-insensitively in the current assessment, and removes the
+		// placeholders of an earlier run before new ones are created.
 		var decommissionedHosts =  _dataContext.Hosts
-			.Where(x => x.Tags.ToLower().Contains(Tag.Decommissioned.ToString().ToLower()))
+			.Where(x => x.AssessmentId == currentAssessmentId && x.Tags.ToLower().Contains(Tag.Decommissioned.ToString().ToLower()))
 			.ToList();
 
 		foreach (var decomissionedHost in decommissionedHosts)
@@ -306,10 +306,11 @@ public class HostService : IHostService
 
 		var newHostCount = 0;
 		
-		// Status tags are cleared on every current host, so a host seen in both assessments loses
-		// any earlier New tag.
+		// An earlier New tag and the status tags are cleared on every current host, so a host seen
+		// in both assessments loses its New tag and a run repeated adds it only once.
 		foreach (var currentAssessmentHost in hostsInCurrentAssessment)
 		{
+			TagHelpers.RemoveTag(currentAssessmentHost, Tag.New.ToString());
 			if (previousAssessmentHosts.ContainsKey((currentAssessmentHost.Ip, currentAssessmentHost.Name)))
 			{
 				TagHelpers.RemoveStatusTags(currentAssessmentHost);
