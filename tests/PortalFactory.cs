@@ -62,6 +62,18 @@ public class PortalFactory : WebApplicationFactory<Program>
         return user;
     }
 
+    /// <summary>
+    /// A new project with one assessment that holds these hosts and their findings.
+    /// </summary>
+    public int AddAssessment(params Host[] hosts)
+    {
+        var context = Service<DataContext>();
+        var assessment = new Assessment { Name = "Assessment", Project = new Project { Name = "Project" }, Hosts = hosts.ToList() };
+        context.Add(assessment);
+        context.SaveChanges();
+        return assessment.Id;
+    }
+
     public HttpClient CreateBrowser()
     {
         return CreateClient(new WebApplicationFactoryClientOptions { BaseAddress = new Uri("https://localhost"), AllowAutoRedirect = false });
@@ -91,9 +103,16 @@ public static class BrowserExtensions
     /// </summary>
     public static async Task<HttpResponseMessage> PostFormAsync(this HttpClient browser, string url, Dictionary<string, string> fields, string formPage = null)
     {
-        var page = await browser.GetStringAsync(formPage ?? url);
-        var token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-        fields["__RequestVerificationToken"] = token;
+        fields["__RequestVerificationToken"] = await browser.FormTokenAsync(formPage ?? url);
         return await browser.PostAsync(url, new FormUrlEncodedContent(fields));
+    }
+
+    /// <summary>
+    /// The anti-forgery token of the form on this page.
+    /// </summary>
+    public static async Task<string> FormTokenAsync(this HttpClient browser, string formPage)
+    {
+        var page = await browser.GetStringAsync(formPage);
+        return Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
     }
 }
