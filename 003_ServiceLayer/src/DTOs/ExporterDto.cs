@@ -7,4 +7,8 @@ public class ExporterDto
     public string Version { get; set; }
     public string Description { get; set; }
     public string HelpText { get; set; }
+    /// <summary>
+    /// The users who marked this exporter as a favourite.
+    /// </summary>
+    public List<UserDto> MadeFavoriteByUsers { get; set; }
 }

@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Mvc;
 using FenveTix.Entities;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Configuration;
-using PelvoZa.CustomClasses;
 using PelvoZa.Helpers;
 using ServiceLayer.Helpers;
 using ServiceLayer.Interfaces;

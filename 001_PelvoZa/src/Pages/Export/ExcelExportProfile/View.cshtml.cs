@@ -13,13 +13,13 @@ namespace PelvoZa.Pages.Export.ExcelExportProfile
     /// </summary>
     public class ViewModel : MeldeVexPageModel
     {
-        private readonly ILogger<AddModel> _logger;
+        private readonly ILogger<ViewModel> _logger;
         private readonly IExcelExportProfileService _excelExportProfileService;
         readonly ObjectType _objectType = ObjectType.ExcelExportProfile;
 
         public int AssessmentId { get; set; }
 
-        public ViewModel(ILogger<AddModel> logger, IExcelExportProfileService excelExportProfileService)
+        public ViewModel(ILogger<ViewModel> logger, IExcelExportProfileService excelExportProfileService)
         {
             _logger                          = logger;
             _excelExportProfileService = excelExportProfileService;
