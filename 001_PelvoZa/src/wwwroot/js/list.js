@@ -41,7 +41,7 @@
                 linked = true;
                 var a = document.createElement("a");
                 a.href = table.dataset.link + item.id;
-                a.textContent = text || "open";
+                a.textContent = text || "view";
                 td.appendChild(a);
             } else {
                 td.textContent = text;
