@@ -1,6 +1,11 @@
+using ServiceLayer.Helpers;
+
 namespace ServiceLayer.DTOs;
 
-public class TemplateDto
+/// <summary>
+/// A report template, with the colours and names its reports give severity cells.
+/// </summary>
+public class TemplateDto : ChangeCellSeverityColorOptions
 {
     public int Id { get; set; }
     public string Name { get; set; }
@@ -13,21 +18,4 @@ public class TemplateDto
     public DateTime Updated { get; set; }
     public bool IsFavorite { get; set; }
     public bool OptionInsertNewLineAfterMulticellBasedTable { get; set; }
-
-    public bool ChangeSeverityColors { get; set; }
-    public string CriticalSeverityBackgroundColor { get; set; }
-    public string CriticalSeverityTextColor { get; set; }
-    public string CriticalSeverityName { get; set; }
-    public string HighSeverityBackgroundColor { get; set; }
-    public string HighSeverityTextColor { get; set; }
-    public string HighSeverityName { get; set; }
-    public string MediumSeverityBackgroundColor { get; set; }
-    public string MediumSeverityTextColor { get; set; }
-    public string MediumSeverityName { get; set; }
-    public string LowSeverityBackgroundColor { get; set; }
-    public string LowSeverityTextColor { get; set; }
-    public string LowSeverityName { get; set; }
-    public string InformationalSeverityBackgroundColor { get; set; }
-    public string InformationalSeverityTextColor { get; set; }
-    public string InformationalSeverityName { get; set; }
 }
