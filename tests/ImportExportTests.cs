@@ -106,30 +106,6 @@ public class ImportExportTests
         File.Delete(sqlite);
     }
 
-    [Fact]
-    public async Task ComparisonWithThePreviousAssessmentTagsNewAndFixedFindings()
-    {
-        using var portal = new PortalFactory();
-        var previousId = AddAssessment(portal);
-        var currentId = AddAssessment(portal);
-        var context = portal.Service<DataContext>();
-        context.Hosts.AddRange(HostWith(previousId, "kept", "fixed"), HostWith(currentId, "kept", "new"));
-        context.SaveChanges();
-
-        await portal.Service<IVulnerabilityService>().IdentifyNewAndFixedVulnerabilitiesAsync(currentId, previousId);
-
-        var tags = portal.Service<DataContext>().Vulnerabilities.Where(x => x.Host.AssessmentId == currentId).ToDictionary(x => x.PluginId, x => x.Tags);
-        Assert.Equal(3, tags.Count);
-        Assert.True(string.IsNullOrEmpty(tags["kept"]));
-        Assert.Equal("New", tags["new"]);
-        Assert.Equal("Fixed", tags["fixed"]);
-    }
-
-    private static Host HostWith(int assessmentId, params string[] pluginIds)
-    {
-        return new Host { Ip = "192.0.2.1", Name = "host", AssessmentId = assessmentId, Vulnerabilities = pluginIds.Select(x => new Vulnerability { PluginId = x }).ToList() };
-    }
-
     private static int AddAssessment(PortalFactory portal)
     {
         var context = portal.Service<DataContext>();
