@@ -32,7 +32,7 @@ public class ImportExportTests
     public async Task ImporterPutsTheHostsAndFindingsIntoTheAssessment(string importer, string file, string expected, string cve)
     {
         using var portal = new PortalFactory();
-        var assessmentId = AddAssessment(portal);
+        var assessmentId = portal.AddAssessment();
 
         var result = await ImportAsync(portal, importer, file, assessmentId);
 
@@ -62,7 +62,7 @@ public class ImportExportTests
     {
         using var portal = new PortalFactory();
 
-        var result = await ImportAsync(portal, importer, file, AddAssessment(portal));
+        var result = await ImportAsync(portal, importer, file, portal.AddAssessment());
 
         Assert.False(result.ActionSuccessful);
         Assert.False(string.IsNullOrEmpty(result.ErrorMessage));
@@ -72,14 +72,14 @@ public class ImportExportTests
     public async Task ExportsHoldTheUnlicensedRowsAndTheCsvExportImportsBack()
     {
         using var portal = new PortalFactory();
-        var assessmentId = AddAssessment(portal);
+        var assessmentId = portal.AddAssessment();
         await ImportAsync(portal, "Nexpose", "nexpose.xml", assessmentId);
         await ImportAsync(portal, "Nessus", "nessus.nessus", assessmentId);
         var exportService = portal.Service<IExportService>();
         var findings = Findings(portal, assessmentId);
         Assert.Equal(8, findings.Count);
 
-        var copyId = AddAssessment(portal);
+        var copyId = portal.AddAssessment();
         var csv = Path.GetTempFileName();
         await File.WriteAllBytesAsync(csv, await exportService.ExportToCsvAsync(assessmentId, ";", false));
         var reimport = await portal.Service<IImportService>().ImportCsvAsync(csv, ";", copyId, false, true, false, true, true, true, true, true);
@@ -104,15 +104,6 @@ public class ImportExportTests
         Assert.Equal(6, excel.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Row>().Count());
         File.Delete(csv);
         File.Delete(sqlite);
-    }
-
-    private static int AddAssessment(PortalFactory portal)
-    {
-        var context = portal.Service<DataContext>();
-        var assessment = new Assessment { Name = "Assessment", Project = context.Projects.FirstOrDefault() ?? new Project { Name = "Project" } };
-        context.Add(assessment);
-        context.SaveChanges();
-        return assessment.Id;
     }
 
     private static List<string> Findings(PortalFactory portal, int assessmentId)
