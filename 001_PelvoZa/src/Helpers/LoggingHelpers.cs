@@ -7,7 +7,7 @@ namespace PelvoZa.Helpers
     /// </summary>
     public static class LoggingHelpers
     {
-        public enum ObjectType { Assessment, Host, Vulnerability, Template, ExcelExportProfile, Exporter, User }
+        public enum ObjectType { Assessment, Host, Vulnerability, Template, ExcelExportProfile, Exporter, User, Project }
 
         public enum OperationType { Load, View, Add, Edit, Delete, Select, Close, Convert, AddRemoveFavorite, PasswordReset, IdentifyNewAndDecommissionedHosts, IdentifyNewAndFixedVulnerabilities }
 

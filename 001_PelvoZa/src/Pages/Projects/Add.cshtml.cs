@@ -20,7 +20,7 @@ public class AddModel(IProjectService projectService, ILogger<AddModel> logger) 
     public async Task<IActionResult> OnPostAsync()
     {
         int id = await projectService.AddAsync(Project);
-        ResultMessage = $"Add project with ID {id}: successful.";
+        ResultMessage = LoggingHelpers.InfoActionOnObject(id, LoggingHelpers.ObjectType.Project, LoggingHelpers.OperationType.Add, LoggingHelpers.ActionResult.Successful);
         logger.LogInformation(ResultMessage);
         return RedirectToPage(RedirectHelpers.ProjectRedirects.List, new { resultMessage = ResultMessage, actionSuccessful = true });
     }
