@@ -1,8 +1,11 @@
+using System.Xml.Linq;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using FenveTix.Entities;
 using Microsoft.Data.Sqlite;
 using ServiceLayer.DTOs;
+using ServiceLayer.Enums;
+using ServiceLayer.Interfaces;
 using Xunit;
 
 namespace PelvoZa.Tests;
@@ -24,6 +27,41 @@ public class ExportPagesTests
         connection.Open();
         using var query = new SqliteCommand("SELECT group_concat(Ip || '/' || PluginId) FROM QueryTable", connection);
         Assert.Equal("10.0.0.1/1,10.0.0.1/2,10.0.0.1/3,10.0.0.1/4,10.0.0.1/5", query.ExecuteScalar());
+    }
+
+    [Fact]
+    public async Task CsvExportWithTheChosenDelimiterImportsBackIntoAnotherAssessment()
+    {
+        using var portal = new PortalFactory();
+        var (browser, assessment) = await SignInToAssessmentWithSixFindingsAsync(portal);
+        var url = "/Export/Csv?assessmentId=" + assessment;
+        Assert.Contains("name=\"delimiter\" value=\",\"", await browser.GetStringAsync(url));
+
+        var response = await browser.PostFormAsync(url, new() { ["assessmentId"] = assessment.ToString(), ["delimiter"] = ";" });
+
+        Assert.EndsWith(".csv", response.Content.Headers.ContentDisposition.FileName);
+        var file = await response.Content.ReadAsByteArrayAsync();
+        var copy = portal.AddAssessment();
+        var answer = await ImportPageTests.ImportAsync(browser, copy, ";", ("export.csv", file));
+        Assert.True(answer.GetProperty("success").GetBoolean(), answer.GetProperty("message").GetString());
+        var rows = await portal.Service<IHostVulnerabilityService>().GetAsync(copy, FilterType.Assessment, true);
+        Assert.Equal(["10.0.0.1/1", "10.0.0.1/2", "10.0.0.1/3", "10.0.0.1/4", "10.0.0.1/5"], rows.Select(x => x.Ip + "/" + x.PluginId));
+    }
+
+    [Fact]
+    public async Task NessusExportHoldsTheHostAndItsFindingsWithinTheLicenceLimit()
+    {
+        using var portal = new PortalFactory();
+        var (browser, assessment) = await SignInToAssessmentWithSixFindingsAsync(portal);
+        var url = "/Export/Nessus?assessmentId=" + assessment;
+        Assert.DoesNotContain("name=\"delimiter\"", await browser.GetStringAsync(url));
+
+        var response = await browser.PostFormAsync(url, new() { ["assessmentId"] = assessment.ToString() });
+
+        Assert.EndsWith(".nessus", response.Content.Headers.ContentDisposition.FileName);
+        var host = XDocument.Parse(await response.Content.ReadAsStringAsync()).Descendants("ReportHost").Single();
+        Assert.Equal("web", host.Attribute("name").Value);
+        Assert.Equal(["1", "2", "3", "4", "5"], host.Elements("ReportItem").Select(x => x.Attribute("pluginID").Value));
     }
 
     [Fact]
@@ -72,6 +110,6 @@ public class ExportPagesTests
     {
         await portal.CreateUserAsync(PortalFactory.AdminEmail);
         var findings = Enumerable.Range(1, 6).Select(x => new Vulnerability { PluginId = x.ToString() }).ToList();
-        return (await portal.SignInAsync(PortalFactory.AdminEmail), portal.AddAssessment(new Host { Ip = "10.0.0.1", Vulnerabilities = findings }));
+        return (await portal.SignInAsync(PortalFactory.AdminEmail), portal.AddAssessment(new Host { Ip = "10.0.0.1", Name = "web", Vulnerabilities = findings }));
     }
 }

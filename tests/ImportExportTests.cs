@@ -1,9 +1,5 @@
-using System.Xml.Linq;
-using DocumentFormat.OpenXml.Packaging;
-using DocumentFormat.OpenXml.Spreadsheet;
 using FenveTix;
 using FenveTix.Entities;
-using Microsoft.Data.Sqlite;
 using Microsoft.EntityFrameworkCore;
 using ServiceLayer.Importers;
 using ServiceLayer.Interfaces;
@@ -66,50 +62,6 @@ public class ImportExportTests
 
         Assert.False(result.ActionSuccessful);
         Assert.False(string.IsNullOrEmpty(result.ErrorMessage));
-    }
-
-    [Fact]
-    public async Task ExportsHoldTheUnlicensedRowsAndTheCsvExportImportsBack()
-    {
-        using var portal = new PortalFactory();
-        var assessmentId = portal.AddAssessment();
-        await ImportAsync(portal, "Nexpose", "nexpose.xml", assessmentId);
-        await ImportAsync(portal, "Nessus", "nessus.nessus", assessmentId);
-        var exportService = portal.Service<IExportService>();
-        var findings = Findings(portal, assessmentId);
-        Assert.Equal(8, findings.Count);
-
-        var copyId = portal.AddAssessment();
-        var csv = Path.GetTempFileName();
-        await File.WriteAllBytesAsync(csv, await exportService.ExportToCsvAsync(assessmentId, ";", false));
-        var reimport = await portal.Service<IImportService>().ImportCsvAsync(csv, ";", copyId, false, true, false, true, true, true, true, true);
-        Assert.True(reimport.ActionSuccessful, reimport.ErrorMessage);
-        var copied = Findings(portal, copyId);
-        Assert.Equal(5, copied.Count);
-        Assert.Subset(findings.ToHashSet(), copied.ToHashSet());
-
-        var nessus = XDocument.Parse(System.Text.Encoding.UTF8.GetString(await exportService.ExportToNessusAsync(assessmentId, false)));
-        Assert.Equal(5, nessus.Descendants("ReportItem").Count());
-
-        var sqlite = Path.GetTempFileName();
-        await File.WriteAllBytesAsync(sqlite, await exportService.ExportToSqliteAsync(assessmentId, false));
-        using (var connection = new SqliteConnection($"Data Source={sqlite};Pooling=False"))
-        {
-            connection.Open();
-            using var count = new SqliteCommand("SELECT COUNT(*) FROM QueryTable", connection);
-            Assert.Equal(5L, count.ExecuteScalar());
-        }
-
-        using var excel = SpreadsheetDocument.Open(new MemoryStream(await exportService.ExportToExcelAsync(assessmentId, false, false, false, null)), false);
-        Assert.Equal(6, excel.WorkbookPart.WorksheetParts.Single().Worksheet.Descendants<Row>().Count());
-        File.Delete(csv);
-        File.Delete(sqlite);
-    }
-
-    private static List<string> Findings(PortalFactory portal, int assessmentId)
-    {
-        return portal.Service<DataContext>().Vulnerabilities.Where(x => x.Host.AssessmentId == assessmentId)
-            .Select(x => x.Host.Ip + " " + x.PluginId + " " + x.Port + " " + x.Severity).ToList();
     }
 
     /// <summary>

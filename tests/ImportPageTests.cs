@@ -1,5 +1,4 @@
 using System.Text.Json;
-using FenveTix.Entities;
 using ServiceLayer.Enums;
 using ServiceLayer.Interfaces;
 using Xunit;
@@ -11,18 +10,16 @@ public class ImportPageTests
     private const string HandWritten = "Ip,HostName,PluginId,PluginName,Port,Severity\n10.0.0.1,web,1,Old TLS,443,High\n10.0.0.1,web,2,Listing,80,Low\n10.0.0.2,db,3,Default password,5432,Critical\n";
 
     [Fact]
-    public async Task ExportedAndHandWrittenCsvFilesAreImported()
+    public async Task EachCsvFileOfAnUploadIsImported()
     {
         using var portal = new PortalFactory();
-        var source = portal.AddAssessment(new Host { Ip = "10.9.9.9", Vulnerabilities = { new() { PluginId = "9", Severity = "Medium" } } });
-        var exported = await portal.Service<IExportService>().ExportToCsvAsync(source, ",", false);
         var (browser, target) = await SignInToNewAssessmentAsync(portal);
 
-        var answer = await ImportAsync(browser, target, ",", ("export.csv", exported), ("hand.csv", HandWritten));
+        var answer = await ImportAsync(browser, target, ",", ("more.csv", "Ip,PluginId,Severity\n10.9.9.9,9,Medium\n"), ("hand.csv", HandWritten));
 
         Assert.True(answer.GetProperty("success").GetBoolean());
         var message = answer.GetProperty("message").GetString();
-        Assert.Matches("File \"export.csv\" imported[^\"]*Imported 1 hosts and 1 vulnerabilities[^\"]*File \"hand.csv\" imported[^\"]*Imported 2 hosts and 3 vulnerabilities", message);
+        Assert.Matches("File \"more.csv\" imported[^\"]*Imported 1 hosts and 1 vulnerabilities[^\"]*File \"hand.csv\" imported[^\"]*Imported 2 hosts and 3 vulnerabilities", message);
         var rows = await portal.Service<IHostVulnerabilityService>().GetAsync(target, FilterType.Assessment, false);
         Assert.Equal(["10.9.9.9/9", "10.0.0.1/1", "10.0.0.1/2", "10.0.0.2/3"], rows.Select(x => x.Ip + "/" + x.PluginId));
     }
@@ -64,7 +61,7 @@ public class ImportPageTests
     /// <summary>
     /// Uploads the files as the page's form does, with its default options, and reads the answer.
     /// </summary>
-    private static async Task<JsonElement> ImportAsync(HttpClient browser, int assessmentId, string delimiter, params (string Name, object Content)[] files)
+    internal static async Task<JsonElement> ImportAsync(HttpClient browser, int assessmentId, string delimiter, params (string Name, object Content)[] files)
     {
         var url = "/Import/Csv?assessmentId=" + assessmentId;
         var form = new MultipartFormDataContent
