@@ -22,7 +22,10 @@ public class AssessmentPagesTests
             Assert.StartsWith("/Projects/List?resultMessage=Add%20project", added.Headers.Location.OriginalString);
         }
 
+        var refused = await browser.PostFormAsync("/Projects/Add", new() { ["Project.Name"] = "" });
+        Assert.Contains("Add project with ID 0: the entered values are not valid.", await refused.Content.ReadAsStringAsync());
         var list = await browser.GetStringAsync("/Projects/List");
+        Assert.DoesNotMatch("projectId=\\d+\"><", list);
         Assert.Matches("href=\"/Assessments/List\\?projectId=\\d+\">Alpha<", list);
         Assert.Matches("href=\"/Assessments/List\\?projectId=\\d+\">Beta<", list);
     }

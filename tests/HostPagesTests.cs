@@ -85,6 +85,8 @@ public class HostPagesTests
 
         Assert.Contains($"data-url=\"/api/vulnerabilities?assessmentId={first}&amp;hostId={web}\"", await browser.GetStringAsync($"/Vulnerabilities/List?assessmentId={first}&hostId={web}"));
         Assert.Equal(new[] { "p1", "p3", "p2" }, await PluginIdsAsync(browser, $"/api/vulnerabilities?assessmentId={first}&sortColumn=Severity"));
+        Assert.Equal("p3", (await PluginIdsAsync(browser, $"/api/vulnerabilities?assessmentId={first}&sortColumn=IP&sortDirection=desc"))[0]);
+        Assert.Equal("p3", (await PluginIdsAsync(browser, $"/api/vulnerabilities?assessmentId={first}&sortColumn=IP&sortDirection=asc"))[^1]);
         Assert.Equal(new[] { "p1", "p2" }, await PluginIdsAsync(browser, $"/api/vulnerabilities?assessmentId={first}&hostId={web}"));
         Assert.Equal("10.0.0.1", (await ApiAsync(browser, $"/api/vulnerabilities?assessmentId={first}&hostId={web}")).GetProperty("data")[0].GetProperty("ip").GetString());
 

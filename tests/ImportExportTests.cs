@@ -15,7 +15,7 @@ public class ImportExportTests
     /// </summary>
     [Theory]
     [InlineData("Nessus", "nessus.nessus", "192.0.2.50 web01.example.test: High,Medium | 192.0.2.60 192.0.2.60: Critical,Informational", "CVE-2017-0144")]
-    [InlineData("Nmap", "nmap.xml", "192.0.2.80 db01.example.test: Informational,Informational,Informational", null)]
+    [InlineData("Nmap", "nmap.xml", "192.0.2.80 db01.example.test: Informational,Informational,Informational,Informational,Informational", null)]
     [InlineData("Burp", "burp.xml", "192.0.2.90 https://shop.example.test: High,Informational,Low", null)]
     [InlineData("OpenVAS", "openvas.xml", "192.0.2.10 www.example.test: High,Informational | 192.0.2.20 192.0.2.20: Low,Medium", "CVE-2016-2183")]
     [InlineData("Nexpose", "nexpose.xml", "192.0.2.100 192.0.2.100: High,Informational,Low,Medium", "CVE-2016-2183")]
@@ -36,6 +36,10 @@ public class ImportExportTests
         Assert.True(result.TotalExecutionTime > TimeSpan.Zero);
         var hosts = portal.Service<DataContext>().Hosts.Include(x => x.Vulnerabilities).Where(x => x.AssessmentId == assessmentId).OrderBy(x => x.Ip).ToList();
         Assert.Equal(expected, string.Join(" | ", hosts.Select(h => $"{h.Ip} {h.Name}: {string.Join(",", h.Vulnerabilities.Select(x => x.Severity).Order())}")));
+        if (importer == "Nmap")
+        {
+            Assert.Superset(new HashSet<string> { "Port 443/tcp was found to be closed", "Port 161/udp was found to be open" }, hosts.Single().Vulnerabilities.Select(x => x.Description).ToHashSet());
+        }
         if (cve != null)
         {
             Assert.Contains(hosts.SelectMany(x => x.Vulnerabilities), x => x.CveNumbers?.Split(Environment.NewLine).Contains(cve) == true);

@@ -88,6 +88,20 @@ public class ReportTests
     }
 
     [Fact]
+    public async Task ChartsOfAnAssessmentWithoutFindingsShowZeros()
+    {
+        using var portal = new PortalFactory();
+        await portal.CreateUserAsync(PortalFactory.AdminEmail);
+        var browser = await portal.SignInAsync(PortalFactory.AdminEmail);
+        var assessmentId = portal.AddAssessment();
+
+        foreach (var templateId in new[] { 4, 5, 6 })
+        {
+            Assert.EndsWith(" 0,0,0,0,0", await ReportAsync(browser, templateId, assessmentId));
+        }
+    }
+
+    [Fact]
     public async Task SeverityCellsTakeTheTemplateColours()
     {
         var (portal, browser, assessmentId) = await StartAsync();

@@ -29,6 +29,8 @@ public class UserPagesTests
 
         var mismatch = await AddUserAsync(admin, UserEmail, "Other-pass2");
         Assert.Contains("Error, passwords does not match!", await mismatch.Content.ReadAsStringAsync());
+        var empty = await AddUserAsync(admin, UserEmail, "", "");
+        Assert.Contains("The Password field is required.", await empty.Content.ReadAsStringAsync());
         var rejected = await AddUserAsync(admin, UserEmail, "abc", "abc");
         Assert.Contains("Passwords must be at least 6 characters.", await admin.GetStringAsync(rejected.Headers.Location));
 
@@ -59,6 +61,8 @@ public class UserPagesTests
         await portal.CreateUserAsync(UserEmail);
         var user = await portal.SignInAsync(UserEmail);
 
+        var empty = await ChangePasswordAsync(user, "");
+        Assert.Contains("the entered values are not valid", await empty.Content.ReadAsStringAsync());
         var wrong = await ChangePasswordAsync(user, "Wrong-pass1");
         Assert.Contains("The current password is incorrect", await wrong.Content.ReadAsStringAsync());
         var changed = await ChangePasswordAsync(user, PortalFactory.Password);

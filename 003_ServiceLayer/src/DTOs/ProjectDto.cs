@@ -1,9 +1,11 @@
+using System.ComponentModel.DataAnnotations;
+
 namespace ServiceLayer.DTOs;
 
 public class ProjectDto
 {
     public int Id { get; set; }
-    public string Name { get; set; }
+    [Required] public string Name { get; set; }
     public string Description { get; set; }
     public string Notes { get; set; }
     public string Status { get; set; }

@@ -154,8 +154,8 @@ namespace ServiceLayer.Helpers
                         ? hostVulnData.OrderBy(x => x.Host.OperatingSystem)
                         : hostVulnData.OrderByDescending(x => x.Host.OperatingSystem);
                     break;
-                // The key is "ip sort value", unlike the host grid's "ip", so each grid has to
-                // send its own header text.
+                // The list's "IP" header sorts by the host's IP sort value, as does the key "ip sort value".
+                case "ip":
                 case "ip sort value":
                     hostVulnData = sortDirection == "asc"
                         ? hostVulnData.OrderBy(x => x.Host.IpSortValue)

@@ -376,13 +376,13 @@ namespace ServiceLayer.Importers
                 // The open/closed wording applies only when no service name produced a
                 // description. A named service keeps its "listening" text even if its state is not
                 // open.
-                if (vuln.Description == string.Empty)
+                if (string.IsNullOrEmpty(vuln.Description))
                 {
                     vuln.Description = $"Port {vuln.Port}/{vuln.Protocol} was found to be open";
                     vuln.Synopsis = $"Port {vuln.Port}/{vuln.Protocol} was found to be open";
                 }
             }
-            else if (vuln.Description == string.Empty)
+            else if (string.IsNullOrEmpty(vuln.Description))
             {
                 vuln.Description = $"Port {vuln.Port}/{vuln.Protocol} was found to be closed";
                 vuln.Synopsis = $"Port {vuln.Port}/{vuln.Protocol} was found to be closed";

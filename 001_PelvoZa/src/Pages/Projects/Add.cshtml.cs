@@ -19,6 +19,14 @@ public class AddModel(IProjectService projectService, ILogger<AddModel> logger) 
 
     public async Task<IActionResult> OnPostAsync()
     {
+        if (!ModelState.IsValid)
+        {
+            ActionSuccessful = false;
+            ResultMessage = LoggingHelpers.ErrorInvalidModelState(Project.Id, LoggingHelpers.ObjectType.Project, LoggingHelpers.OperationType.Add);
+            logger.LogError(ResultMessage);
+            return Page();
+        }
+
         int id = await projectService.AddAsync(Project);
         ResultMessage = LoggingHelpers.InfoActionOnObject(id, LoggingHelpers.ObjectType.Project, LoggingHelpers.OperationType.Add, LoggingHelpers.ActionResult.Successful);
         logger.LogInformation(ResultMessage);

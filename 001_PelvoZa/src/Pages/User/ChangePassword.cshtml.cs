@@ -21,16 +21,19 @@ namespace PelvoZa.Pages.User
             _userManager = userManager;
         }
 
+        [BindProperty]
         [Required]
         [DataType(DataType.Password)]
         [Display(Name = "Current password")]
         public string CurrentPassword { get; set; }
 
+        [BindProperty]
         [Required]
         [DataType(DataType.Password)]
         [Display(Name = "New password")]
         public string NewPassword { get; set; }
 
+        [BindProperty]
         [Required]
         [DataType(DataType.Password)]
         [Display(Name = "Confirm new password")]
