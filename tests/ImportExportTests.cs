@@ -1,5 +1,4 @@
 using FenveTix;
-using FenveTix.Entities;
 using Microsoft.EntityFrameworkCore;
 using ServiceLayer.Importers;
 using ServiceLayer.Interfaces;
