@@ -84,7 +84,8 @@ public class HostPagesTests
         await AddHostAsync(portal, first, "10.0.0.2", "db", ("p3", 3));
 
         Assert.Contains($"data-url=\"/api/vulnerabilities?assessmentId={first}&amp;hostId={web}\"", await browser.GetStringAsync($"/Vulnerabilities/List?assessmentId={first}&hostId={web}"));
-        Assert.Equal(new[] { "p1", "p3", "p2" }, await PluginIdsAsync(browser, $"/api/vulnerabilities?assessmentId={first}&sortColumn=Severity"));
+        Assert.Equal(new[] { "p2", "p3", "p1" }, await PluginIdsAsync(browser, $"/api/vulnerabilities?assessmentId={first}&sortColumn=Severity"));
+        Assert.Equal(new[] { "p1", "p3", "p2" }, await PluginIdsAsync(browser, $"/api/vulnerabilities?assessmentId={first}&sortColumn=Severity&sortDirection=desc"));
         Assert.Equal("p3", (await PluginIdsAsync(browser, $"/api/vulnerabilities?assessmentId={first}&sortColumn=IP&sortDirection=desc"))[0]);
         Assert.Equal("p3", (await PluginIdsAsync(browser, $"/api/vulnerabilities?assessmentId={first}&sortColumn=IP&sortDirection=asc"))[^1]);
         Assert.Equal(new[] { "p1", "p2" }, await PluginIdsAsync(browser, $"/api/vulnerabilities?assessmentId={first}&hostId={web}"));

@@ -185,8 +185,8 @@ namespace ServiceLayer.Helpers
                 case "severity number":
                 case "severity":
                     hostVulnData = sortDirection == "asc"
-                        ? hostVulnData.OrderByDescending(x => x.SeverityNumber)
-                        : hostVulnData.OrderBy(x => x.SeverityNumber);
+                        ? hostVulnData.OrderBy(x => x.SeverityNumber)
+                        : hostVulnData.OrderByDescending(x => x.SeverityNumber);
                     break;
                 case "port":
                     hostVulnData = sortDirection == "asc"
