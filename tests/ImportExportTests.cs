@@ -14,8 +14,8 @@ public class ImportExportTests
     /// </summary>
     [Theory]
     [InlineData("Nessus", "nessus.nessus", "192.0.2.50 web01.example.test: High,Medium | 192.0.2.60 192.0.2.60: Critical,Informational", "CVE-2017-0144")]
-    [InlineData("Nmap", "nmap.xml", "192.0.2.80 db01.example.test: Informational,Informational,Informational,Informational,Informational", null)]
-    [InlineData("Burp", "burp.xml", "192.0.2.90 https://shop.example.test: High,Informational,Low", null)]
+    [InlineData("Nmap", "nmap.xml", "192.0.2.80 db01.example.test: Informational,Informational,Informational,Informational,Informational | 2001:db8::80 2001:db8::80: Informational,Informational", null)]
+    [InlineData("Burp", "burp.xml", "192.0.2.90 https://shop.example.test: High,Informational,Low,Medium", null)]
     [InlineData("OpenVAS", "openvas.xml", "192.0.2.10 www.example.test: High,Informational | 192.0.2.20 192.0.2.20: Low,Medium", "CVE-2016-2183")]
     [InlineData("Nexpose", "nexpose.xml", "192.0.2.100 192.0.2.100: High,Informational,Low,Medium", "CVE-2016-2183")]
     [InlineData("OwaspZap", "zap.xml", "192.0.2.110 http://192.0.2.110:8080: High,Medium", null)]
@@ -37,7 +37,16 @@ public class ImportExportTests
         Assert.Equal(expected, string.Join(" | ", hosts.Select(h => $"{h.Ip} {h.Name}: {string.Join(",", h.Vulnerabilities.Select(x => x.Severity).Order())}")));
         if (importer == "Nmap")
         {
-            Assert.Superset(new HashSet<string> { "Port 443/tcp was found to be closed", "Port 161/udp was found to be open" }, hosts.Single().Vulnerabilities.Select(x => x.Description).ToHashSet());
+            Assert.Superset(new HashSet<string> { "Port 443/tcp was found to be closed", "Port 161/udp was found to be open" }, hosts[0].Vulnerabilities.Select(x => x.Description).ToHashSet());
+        }
+        if (importer == "Burp")
+        {
+            Assert.Contains(hosts.Single().Vulnerabilities, x => x.Request == "POST /login HTTP/1.1\nHost: shop.example.test\n\nuser=alice" && x.Response.StartsWith("HTTP/1.1 302 Found"));
+        }
+        if (importer == "Nexpose")
+        {
+            var relay = hosts.Single().Vulnerabilities.Single(x => x.PluginId == "smtp-general-openrelay");
+            Assert.Equal(("true", "https://www.rfc-editor.org/rfc/rfc2505" + Environment.NewLine + "https://www.rfc-editor.org/rfc/rfc5321"), (relay.ExploitAvailable, relay.MoreInformation));
         }
         if (cve != null)
         {

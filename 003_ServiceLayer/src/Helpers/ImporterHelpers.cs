@@ -37,9 +37,9 @@ public static class ImporterHelpers
 		}
 		else
 		{
-			// When the file name holds the ORIGINALFILE token, the error message is shown with
-			// each such token replaced by the file name. Otherwise it follows a generic prefix.
-			if (fileName.Contains("ORIGINALFILE"))
+			// When the error message holds the ORIGINALFILE token, it is shown with each such
+			// token replaced by the file name. Otherwise it follows a generic prefix.
+			if (importingResult.ErrorMessage.Contains("ORIGINALFILE"))
 			{
 				userResponse.AppendLine($"{importingResult.ErrorMessage.Replace("ORIGINALFILE", fileName)}");
 			}

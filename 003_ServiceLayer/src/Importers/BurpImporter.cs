@@ -154,11 +154,11 @@ namespace ServiceLayer.Importers
                     }
                     if (e.Element("requestresponse") != null && e.Element("requestresponse").Element("request") != null )
                     {
-                        requestBase = WebUtility.UrlDecode(convertFromBase64(e.Element("requestresponse").Element("request").Value));
+                        requestBase = WebUtility.UrlDecode(convertFromBase64(e.Element("requestresponse").Element("request")));
                     }
                     if (e.Element("requestresponse") != null && e.Element("requestresponse").Element("response") != null )
                     {
-                        responseBase = convertFromBase64(e.Element("requestresponse").Element("response").Value);
+                        responseBase = convertFromBase64(e.Element("requestresponse").Element("response"));
                     }
                     if (e.Element("vulnerabilityClassifications") != null)
                     {
@@ -306,9 +306,17 @@ namespace ServiceLayer.Importers
             }
         }
 
-        private static string convertFromBase64(string base64)
+        /// <summary>
+        /// A request or response is base64 encoded when its base64 attribute says so; one exported
+        /// with base64="false" is plain text and is kept as it is.
+        /// </summary>
+        private static string convertFromBase64(XElement element)
         {
-            byte[] data = Convert.FromBase64String(base64);
+            if ((string)element.Attribute("base64") == "false")
+            {
+                return element.Value;
+            }
+            byte[] data = Convert.FromBase64String(element.Value);
             string decodedString = Encoding.UTF8.GetString(data);
             return decodedString;
         }

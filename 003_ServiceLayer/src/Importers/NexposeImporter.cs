@@ -359,6 +359,7 @@ namespace ServiceLayer.Importers
                     // A node without an address attribute leaves Ip unset, and the host service is
                     // then called with that value.
                     identifiedHostIps.Add(newHostDto.Ip);
+                    stopwatchSaveToDatabaseExecutionTime.Start();
                     if (!(await this._hostService.ExistsAsync(newHostDto.Ip, assessmentId)))
                     {
                         await this._hostService.AddAsync(newHostDto);
@@ -401,6 +402,7 @@ namespace ServiceLayer.Importers
                             }
                         }
                     }
+                    stopwatchSaveToDatabaseExecutionTime.Stop();
                 }
 
                 // IPs are collected in lists and de-duplicated only here, so a host listed more
@@ -413,7 +415,7 @@ namespace ServiceLayer.Importers
                 // as a duplicate.
                 importingResult.NumberOfDuplicateHostsNotImported = duplicateHostIps.Except(importedHostIps).Distinct().Count();
 
-                // This stopwatch is never started, so the reported time is always zero.
+                // The save time adds up each node's host and finding saves.
                 importingResult.SaveToDatabaseExecutionTime = stopwatchSaveToDatabaseExecutionTime.Elapsed;
                 importingResult.ActionSuccessful = true;
             }
@@ -468,6 +470,7 @@ namespace ServiceLayer.Importers
             newVulnerability.VulnerabilityPublicationDate = vulnerability.VulnerabilityPublicationDate;
             newVulnerability.Description = vulnerability.Description;
             newVulnerability.MoreInformation = vulnerability.MoreInformation;
+            newVulnerability.ExploitAvailable = vulnerability.ExploitAvailable;
             newVulnerability.ExploitabilityEase = vulnerability.ExploitabilityEase;
             newVulnerability.CveNumbers = vulnerability.CveNumbers;
             newVulnerability.BidNumbers = vulnerability.BidNumbers;
@@ -604,7 +607,7 @@ namespace ServiceLayer.Importers
                     }
                     else if ((string)reference.Attribute("source") == "URL")
                     {
-                        vulnerabilityObject.MoreInformation = reference.Value;
+                        vulnerabilityObject.AddMoreInformation(reference.Value);
                     }
                 }
 

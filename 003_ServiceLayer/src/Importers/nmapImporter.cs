@@ -73,6 +73,8 @@ namespace ServiceLayer.Importers
                 IEnumerable<XElement> hosts = from host in xml.Elements("host") select host;
                 List<Host> myHosts = new List<Host>();
 
+                // Hosts are saved as they are read, so the save time covers the whole host loop.
+                stopwatchSaveToDatabaseExecutionTime.Start();
                 foreach (XElement host in hosts)
                 {
                     await this.AddHostFromHostElement(
@@ -85,9 +87,10 @@ namespace ServiceLayer.Importers
                         duplicateHostIps
                         );
                 }
+                stopwatchSaveToDatabaseExecutionTime.Stop();
 
                 // This replaces the per-host increments made in AddHostFromHostElement with a
-                // count of distinct IPv4 addresses.
+                // count of distinct addresses.
                 importingResult.NumberOfIdentifiedHosts = identifiedHostIps.Distinct().Count();
                 importingResult.NumberOfImportedHosts = importedHostIps.Distinct().Count();
                 importingResult.NumberOfDuplicateHostsNotImported = duplicateHostIps.Except(importedHostIps).Distinct().Count();
@@ -130,10 +133,11 @@ namespace ServiceLayer.Importers
             if (hostElement.Element("status") != null)
             {
                 // With several ipv4 addresses, the last one becomes h.Ip, but every one is added
-                // to identifiedHostIps. MAC addresses are stored and not counted.
+                // to identifiedHostIps. An ipv6 address is taken only while no ipv4 one is set, as
+                // for a host scanned over IPv6. MAC addresses are stored and not counted.
                 foreach (var address in hostElement.Elements("address"))
                 {
-                    if ((string)address.Attribute("addrtype") == "ipv4")
+                    if ((string)address.Attribute("addrtype") == "ipv4" || ((string)address.Attribute("addrtype") == "ipv6" && h.Ip == null))
                     {
                         h.Ip = (string)address.Attribute("addr");
                         identifiedHostIps.Add(h.Ip);
@@ -150,7 +154,7 @@ namespace ServiceLayer.Importers
                     h.Name = (string)hostElement.Element("hostnames").Element("hostname").Attribute("name");
                 }
                 // Without a usable hostname the IP doubles as the name. It stays null if no ipv4
-                // address was present.
+                // or ipv6 address was present.
                 if (string.IsNullOrEmpty(h.Name))
                 {
                     h.Name = h.Ip;
@@ -179,7 +183,7 @@ namespace ServiceLayer.Importers
 
                 // The status element is known to exist here because of the check above.
                 string state = (string)hostElement.Element("status").Attribute("state");
-                Vulnerability vuln = new Vulnerability();
+                Vulnerability vuln = null;
                 if (state.ToLower() == "up")
                 {
                     vuln = new Vulnerability
@@ -203,13 +207,13 @@ namespace ServiceLayer.Importers
                     importingResult.NumberOfIdentifiedVulnerabilities++;
                 }
                 // When duplicate filtering is off, the finding is added even if the host already
-                // has it.
-                if (await _hostService.HasVulnerabilityAsync(hostDto.Id, vuln) == false || filterDuplicateVulnerabilities == false)
+                // has it. A state other than up or down gives no state finding.
+                if (vuln != null && (await _hostService.HasVulnerabilityAsync(hostDto.Id, vuln) == false || filterDuplicateVulnerabilities == false))
                 {
                     await _hostService.AddVulnerabilityAsync(hostDto, vuln);
                     importingResult.NumberOfImportedVulnerabilities++;
                 }
-                else
+                else if (vuln != null)
                 {
                     importingResult.NumberOfDuplicateVulnerabilitiesNotImported++;
                     importingResult.AddImportDetail($"Duplicate vulnerability not imported. Host: {hostDto.Name} / {hostDto.Ip}. Plugin id: {vuln.PluginId}, Port: {vuln.Port}, Protocol: {vuln.Protocol}, Path: {vuln.Path}");
