@@ -60,6 +60,16 @@ public class TextRewriteTests : IAsyncLifetime
     }
 
     [Fact]
+    public async Task DeletingAnUnknownTransformOrInputAnswersFalse()
+    {
+        var service = (TransformService)_portal.Service<ITransformService>();
+        var transform = await service.AddAsync(new TransformDto { Name = "Merge TLS findings", OutputPluginId = "tls-merged" });
+
+        Assert.False(await service.DeleteAsync(new TransformDto { Id = 999 }));
+        Assert.False(await service.DeleteTransformInputsAsync(transform, new TransformInputDto { Id = 999 }));
+    }
+
+    [Fact]
     public async Task DeletePageOfAnUnknownIdAnswers404()
     {
         var response = await _browser.GetAsync("/Transforms/TextRewrites/Delete/999");

@@ -38,6 +38,10 @@ public class HostService : IHostService
 	{
 		var host = await _dataContext.Hosts.Where(x => x.Id == dto.Id)
 			.FirstOrDefaultAsync();
+		if (host == null)
+		{
+			return 0;
+		}
 
 		// Resetting the id makes the database generate a new key, so the same object can be added
 		// again as a new row.
@@ -50,12 +54,16 @@ public class HostService : IHostService
 	}
 
 	/// <summary>
-	/// Returns the host id, not the number of saved rows.
+	/// Returns the host id, not the number of saved rows, or 0 when no host has the dto's Id.
 	/// </summary>
 	public async Task<int> AddVulnerabilitiesAsync(HostDto dto, List<Vulnerability> vulnerabilities)
     {
 	    var host = await _dataContext.Hosts.Where(x => x.Id == dto.Id)
 		    .FirstOrDefaultAsync();
+	    if (host == null)
+	    {
+		    return 0;
+	    }
 
 	    foreach (var vulnerability in vulnerabilities)
 	    {
@@ -264,7 +272,7 @@ public class HostService : IHostService
 		var host = await _dataContext.Hosts.AsNoTracking()
 			.FirstOrDefaultAsync(x => x.Id == hostId);
 
-		return host.AssessmentId;
+		return host?.AssessmentId ?? 0;
 	}
 
 	/// <summary>

@@ -246,10 +246,10 @@ namespace ServiceLayer.Services
             {
                 var numberOfChanges = 0;
 
-                // Check if project host already exists
+                // Check if project host already exists in the assessment's project
                 var projectHost = await _dataContext.ProjectHosts
                     .Include(x => x.AssessmentHosts)
-                    .FirstOrDefaultAsync(x => x.HostIp == hostIp && x.HostName.ToLower() == hostName.ToLower());
+                    .FirstOrDefaultAsync(x => x.ProjectId == assessmentDto.ProjectId && x.HostIp == hostIp && x.HostName.ToLower() == hostName.ToLower());
 
                 // Reloaded from the database so the history row and the first/last-seen fields use
                 // the stored name and start date rather than the DTO values.
@@ -386,8 +386,8 @@ namespace ServiceLayer.Services
 
         /// <summary>
         /// These three column methods must return lists of the same length and order. Each has nine
-        /// fixed leading entries and then one entry per assessment ordered by StartDate, so the
-        /// column at index i lines up with assessmentHosts.{i}.
+        /// fixed leading entries and then one entry per assessment of the project ordered by
+        /// StartDate, so the column at index i lines up with assessmentHosts.{i}.
         /// </summary>
         public async Task<List<string>> GetProjectHostsTableColumnNamesAsync(int projectId)
         {
@@ -397,8 +397,8 @@ namespace ServiceLayer.Services
                 // data-name and title lists.
                 var columnNames = new List<string> { "", "ID", "Host IP", "Host Name", "Host Fqdn", "Host Netbios Name", "First Seen in Assessment", "Last Seen in Assessment", "Newly Discovered Host" };
 
-                // Reads every assessment in the table. projectId appears only in the error log.
-                var assessmentDtos = await _dataContext.Assessments.OrderBy(x => x.StartDate).ToListAsync();
+                // Reads the project's assessments, one column each.
+                var assessmentDtos = await _dataContext.Assessments.Where(x => x.ProjectId == projectId).OrderBy(x => x.StartDate).ToListAsync();
 
                 foreach (var assessmentDto in assessmentDtos)
                 {
@@ -422,7 +422,7 @@ namespace ServiceLayer.Services
 
                 // Only the count of names is used here. Entry i binds to the i-th history row,
                 // which assumes the history rows are ordered the same way as the assessments.
-                var assessmentDtosNames = await _dataContext.Assessments.OrderBy(x => x.StartDate).Select(x => x.Name).ToListAsync();
+                var assessmentDtosNames = await _dataContext.Assessments.Where(x => x.ProjectId == projectId).OrderBy(x => x.StartDate).Select(x => x.Name).ToListAsync();
                 for (int i = 0; i < assessmentDtosNames.Count; i++)
                 {
                     columnDataNames.Add(@$"assessmentHosts.{i}.hostFoundInAssessment");
@@ -443,7 +443,7 @@ namespace ServiceLayer.Services
             {
                 var columnTitles = new List<string> { "", "ID", "Host IP", "Host Name", "Host FQDN", "Host Netbios Name", "First Seen In", "Last Seen In", "Newly Discovered Host" };
 
-                var assessmentDtos = await _dataContext.Assessments.OrderBy(x => x.StartDate).ToListAsync();
+                var assessmentDtos = await _dataContext.Assessments.Where(x => x.ProjectId == projectId).OrderBy(x => x.StartDate).ToListAsync();
                 for (int i = 0; i < assessmentDtos.Count; i++)
                 {
                     // The yyyy-MM-dd format gives titles such as "Assessment start date:

@@ -45,7 +45,7 @@ namespace ServiceLayer.Services
             _dataContext.Database.EnsureCreated();
 
             string connectionStringToUse = _dataContext.Database.GetConnectionString();
-            SqliteConnection sqliteConnection = new SqliteConnection(connectionStringToUse);
+            using SqliteConnection sqliteConnection = new SqliteConnection(connectionStringToUse);
             sqliteConnection.Open();
 
             // delete all existing sqlite lab data

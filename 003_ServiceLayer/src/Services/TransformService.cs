@@ -51,7 +51,7 @@ public class TransformService : ITransformService
         var transform = await _dataContext.Transforms
             .Include(x => x.Inputs)
             .Where(x => x.Id == dto.Id)
-            .FirstAsync();
+            .FirstOrDefaultAsync();
 
         if(transform is not null)
         {
@@ -234,7 +234,7 @@ public class TransformService : ITransformService
 
         var transformInput = await _dataContext.TransformInputs
             .Where(x => x.Id == transformInputDto.Id)
-            .FirstAsync();
+            .FirstOrDefaultAsync();
 
         if (transformInput is not null)
         {
