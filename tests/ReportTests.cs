@@ -6,6 +6,7 @@ using DocumentFormat.OpenXml.Validation;
 using DocumentFormat.OpenXml.Wordprocessing;
 using FenveTix;
 using FenveTix.Entities;
+using Microsoft.AspNetCore.Hosting;
 using ServiceLayer.DTOs;
 using ServiceLayer.Helpers;
 using ServiceLayer.Interfaces;
@@ -52,6 +53,21 @@ public class ReportTests
         Assert.Empty(new OpenXmlValidator().Validate(document));
         var chartValues = document.MainDocumentPart.ChartParts.SelectMany(x => x.ChartSpace.Descendants<NumberLiteral>()).SelectMany(x => x.Descendants<NumericPoint>());
         return document.MainDocumentPart.Document.Body.InnerText + " " + string.Join(",", chartValues.Select(x => x.InnerText));
+    }
+
+    /// <summary>
+    /// The file of a seeded template, changed as its author might change it in Word.
+    /// </summary>
+    private static async Task<byte[]> ChangedTemplateAsync(PortalFactory portal, int templateId, Action<WordprocessingDocument> change)
+    {
+        var folder = Path.Combine(portal.Service<IWebHostEnvironment>().WebRootPath, "templates", "files");
+        var stream = new MemoryStream();
+        stream.Write(await portal.Service<ITemplateService>().GetTemplateFileAsync(templateId, folder));
+        using (var document = WordprocessingDocument.Open(stream, true))
+        {
+            change(document);
+        }
+        return stream.ToArray();
     }
 
     private static async Task<HttpResponseMessage> UploadAsync(HttpClient browser, string url, string field, string file)
@@ -102,6 +118,38 @@ public class ReportTests
     }
 
     [Fact]
+    public async Task BarChartShowsEveryRowOfItsQuery()
+    {
+        var (portal, _, assessmentId) = await StartAsync();
+        using (portal)
+        {
+            var template = await ChangedTemplateAsync(portal, 6, document =>
+                document.MainDocumentPart.Document.Descendants<Text>().Single(x => x.Text.StartsWith("SELECT")).Text =
+                    "SELECT COUNT(*) AS Findings, TOTAL(SeverityNumber >= 3) AS High FROM %TABLENAME% GROUP BY Ip ORDER BY IpSortValue");
+
+            var report = await portal.Service<IReportService>().CreateReportAsync(assessmentId, 6, template, false);
+
+            Assert.EndsWith(" 2,2,1,0", Read(report));
+        }
+    }
+
+    [Fact]
+    public async Task ReportIsRefusedWhileAnotherUsersReportHoldsTheLock()
+    {
+        var (portal, browser, assessmentId) = await StartAsync();
+        using (portal)
+        {
+            await portal.Service<IConfigurationService>().ReportLockAsync(true, "other@portal.test");
+
+            for (var attempt = 0; attempt < 2; attempt++)
+            {
+                var response = await browser.PostFormAsync($"/Report/Create?templateId=4&assessmentId={assessmentId}", new());
+                Assert.Contains("Can not create report.", await response.Content.ReadAsStringAsync());
+            }
+        }
+    }
+
+    [Fact]
     public async Task SeverityCellsTakeTheTemplateColours()
     {
         var (portal, browser, assessmentId) = await StartAsync();
@@ -119,12 +167,18 @@ public class ReportTests
             await templates.UpdateAsync(template);
 
             var response = await browser.PostFormAsync($"/Report/Create?templateId=8&assessmentId={assessmentId}", new());
-            var report = await response.Content.ReadAsByteArrayAsync();
-            Read(report);
-            using var document = WordprocessingDocument.Open(new MemoryStream(report), false);
-            var cell = document.MainDocumentPart.Document.Body.Descendants<TableCell>().First(x => x.InnerText == "High");
-            Assert.Equal("FF0000", cell.TableCellProperties.Shading.Fill);
-            Assert.Equal("FFFFFF", cell.Descendants<RunProperties>().First().Color.Val);
+            // The same template with cells that have no cell properties of their own.
+            var withoutCellProperties = await ChangedTemplateAsync(portal, 8, document =>
+                document.MainDocumentPart.Document.Descendants<TableCellProperties>().ToList().ForEach(x => x.Remove()));
+
+            foreach (var report in new[] { await response.Content.ReadAsByteArrayAsync(), await portal.Service<IReportService>().CreateReportAsync(assessmentId, 8, withoutCellProperties, false) })
+            {
+                Read(report);
+                using var document = WordprocessingDocument.Open(new MemoryStream(report), false);
+                var cell = document.MainDocumentPart.Document.Body.Descendants<TableCell>().First(x => x.InnerText == "High");
+                Assert.Equal("FF0000", cell.TableCellProperties.Shading.Fill);
+                Assert.Equal("FFFFFF", cell.Descendants<RunProperties>().First().Color.Val);
+            }
         }
     }
 

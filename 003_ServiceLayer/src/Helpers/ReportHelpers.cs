@@ -7,6 +7,7 @@ using Color = DocumentFormat.OpenXml.Wordprocessing.Color;
 using FenveTix.Entities;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using System.Data;
 
@@ -58,9 +59,9 @@ public static class ReportHelpers
     public static string GetColumnNameFromQuery(string query)
     {
         var sKeyword = "from";
-        // IndexOf returns -1 when the query has no "from", and Substring then throws. It also
-        // matches "from" inside a longer word that comes earlier in the query.
-        var iStartColumns = query.IndexOf(sKeyword, StringComparison.OrdinalIgnoreCase);
+        // "from" is found as a whole word, so a column name holding it does not count. When the
+        // query has no "from", the index is 0 and Substring then throws.
+        var iStartColumns = Regex.Match(query, $@"\b{sKeyword}\b", RegexOptions.IgnoreCase).Index;
         var strPart0 = query.Substring(0, iStartColumns).TrimEnd();
         var iStartSpaceBeforeColumnName = strPart0.LastIndexOf(' ');
         // The column name sits between the last space before "from" and "from". For "select Name
@@ -104,7 +105,7 @@ public static class ReportHelpers
 
         // Find the index of 'select' and 'from'
         int selectIndex = query.IndexOf(selectKeyword, StringComparison.OrdinalIgnoreCase) + selectKeyword.Length;
-        int fromIndex = query.IndexOf(fromKeyword, StringComparison.OrdinalIgnoreCase);
+        int fromIndex = Regex.Match(query, $@"\b{fromKeyword}\b", RegexOptions.IgnoreCase).Index;
 
         // Extract the substring between 'select' and 'from'
         string extractedString = query.Substring(selectIndex, fromIndex - selectIndex);
@@ -197,9 +198,11 @@ public static class ReportHelpers
 
             foreach (var cell in cells)
             {
-                // The text colour goes into the run properties, so a first run without them gets them.
+                // The text colour goes into the run properties, so a first run without them gets them;
+                // the shading goes into the cell properties, which a cell without them gets too.
                 var firstRun = cell.Descendants<Run>().FirstOrDefault();
                 if (firstRun != null && firstRun.RunProperties == null) firstRun.RunProperties = new RunProperties();
+                cell.TableCellProperties ??= new TableCellProperties();
 
                 // Cells are matched on their whole trimmed text, ignoring case, against each
                 // severity name. Only the first matching name is applied, and cells that match
@@ -207,8 +210,7 @@ public static class ReportHelpers
                 if (cell.InnerText.Trim().ToLower() == changeCellSeverityColorOptions.InformationalSeverityName.Trim().ToLower())
                 {
                     cell.TableCellProperties.Shading = new Shading() { Val = ShadingPatternValues.Clear, Fill = changeCellSeverityColorOptions.InformationalSeverityBackgroundColor };
-                    // Word expects a hex colour with no "#". This line fails if the cell has no
-                    // cell properties.
+                    // Word expects a hex colour with no "#".
                     cell.Descendants<RunProperties>().FirstOrDefault().Color = new Color { Val = changeCellSeverityColorOptions.InformationalSeverityTextColor.Replace("#", string.Empty) };
                 }
                 else if (cell.InnerText.Trim().ToLower() == changeCellSeverityColorOptions.LowSeverityName.Trim().ToLower())

@@ -159,9 +159,8 @@ public class ConfigurationService: IConfigurationService
         // Only locking sets ConfigOther; unlocking keeps the previous holder text.
         if (reportLockConfig.ConfigValue.Contains("true", StringComparison.OrdinalIgnoreCase))
         {
-            // ConfigOther already holds the sentence "Report is being created by name", which
-            // GetReportLockInformationAsync wraps again.
-            reportLockConfig.ConfigOther = $"Report is being created by {userName}";  
+            // ConfigOther holds the name alone; GetReportLockInformationAsync puts it in its sentence.
+            reportLockConfig.ConfigOther = userName;
         }
         
         _dataContext.Update(reportLockConfig);

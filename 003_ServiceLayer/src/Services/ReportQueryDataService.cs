@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 
 namespace ServiceLayer.Services
 {
-    public class ReportQueryDataService : IReportQueryDataService
+    public class ReportQueryDataService : IReportQueryDataService, IDisposable
     {
         private readonly DataContext _dataContext;
         private readonly IMapper _mapper;
@@ -74,12 +74,12 @@ namespace ServiceLayer.Services
 
             if (targetTable == Table.ReportQueryData)
             {
-                SqliteCommand command = new("DELETE FROM ReportQueryData", _sqliteConnection);
+                using SqliteCommand command = new("DELETE FROM ReportQueryData", _sqliteConnection);
                 await command.ExecuteNonQueryAsync();
             }
             else
             {
-                SqliteCommand command = new("DELETE FROM ReportQueryDataFullTable", _sqliteConnection);
+                using SqliteCommand command = new("DELETE FROM ReportQueryDataFullTable", _sqliteConnection);
                 await command.ExecuteNonQueryAsync();
             }
 
@@ -101,8 +101,8 @@ namespace ServiceLayer.Services
                 query = "SELECT " + query + $" FROM {nameof(ReportQueryData)}";
             }
 
-            SqliteCommand command = new(query, _sqliteConnection);
-            var reader = await command.ExecuteReaderAsync();
+            using SqliteCommand command = new(query, _sqliteConnection);
+            using var reader = await command.ExecuteReaderAsync();
 
             while (reader.Read())
             {
@@ -135,8 +135,8 @@ namespace ServiceLayer.Services
 
             try
             {
-                SqliteCommand command = new(query, _sqliteConnection);
-                var reader = await command.ExecuteReaderAsync();
+                using SqliteCommand command = new(query, _sqliteConnection);
+                using var reader = await command.ExecuteReaderAsync();
                 List<string>? results = new();
 
                 if (columnName != "*")
@@ -166,7 +166,7 @@ namespace ServiceLayer.Services
         {
             DataTable dt = new DataTable();
             
-            query = query.Replace(tempTableName, nameof(ReportQueryData));
+            query = query.Replace(tempTableName, targetTable == Table.ReportQueryData ? nameof(ReportQueryData) : nameof(ReportQueryDataFullTable));
 
             try
             {
@@ -215,6 +215,14 @@ namespace ServiceLayer.Services
         public string GetExecutionTimes()
         {
             return $"AddAsync: {_addAsyncTime}, DeleteAllAsync: {_deleteAllAsyncTime}, ReadOneAsync: {_readOneAsyncTime}, GetRepeatingWhereClauseHost: {_getRepeatingWhereClauseHostTime}, ExecuteQueryAndReadResult: {_executeQueryAndReadResultTime}";
+        }
+
+        /// <summary>
+        /// Closes the connection the constructor opened; the request scope calls this at its end.
+        /// </summary>
+        public void Dispose()
+        {
+            _sqliteConnection.Dispose();
         }
     }
 }

@@ -40,6 +40,9 @@ namespace ServiceLayer.Services
         }
         public async Task<byte[]> CreateReportAsync(int assessmentId, int templateId, byte[] templateByteArray, bool userHasValidLicense)
         {
+            // Only the request that took the lock releases it when it fails, so another user's
+            // report keeps its lock.
+            var reportLockTaken = false;
             try
             {
                 _logger.LogDebug($"Creating report using template. Is user license valid?: {userHasValidLicense}");
@@ -68,6 +71,7 @@ namespace ServiceLayer.Services
                     _logger.LogError("Could not create report lock.");
                     throw new Exception("Could not create report lock .");
                 }
+                reportLockTaken = true;
 
                 byte[] byteArray = null;
 
@@ -153,8 +157,11 @@ namespace ServiceLayer.Services
             {
                 _logger.LogError(ex, $"Error while creating report. Error: {ex.Message}");
 
-                _logger.LogDebug($"Releasing create report lock");
-                var reportLockResult = await _configurationService.ReportLockAsync(false, "");
+                if (reportLockTaken)
+                {
+                    _logger.LogDebug($"Releasing create report lock");
+                    var reportLockResult = await _configurationService.ReportLockAsync(false, "");
+                }
 
                 throw;
             }
@@ -354,9 +361,9 @@ namespace ServiceLayer.Services
                                                     numberOfCells++;
                                                 }
                                             }
-                                            catch (Exception)
+                                            catch (Exception ex)
                                             {
-
+                                                _logger.LogWarning(ex, "Could not fill a cell of the multicell based table from query: " + currentSelector);
                                             }
                                             cellPosition++;
                                         }
@@ -461,7 +468,6 @@ namespace ServiceLayer.Services
                                 var series = seriesNames.ToArray();
                                 var values = new double[tableData.Columns.Count][];
 
-                                var j = 0;
                                 foreach (DataRow dbRow in dbRows)
                                 {
                                     var rowValues = new List<double>();
@@ -469,8 +475,8 @@ namespace ServiceLayer.Services
                                     {
                                         rowValues.Add(Convert.ToDouble(dbRow[dbColumn].ToString()));
 
-                                        // Change first dimension to last
-                                        values[j++] = new double[] { Convert.ToDouble(dbRow[dbColumn].ToString()) };
+                                        // Change first dimension to last: each column is a series with a value for each row
+                                        values[dbColumn.Ordinal] = [.. values[dbColumn.Ordinal] ?? [], Convert.ToDouble(dbRow[dbColumn].ToString())];
                                     }
 
 
