@@ -225,7 +225,7 @@ public class ReportTests
             var report = await portal.Service<IReportService>().CreateReportAsync(assessmentId, 8, await converted.Content.ReadAsByteArrayAsync(), false);
 
             var text = Read(report);
-            Assert.StartsWith("Older templateFindings: 4IPPortServiceVulnerability192.0.2.10443", text);
+            Assert.StartsWith("Older templateFindings: 4Hosts: 2IPPortServiceVulnerability192.0.2.10443", text);
         }
     }
 }

@@ -72,7 +72,7 @@ namespace ServiceLayer.Services
 
         public async Task<bool> DeleteAsync(TemplateDto dto)
         {
-            Template c = new ();
+            Template c = await _dataContext.Templates.Where(x => x.Id == dto.Id).FirstOrDefaultAsync();
             _mapper.Map(dto, c);
             if (c != null)
             {
@@ -297,7 +297,9 @@ namespace ServiceLayer.Services
                     var words = text.Text.Split(delimiters);
 
                     StringBuilder sbWords = new StringBuilder();
-                    var lastIndex = 0;
+                    //lastIndex is the position of the last character of the previous word, so a word starts at lastIndex + 2,
+                    //after its delimiter; the first word starts at 0
+                    var lastIndex = -2;
 
                     for (int i = 0; i < words.Length; i++)
                     {
@@ -438,7 +440,7 @@ namespace ServiceLayer.Services
                         }
                         else
                         {
-                            lastIndex = text.Text.IndexOf(words[i], lastIndex) + words[i].Length - 1;
+                            lastIndex = text.Text.IndexOf(words[i], lastIndex + 2) + words[i].Length - 1;
                         }
                         //determine if we are at the end of the string and add delimiter
                         //we are appending the character immediately after the word end (one before the delimiter)
@@ -569,7 +571,7 @@ namespace ServiceLayer.Services
             {
                 element.Remove();
             }
-            foreach (OpenXmlElement element2 in element.ChildElements)
+            foreach (OpenXmlElement element2 in element.ChildElements.ToList())
             {
                 RemoveTemplateInfoElement(element2, parentName);
             }
