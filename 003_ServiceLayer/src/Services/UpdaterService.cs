@@ -38,7 +38,7 @@ namespace ServiceLayer.Services
             {
                 _logger.LogInformation("Checking for available updates");
 
-                var httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(3) };
+                using var httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(3) };
                 var response = await httpClient.GetByteArrayAsync(_changelogAddress);
                 var content = Encoding.UTF8.GetString(response);
                 var availableVersions = ParseChangeLog(content);
@@ -81,6 +81,11 @@ namespace ServiceLayer.Services
             {
                 index = changeLog.IndexOf(s1, offset);
                 int index2 = changeLog.IndexOf(s2, offset);
+                // With no "[" or no "]" left there is no further entry.
+                if (index == -1 || index2 == -1)
+                {
+                    break;
+                }
                 nextIndex = changeLog.IndexOf(s3, index2);
                 var dashIndex = changeLog.IndexOf(dash, index);
                 var newLineIndex = changeLog.IndexOf(newLine, index);
@@ -147,8 +152,9 @@ namespace ServiceLayer.Services
 
                 return true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                _logger.LogError(ex, "Could not store the available updates");
                 return false;
             }
         }
