@@ -8,7 +8,7 @@ namespace PelvoZa.Tests;
 public class DatabaseTests
 {
     [Fact]
-    public void MigrateAndSeedCreatesTheProductionDataOnce()
+    public async Task MigrateAndSeedCreatesTheProductionDataOnce()
     {
         var file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
         var options = new DbContextOptionsBuilder<DataContext>().UseSqlite("Data Source=" + file).Options;
@@ -18,7 +18,7 @@ public class DatabaseTests
         {
             using var context = new DataContext(options);
             context.Database.Migrate();
-            DatabaseHelper.SetConfigurationDefaults(context);
+            await DatabaseHelper.SetConfigurationDefaults(context);
             DatabaseHelper.SeedProducationDatabase(context);
 
             Assert.Equal(3, context.Configurations.Count());

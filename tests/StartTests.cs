@@ -1,5 +1,8 @@
 using System.Net;
 using System.Net.Sockets;
+using FenveTix;
+using Microsoft.EntityFrameworkCore;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace PelvoZa.Tests;
@@ -67,6 +70,20 @@ public class StartTests
         var browser = await portal.SignInAsync(PortalFactory.AdminEmail);
 
         Assert.Contains("A new version of MeldeVex Portal is available.", await HomeAsync(browser));
+    }
+
+    [Fact]
+    public async Task NothingIsServedWhenTheDatabaseCannotBeMigrated()
+    {
+        var database = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+        File.WriteAllText(database, "not a database");
+        using var factory = new PortalFactory();
+        using var portal = factory.WithWebHostBuilder(builder => builder.ConfigureServices(services =>
+            services.ConfigureDbContext<DataContext>(options => options.UseSqlite("Data Source=" + database))));
+
+        // The start ends before the server starts, so no request is answered.
+        await Assert.ThrowsAsync<InvalidOperationException>(() => portal.CreateClient().GetAsync("/BetaVersion"));
+        File.Delete(database);
     }
 
     /// <summary>

@@ -13,6 +13,7 @@ using ServiceLayer.Helpers;
 using System;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 using FenveTix;
 using FenveTix.Entities;
 using FenveTix.Helpers;
@@ -24,10 +25,10 @@ namespace PelvoZa
     public class Program
     {
         /// <summary>
-        /// Returns 0 on a normal shutdown and also when database setup fails, and 1 when an
-        /// exception escapes startup; the failure has already been logged in either case.
+        /// Returns 0 on a normal shutdown, and 1 when database setup fails or an exception escapes
+        /// startup; the failure has already been logged in either case.
         /// </summary>
-        public static int Main(string[] args)
+        public static async Task<int> Main(string[] args)
         {
             try
             {
@@ -134,12 +135,12 @@ namespace PelvoZa
                 var host = CreateHostBuilder(ipAddress, port, serverCertificatePath, serverCertificatePassword, args).Build();
 
                 // create database and apply migrations if necessary
-                int status = CreateDbIfNotExists(host);
+                int status = await CreateDbIfNotExists(host);
 
                 // -1 means the database step failed and has already logged the error. The process
-                // leaves without starting the server, and the exit code is still 0.
+                // leaves without starting the server, with exit code 1.
                 if (status == -1) { 
-                    return 0; 
+                    return 1; 
                 }
                 
                 host.Start();
@@ -194,7 +195,7 @@ namespace PelvoZa
         /// provider cannot hand out scoped services. Any exception is turned into -1 instead of
         /// being rethrown.
         /// </summary>
-        private static int CreateDbIfNotExists(IHost host)
+        private static async Task<int> CreateDbIfNotExists(IHost host)
         {
             using var scope = host.Services.CreateScope();
 
@@ -235,7 +236,7 @@ namespace PelvoZa
                 }
 
                 // Add default configuration values
-                context.SetConfigurationDefaults();
+                await context.SetConfigurationDefaults();
 
                 // Apply production seed
                 context.SeedProducationDatabase();

@@ -212,7 +212,7 @@ try
         });
     }
 
-    int CreateDbIfNotExists(DataContext context)
+    async Task<int> CreateDbIfNotExists(DataContext context)
     {
         try
         {
@@ -264,8 +264,8 @@ try
                 // exception ends up in the catch below.
                 if (Console.ReadLine().ToLower() != "y")
                 {
-                    Environment.Exit(-1);
                     Log.Information("Aborting...");
+                    Environment.Exit(-1);
                     return -1;
                 }
             }
@@ -283,7 +283,7 @@ try
 
             // Defaults and seeding run on every start and need the migrated tables, so they come
             // after Migrate.
-            DatabaseHelper.SetConfigurationDefaults(context);
+            await DatabaseHelper.SetConfigurationDefaults(context);
             DatabaseHelper.SeedProducationDatabase(context);
             return 0;
         }
@@ -406,7 +406,13 @@ try
     var services = scope.ServiceProvider;
 
     //ef create DBContext
-    CreateDbIfNotExists(services.GetRequiredService<DataContext>());
+    // -1 means the database step failed (or was refused) and has already logged why, so the
+    // server is not started and the process ends with a failure code.
+    if (await CreateDbIfNotExists(services.GetRequiredService<DataContext>()) != 0)
+    {
+        Environment.ExitCode = -1;
+        return;
+    }
 
     // Options are read only after certificate setup and migration. The help option only prints
     // text, and startup continues afterwards.
@@ -448,6 +454,7 @@ catch (Exception ex)
     Log.Fatal(ex, "An error occurred starting the MeldeVex Portal");
     Console.WriteLine("An error occurred starting the MeldeVex Portal");
     Console.WriteLine(ex.Message);
+    Environment.ExitCode = -1;
 }
 finally
 {

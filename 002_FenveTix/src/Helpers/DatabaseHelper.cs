@@ -18,7 +18,7 @@ namespace FenveTix.Helpers
         /// Ensures the default configuration rows exist. Existing rows are left alone, except that
         /// a stored report lock is reset to "false" on every start.
         /// </summary>
-        public static async void SetConfigurationDefaults(DataContext dataContext)
+        public static async Task SetConfigurationDefaults(DataContext dataContext)
         {
 
             var createReport = await dataContext.Configurations.Where(x => x.ConfigName == ConfigurationHelpers.CreateReportLock).FirstOrDefaultAsync();
@@ -76,7 +76,7 @@ namespace FenveTix.Helpers
         /// Seeds a development user
         /// </summary>
         /// <param name="dataContext"></param>
-        public static async void SeedUsers(DataContext dataContext, UserManager<ApplicationUser> userManager)
+        public static async Task SeedUsers(DataContext dataContext, UserManager<ApplicationUser> userManager)
         {
             //Only need to seed users for development. By default, all other users will register new user accounts
             if (dataContext.Users.Any())
@@ -489,8 +489,8 @@ namespace FenveTix.Helpers
                 {
                     Name = "CODA",
                     Version = "1.1",
-                    Description = "Import results from CODA Footprint (Technical Report). Export your data from CODA footprint to Excel (xlsx).\", HelpText = \"To export your results from CODA, click Reports -> Technical Report -> Download as XLSX.",
-                    HelpText = "",
+                    Description = "Import results from CODA Footprint (Technical Report). Export your data from CODA footprint to Excel (xlsx).",
+                    HelpText = "To export your results from CODA, click Reports -> Technical Report -> Download as XLSX.",
                     FeatureSupportedApplySeverityFilter = false,
                     FeatureSupportedCalculateSeverityBasedOnCvssV3 = false,
                     FeatureSupportedFilterDuplicateVulnerabilities = true
@@ -507,7 +507,8 @@ namespace FenveTix.Helpers
                 importer.FeatureSupportedApplySeverityFilter = false;
                 importer.FeatureSupportedCalculateSeverityBasedOnCvssV3 = false;
                 importer.FeatureSupportedFilterDuplicateVulnerabilities = true;
-                importer.Description = "Import results from CODA Footprint (Technical Report). Export your data from CODA footprint to Excel (xlsx).\", HelpText = \"To export your results from CODA, click Reports -> Technical Report -> Download as XLSX.";
+                importer.Description = "Import results from CODA Footprint (Technical Report). Export your data from CODA footprint to Excel (xlsx).";
+                importer.HelpText = "To export your results from CODA, click Reports -> Technical Report -> Download as XLSX.";
                 dataContext.Update(importer);
             }
 
