@@ -6,6 +6,7 @@ using DocumentFormat.OpenXml.Validation;
 using DocumentFormat.OpenXml.Wordprocessing;
 using FenveTix;
 using FenveTix.Entities;
+using Microsoft.AspNetCore.Hosting;
 using ServiceLayer.DTOs;
 using ServiceLayer.Helpers;
 using ServiceLayer.Interfaces;
@@ -142,10 +143,15 @@ public class ReportTests
         Assert.StartsWith($"/Report/Templates/View?id={id}&", edited.Headers.Location.OriginalString);
         Assert.Contains("<td>2.0</td>", await browser.GetStringAsync(edited.Headers.Location.OriginalString));
 
-        await UploadAsync(browser, $"/Report/Templates/EditImage?id={id}", "TemplateImage", "Data/openvas.xml");
+        // A file that is not an image is refused; a seeded preview image is taken.
+        var refused = await UploadAsync(browser, $"/Report/Templates/EditImage?id={id}", "TemplateImage", "Data/openvas.xml");
+        Assert.EndsWith("&actionSuccessful=False", refused.Headers.Location.OriginalString);
+        Assert.Contains("no preview image", await browser.GetStringAsync($"/Report/Templates/EditImage?id={id}"));
+        var preview = Path.Combine(portal.Service<IWebHostEnvironment>().WebRootPath, "templates", "images", "Content control repeat.png");
+        await UploadAsync(browser, $"/Report/Templates/EditImage?id={id}", "TemplateImage", preview);
         var image = await browser.GetAsync($"/Report/Templates/EditImage?id={id}&handler=Download");
-        Assert.Equal(File.ReadAllBytes("Data/openvas.xml"), await image.Content.ReadAsByteArrayAsync());
-        Assert.StartsWith("openvas_", image.Content.Headers.ContentDisposition.FileName);
+        Assert.Equal(File.ReadAllBytes(preview), await image.Content.ReadAsByteArrayAsync());
+        Assert.StartsWith("Content_control_repeat_", image.Content.Headers.ContentDisposition.FileName);
         await browser.GetAsync($"/Report/Templates/EditImage?id={id}&handler=Delete");
         Assert.Contains("no preview image", await browser.GetStringAsync($"/Report/Templates/EditImage?id={id}"));
 

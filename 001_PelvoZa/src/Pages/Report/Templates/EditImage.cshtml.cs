@@ -23,6 +23,9 @@ namespace PelvoZa.Pages.Report.Templates
         private readonly IConfiguration _config;
         private readonly ILogger<EditImageModel> _logger;
         private readonly ObjectType _objectType = ObjectType.Template;
+        // The image is saved in the public web root and served back by its extension, so only
+        // these image types are taken.
+        private static readonly string[] _imageExtensions = { ".png", ".jpg", ".jpeg", ".gif", ".bmp", ".webp" };
 
         public EditImageModel(ITemplateService templateService, IWebHostEnvironment webHostEnvironment,
             IConfiguration config, ILogger<EditImageModel> logger)
@@ -73,6 +76,13 @@ namespace PelvoZa.Pages.Report.Templates
 
                 Template = await _templateService.GetAsync(id);
 
+                if (Template == null)
+                {
+                    _logger.LogError(ErrorObjectCouldNotBeFound(id, _objectType));
+
+                    return NotFound();
+                }
+
                 byte[] fileContent = await _templateService.GetImageFileAsync(id,
                     Path.Combine(_webHostEnvironment.WebRootPath, _config["TemplatesFolder"], _config["TemplatesImagesRelativeFolder"]));
 
@@ -95,6 +105,13 @@ namespace PelvoZa.Pages.Report.Templates
                 _logger.LogDebug($"Deleting image (ID: {id})");
 
                 Template = await _templateService.GetAsync(id);
+
+                if (Template == null)
+                {
+                    _logger.LogError(ErrorObjectCouldNotBeFound(id, _objectType));
+
+                    return NotFound();
+                }
 
                 await _templateService.DeleteTemplateImageAsync(id,
                     Path.Combine(_webHostEnvironment.WebRootPath, _config["TemplatesFolder"], _config["TemplatesImagesRelativeFolder"]));
@@ -129,6 +146,17 @@ namespace PelvoZa.Pages.Report.Templates
                 _logger.LogDebug(InfoActionOnObject(id, _objectType, OperationType.Edit, ActionResult.Running));
 
                 var fileLength = TemplateImage.Length;
+
+                if (!_imageExtensions.Contains(Path.GetExtension(TemplateImage.FileName).ToLowerInvariant()))
+                {
+                    ResultMessage = $"Image (template ID: {id}) not changed: the file is not a PNG, JPEG, GIF, BMP or WebP image";
+
+                    _logger.LogError(ResultMessage);
+
+                    ActionSuccessful = false;
+
+                    return RedirectToPage(TemplatesRedirects.Edit, new { id = id, resultMessage = ResultMessage, actionSuccessful = ActionSuccessful });
+                }
 
                 string fileName = _templateService.GenerateFileName(TemplateImage.FileName);
 
