@@ -37,7 +37,7 @@ namespace PelvoZa.Pages.Assessments
                 ResultMessage = LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Close, LoggingHelpers.ActionResult.Failed);
                 _logger.LogError(ex, ResultMessage);
 
-                return RedirectToPage(RedirectHelpers.AssessmentsRedirects.List, new { actionSuccessful = ActionSuccessful, resultMessage = ResultMessage });
+                return RedirectToPage(RedirectHelpers.AssessmentsRedirects.List, new { projectId = projectId, actionSuccessful = ActionSuccessful, resultMessage = ResultMessage });
             }
         }
     }

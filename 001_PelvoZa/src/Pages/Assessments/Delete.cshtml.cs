@@ -26,6 +26,8 @@ namespace PelvoZa.Pages.Assessments
 
         public async Task<IActionResult> OnGetAsync(int assessmentId, string resultMessage = "", bool actionSuccessful = true)
         {
+            ResultMessage = resultMessage;
+            ActionSuccessful = actionSuccessful;
             _logger.LogDebug(LoggingHelpers.InfoLoadingPage("delete assessments", $"Assessment ID: {assessmentId}"));
 
             if (assessmentId == 0)
@@ -85,7 +87,8 @@ namespace PelvoZa.Pages.Assessments
                 return Page();
             }
 
-            int projectId = 0;
+            // The project posted by the form, kept when the assessment is already gone.
+            int projectId = Assessment.ProjectId;
             try
             {
                 _logger.LogDebug(LoggingHelpers.InfoActionOnObject(id, _objectType, LoggingHelpers.OperationType.Delete, LoggingHelpers.ActionResult.Running));

@@ -62,8 +62,9 @@ namespace PelvoZa.Pages.Assessments
 				ActionSuccessful = false;
 				ResultMessage = LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Select, LoggingHelpers.ActionResult.Failed);
 				_logger.LogError(ex, ResultMessage);
+				return RedirectToPage(HostsRedirects.List, new { assessmentId, ResultMessage, ActionSuccessful });
 			}
-			// Reached both on success and after a caught exception, and only the id is passed on.
+			// Reached on success only, and only the id is passed on.
 			return RedirectToPage(HostsRedirects.List, new { assessmentId });
 		}
 	}

@@ -95,10 +95,16 @@ namespace PelvoZa.Pages.Import
                     }
                     // Delimiter comes from the bound property, not a parameter; it is validated by
                     // ModelState above and holds at most one character.
-                    ImportingResult results = await ImportService.ImportCsvAsync(destinationFilePath, Delimiter, assessmentId, calculateSeverityBasedOnCvssV3, filterDuplicateVulnerabilities, applySeverityFilter, includeInformationalSeverities, includeLowSeverities, includeMediumSeverities, includeHighSeverities, includeCriticalSeverities);
-                    // If the import throws, this line is skipped and the copied file stays in the
-                    // upload folder.
-                    DeleteFile(destinationFilePath);
+                    ImportingResult results;
+                    try
+                    {
+                        results = await ImportService.ImportCsvAsync(destinationFilePath, Delimiter, assessmentId, calculateSeverityBasedOnCvssV3, filterDuplicateVulnerabilities, applySeverityFilter, includeInformationalSeverities, includeLowSeverities, includeMediumSeverities, includeHighSeverities, includeCriticalSeverities);
+                    }
+                    finally
+                    {
+                        // The copied file is removed also when the import throws.
+                        DeleteFile(destinationFilePath);
+                    }
                     var userResult = ImporterHelpers.GenerateUserResponse(formFile.FileName, results);
                     userResultTotal.AppendLine(userResult);
                     // One failed file marks the whole batch unsuccessful, but the loop keeps

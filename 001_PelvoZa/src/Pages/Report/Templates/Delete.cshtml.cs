@@ -50,6 +50,11 @@ namespace PelvoZa.Pages.Report.Templates
 
             var template = await templateService.GetAsync(id);
 
+            if (template == null)
+            {
+                return NotFound();
+            }
+
             bool deleted = await templateService.DeleteAsync(template);
 
             string resultMessage = string.Empty;

@@ -44,15 +44,18 @@ namespace PelvoZa.Pages.Transforms.TextRewrites
         /// </summary>
         public IActionResult OnPost(int id)
         {
+            var result = false;
             try
             {
-                var result = _apiClientService.DeleteTransformTextRewrite(id).Result;
+                result = _apiClientService.DeleteTransformTextRewrite(id).Result;
             }
             catch (Exception ex)
             {
             }
 
-            return RedirectToPage(RedirectHelpers.TransformsTextRewritesRedirects.List);
+            // A failed delete is shown on the list; a successful one passes nothing on.
+            return RedirectToPage(RedirectHelpers.TransformsTextRewritesRedirects.List,
+                result ? null : new { resultMessage = $"Text rewrite (ID: {id}) could not be deleted", actionSuccessful = false });
         }
     }
 }

@@ -18,8 +18,10 @@ public class ListModel : MeldeVexPageModel
 
     public List<TransformTextRewriteDto> TextRewrites { get; set; }
 
-    public async Task OnGetAsync()
+    public async Task OnGetAsync(string resultMessage = "", bool actionSuccessful = true)
     {
+        ResultMessage = resultMessage;
+        ActionSuccessful = actionSuccessful;
         TextRewrites = await _textRewriteService.GetAsync(new PaginationAndSortingParameters { SortColumn = "id", PageSize = int.MaxValue });
     }
 }
