@@ -239,7 +239,7 @@ namespace PelvoZa
                 await context.SetConfigurationDefaults();
 
                 // Apply production seed
-                context.SeedProducationDatabase();
+                context.SeedProductionDatabase();
 
                 return 0;
             }

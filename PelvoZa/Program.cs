@@ -284,7 +284,7 @@ try
             // Defaults and seeding run on every start and need the migrated tables, so they come
             // after Migrate.
             await DatabaseHelper.SetConfigurationDefaults(context);
-            DatabaseHelper.SeedProducationDatabase(context);
+            DatabaseHelper.SeedProductionDatabase(context);
             return 0;
         }
         catch (Exception ex)

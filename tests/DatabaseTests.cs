@@ -19,7 +19,7 @@ public class DatabaseTests
             using var context = new DataContext(options);
             context.Database.Migrate();
             await DatabaseHelper.SetConfigurationDefaults(context);
-            DatabaseHelper.SeedProducationDatabase(context);
+            DatabaseHelper.SeedProductionDatabase(context);
 
             Assert.Equal(3, context.Configurations.Count());
             Assert.Equal(11, context.Templates.Count());

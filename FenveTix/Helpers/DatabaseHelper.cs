@@ -221,7 +221,7 @@ namespace FenveTix.Helpers
         /// Excel profile. It is safe to run on every start, because each item is checked before it
         /// is added or changed.
         /// </summary>
-        public static void SeedProducationDatabase(DataContext dataContext)
+        public static void SeedProductionDatabase(DataContext dataContext)
         {
 
             // Templates are keyed by exact name plus version. Changing either value here adds a
