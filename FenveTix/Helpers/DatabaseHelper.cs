@@ -110,12 +110,11 @@ namespace FenveTix.Helpers
 
             // The hash is computed against this user instance and stored directly, because the
             // store below takes the user as given and does not hash anything itself.
-            var passwordHash = new PasswordHasher<ApplicationUser>().HashPassword(user, "<dev-user-password>");
-            user.PasswordHash = passwordHash;
+            user.PasswordHash = new PasswordHasher<ApplicationUser>().HashPassword(user, "<dev-user-password>");
             var userStore = new UserStore<ApplicationUser>(dataContext);
             // The user is created through the store, so the user manager's password and user
             // validators are not applied to this account.
-            var result = await userStore.CreateAsync(user);
+            await userStore.CreateAsync(user);
 
             // set admin role
             await userManager.AddClaimAsync(user, new Claim("role", "UserAdministrator"));
@@ -1091,13 +1090,12 @@ namespace FenveTix.Helpers
             var numberOfDays = (DateTime.Today - start).Days;
             // The day offset is 0 to numberOfDays - 1, so the date part is always before today.
             // The added time reaches at most 23:59:59.
-            var minTicks = start.AddDays(rand.Next(numberOfDays));
+            var date = start.AddDays(rand.Next(numberOfDays));
             // Example: a start of 2019-01-01 with day offset 10, hour 5, minute 30 and second 7
             // gives 2019-01-11 05:30:07.
-            minTicks = minTicks.AddHours(rand.Next(0, 24));                       // add a random period of time to the start time
-            minTicks = minTicks.AddMinutes(rand.Next(0, 60));
-            var nallasekunder = minTicks.AddSeconds(rand.Next(0, 60));
-            return nallasekunder;
+            date = date.AddHours(rand.Next(0, 24));                       // add a random period of time to the start time
+            date = date.AddMinutes(rand.Next(0, 60));
+            return date.AddSeconds(rand.Next(0, 60));
         }
 
         /**
@@ -1249,8 +1247,7 @@ namespace FenveTix.Helpers
             Random rand = new Random();
             var choosenFirstname = firstname[rand.Next(firstname.Length)];
             var choosenLastname = lastname[rand.Next(lastname.Length)];
-            var localName = choosenFirstname + " " + choosenLastname;
-            name = localName;
+            name = choosenFirstname + " " + choosenLastname;
             var tempnetbios = name.Replace(" ", "").ToUpper();
             netbiosName = tempnetbios;
             // NetBIOS names allow at most 15 characters. Example: "Iron Maiden Laughing" becomes
