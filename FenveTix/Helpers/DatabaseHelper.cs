@@ -452,7 +452,7 @@ namespace FenveTix.Helpers
 
                 // New installs get the current version, 1.1, directly. The else branch brings a
                 // stored 1.0 row up to the same values.
-                var import_Burps_1_0 = new Importer()
+                var import_Burp_1_0 = new Importer()
                 {
                     Name = "Burp",
                     Version = "1.1",
@@ -464,7 +464,7 @@ namespace FenveTix.Helpers
                 };
 
 
-                dataContext.Add(import_Burps_1_0);
+                dataContext.Add(import_Burp_1_0);
             }
             else if (dataContext.Importers.Any(x => x.Name.ToLower() == "burp".ToLower() && x.Version == "1.0"))
             {
@@ -804,7 +804,7 @@ namespace FenveTix.Helpers
             if (!dataContext.Exporters.Any(x => x.Name == "Csv"))
             {
 
-                var export_1_0 = new Exporter()
+                var export_Csv = new Exporter()
                 {
                     Name = "Csv",
                     Version = "1.1",
@@ -813,7 +813,7 @@ namespace FenveTix.Helpers
                 };
 
 
-                dataContext.Add(export_1_0);
+                dataContext.Add(export_Csv);
             }
             // This is a separate if rather than an else. It still never matches a row added just
             // above, because that row is version 1.1 and the query reads the database, not pending
@@ -830,7 +830,7 @@ namespace FenveTix.Helpers
             if (!dataContext.Exporters.Any(x => x.Name == "Nessus"))
             {
 
-                var export_2_0 = new Exporter()
+                var export_Nessus = new Exporter()
                 {
                     Name = "Nessus",
                     Version = "1.2",
@@ -838,7 +838,7 @@ namespace FenveTix.Helpers
                     HelpText = ""
                 };
 
-                dataContext.Add(export_2_0);
+                dataContext.Add(export_Nessus);
             }
             else if (dataContext.Exporters.Any(x => x.Name == "Nessus" && (x.Version == "1.0" || x.Version == "1.1")))
             {
@@ -865,7 +865,7 @@ namespace FenveTix.Helpers
 
             if (!dataContext.Exporters.Any(x => x.Name.ToLower() == "excel".ToLower()))
             {
-                var export_1_0 = new Exporter()
+                var export_Excel = new Exporter()
                 {
                     Name = "Excel",
                     Version = "1.0",
@@ -873,14 +873,14 @@ namespace FenveTix.Helpers
                     HelpText = ""
                 };
 
-                dataContext.Add(export_1_0);
+                dataContext.Add(export_Excel);
             }
 
             // The default profile is added only when no profile exists at all. Once a user creates
             // any profile, this is never re-added.
             if (!dataContext.ExcelExportProfiles.Any())
             {
-                var export_1_0 = new ExcelExportProfile()
+                var excelExportProfile = new ExcelExportProfile()
                 {
                     Name = "Include all columns",
                     Description = "Include all columns in the Excel export.",
@@ -890,7 +890,7 @@ namespace FenveTix.Helpers
                     SelectedColumns = new List<string>()
                 };
 
-                dataContext.Add(export_1_0);
+                dataContext.Add(excelExportProfile);
             }
 
             // One save commits every template, importer, exporter and profile change made above,
@@ -1193,7 +1193,7 @@ namespace FenveTix.Helpers
          */
         private static string GetRandomText(int length)
         {
-            string[] d = { "lorem", "ipsum", "dolor", "sit", "amet", "consectetuer",
+            string[] words = { "lorem", "ipsum", "dolor", "sit", "amet", "consectetuer",
                     "adipiscing", "elit", "sed", "diam", "nonummy", "nibh", "euismod",
                     "tincidunt", "ut", "laoreet", "dolore", "magna", "aliquam", "erat" };
             var rand = new Random();
@@ -1218,7 +1218,7 @@ namespace FenveTix.Helpers
                             builder.Append(' ');
                         }
 
-                        builder.Append(d[rand.Next(d.Length)]);
+                        builder.Append(words[rand.Next(words.Length)]);
                     }
 
                     builder.Append(". ");
