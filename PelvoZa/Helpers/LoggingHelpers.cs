@@ -11,7 +11,7 @@ namespace PelvoZa.Helpers
 
         public enum OperationType { Load, View, Add, Edit, Delete, Select, Close, Convert, AddRemoveFavorite, PasswordReset, IdentifyNewAndDecommissionedHosts, IdentifyNewAndFixedVulnerabilities }
 
-        public enum ActionResult { Running, Successful, Failed }
+        public enum OperationStatus { Running, Successful, Failed }
 
         public static string InfoLoadingPage(string page, string details)
         {
@@ -41,14 +41,14 @@ namespace PelvoZa.Helpers
         /// <summary>
         /// For example "Delete assessment with ID 5: successful."
         /// </summary>
-        public static string InfoActionOnObject(int id, ObjectType objectType, OperationType operationType, ActionResult actionResult)
+        public static string InfoActionOnObject(int id, ObjectType objectType, OperationType operationType, OperationStatus operationStatus)
         {
-            return InfoActionOnObject(id.ToString(), objectType, operationType, actionResult);
+            return InfoActionOnObject(id.ToString(), objectType, operationType, operationStatus);
         }
 
-        public static string InfoActionOnObject(string id, ObjectType objectType, OperationType operationType, ActionResult actionResult)
+        public static string InfoActionOnObject(string id, ObjectType objectType, OperationType operationType, OperationStatus operationStatus)
         {
-            return $"{Words(operationType)} {Words(objectType).ToLower()} with ID {id}: {actionResult.ToString().ToLower()}.";
+            return $"{Words(operationType)} {Words(objectType).ToLower()} with ID {id}: {operationStatus.ToString().ToLower()}.";
         }
 
         /// <summary>

@@ -65,7 +65,7 @@ namespace PelvoZa.Pages.Assessments
 
             try
             {
-                _logger.LogDebug(LoggingHelpers.InfoActionOnObject(assessment.Id, _objectType, LoggingHelpers.OperationType.Add, LoggingHelpers.ActionResult.Running));
+                _logger.LogDebug(LoggingHelpers.InfoActionOnObject(assessment.Id, _objectType, LoggingHelpers.OperationType.Add, LoggingHelpers.OperationStatus.Running));
 
                 int newId = await _assessmentService.AddAsync(assessment);
 
@@ -78,7 +78,7 @@ namespace PelvoZa.Pages.Assessments
                 }
 
                 ActionSuccessful = true;
-                ResultMessage = LoggingHelpers.InfoActionOnObject(newId, _objectType, LoggingHelpers.OperationType.Add, LoggingHelpers.ActionResult.Successful);
+                ResultMessage = LoggingHelpers.InfoActionOnObject(newId, _objectType, LoggingHelpers.OperationType.Add, LoggingHelpers.OperationStatus.Successful);
                 _logger.LogInformation(ResultMessage);
 
                 return RedirectToPage(RedirectHelpers.AssessmentsRedirects.Select, new { assessmentId = newId });
@@ -86,7 +86,7 @@ namespace PelvoZa.Pages.Assessments
             catch (Exception ex)
             {
                 ActionSuccessful = false;
-                ResultMessage = LoggingHelpers.InfoActionOnObject(assessment.Id, _objectType, LoggingHelpers.OperationType.Add, LoggingHelpers.ActionResult.Failed);
+                ResultMessage = LoggingHelpers.InfoActionOnObject(assessment.Id, _objectType, LoggingHelpers.OperationType.Add, LoggingHelpers.OperationStatus.Failed);
                 _logger.LogError(ex, ResultMessage);
                 return RedirectToPage(RedirectHelpers.AssessmentsRedirects.List, new { projectId = assessment.ProjectId, resultMessage = ResultMessage, actionSuccessful = ActionSuccessful });
             }

@@ -24,17 +24,17 @@ namespace PelvoZa.Pages.Assessments
         {
             try
             {
-                _logger.LogDebug(LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Close, LoggingHelpers.ActionResult.Running));
+                _logger.LogDebug(LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Close, LoggingHelpers.OperationStatus.Running));
 
                 await _cookieService.CloseAssessmentAsync(Response.Cookies);
 
-                _logger.LogInformation(LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Close, LoggingHelpers.ActionResult.Successful));
+                _logger.LogInformation(LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Close, LoggingHelpers.OperationStatus.Successful));
                 return RedirectToPage(RedirectHelpers.AssessmentsRedirects.List, new { projectId = projectId });
             }
             catch (Exception ex)
             {
                 ActionSuccessful = false;
-                ResultMessage = LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Close, LoggingHelpers.ActionResult.Failed);
+                ResultMessage = LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Close, LoggingHelpers.OperationStatus.Failed);
                 _logger.LogError(ex, ResultMessage);
 
                 return RedirectToPage(RedirectHelpers.AssessmentsRedirects.List, new { projectId = projectId, actionSuccessful = ActionSuccessful, resultMessage = ResultMessage });

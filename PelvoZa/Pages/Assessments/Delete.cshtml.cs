@@ -55,12 +55,12 @@ namespace PelvoZa.Pages.Assessments
 
                 Breadcrumb = await _metadataService.GetBreadcrumbFromAssessmentIdAsync(assessmentId);
 
-                _logger.LogInformation(LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Load, LoggingHelpers.ActionResult.Successful));
+                _logger.LogInformation(LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Load, LoggingHelpers.OperationStatus.Successful));
             }
             catch (Exception ex)
             {
                 ActionSuccessful = false;
-                ResultMessage = LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Load, LoggingHelpers.ActionResult.Failed);
+                ResultMessage = LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Load, LoggingHelpers.OperationStatus.Failed);
                 _logger.LogError(ex, ResultMessage);
             }
 
@@ -91,7 +91,7 @@ namespace PelvoZa.Pages.Assessments
             int projectId = Assessment.ProjectId;
             try
             {
-                _logger.LogDebug(LoggingHelpers.InfoActionOnObject(id, _objectType, LoggingHelpers.OperationType.Delete, LoggingHelpers.ActionResult.Running));
+                _logger.LogDebug(LoggingHelpers.InfoActionOnObject(id, _objectType, LoggingHelpers.OperationType.Delete, LoggingHelpers.OperationStatus.Running));
 
                 AssessmentDto assessment = await _assessmentService.GetAsync(id);
                 projectId = assessment.ProjectId;
@@ -100,17 +100,17 @@ namespace PelvoZa.Pages.Assessments
 
 
                 if(ActionSuccessful) { 
-                    ResultMessage = LoggingHelpers.InfoActionOnObject(id, _objectType, LoggingHelpers.OperationType.Delete, LoggingHelpers.ActionResult.Successful);
+                    ResultMessage = LoggingHelpers.InfoActionOnObject(id, _objectType, LoggingHelpers.OperationType.Delete, LoggingHelpers.OperationStatus.Successful);
                     _logger.LogInformation(ResultMessage);
                 }
                 else { 
-                    ResultMessage = LoggingHelpers.InfoActionOnObject(id, _objectType, LoggingHelpers.OperationType.Delete, LoggingHelpers.ActionResult.Failed);
+                    ResultMessage = LoggingHelpers.InfoActionOnObject(id, _objectType, LoggingHelpers.OperationType.Delete, LoggingHelpers.OperationStatus.Failed);
                     _logger.LogError(ResultMessage);
                 }
             }
             catch (Exception ex)
             {
-                ResultMessage = LoggingHelpers.InfoActionOnObject(id, _objectType, LoggingHelpers.OperationType.Delete, LoggingHelpers.ActionResult.Failed);
+                ResultMessage = LoggingHelpers.InfoActionOnObject(id, _objectType, LoggingHelpers.OperationType.Delete, LoggingHelpers.OperationStatus.Failed);
                 _logger.LogError(ex, ResultMessage);
                 ActionSuccessful = false;
             }

@@ -58,12 +58,12 @@ namespace PelvoZa.Pages.Assessments
 
                 Breadcrumb = await _metadataService.GetBreadcrumbFromAssessmentIdAsync(assessmentId);
 
-                _logger.LogInformation(LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Load, LoggingHelpers.ActionResult.Successful));
+                _logger.LogInformation(LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Load, LoggingHelpers.OperationStatus.Successful));
             }
             catch (Exception ex)
             {
                 ActionSuccessful = false;
-                ResultMessage = LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Load, LoggingHelpers.ActionResult.Failed);
+                ResultMessage = LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Load, LoggingHelpers.OperationStatus.Failed);
                 _logger.LogError(ex, ResultMessage);
             }
 
@@ -82,7 +82,7 @@ namespace PelvoZa.Pages.Assessments
 
             try
             {
-                _logger.LogDebug(LoggingHelpers.InfoActionOnObject(assessment.Id, _objectType, LoggingHelpers.OperationType.Edit, LoggingHelpers.ActionResult.Running));
+                _logger.LogDebug(LoggingHelpers.InfoActionOnObject(assessment.Id, _objectType, LoggingHelpers.OperationType.Edit, LoggingHelpers.OperationStatus.Running));
 
                 Assessment = await _assessmentService.GetAsync(assessment.Id);
 
@@ -97,12 +97,12 @@ namespace PelvoZa.Pages.Assessments
                 await _assessmentService.UpdateAsync(assessment);
 
                 ActionSuccessful = true;
-                ResultMessage = LoggingHelpers.InfoActionOnObject(assessment.Id, _objectType, LoggingHelpers.OperationType.Edit, LoggingHelpers.ActionResult.Successful);
+                ResultMessage = LoggingHelpers.InfoActionOnObject(assessment.Id, _objectType, LoggingHelpers.OperationType.Edit, LoggingHelpers.OperationStatus.Successful);
                 _logger.LogInformation(ResultMessage);
             }
             catch (Exception ex)
             {
-                ResultMessage = LoggingHelpers.InfoActionOnObject(assessment.Id, _objectType, LoggingHelpers.OperationType.Edit, LoggingHelpers.ActionResult.Failed);
+                ResultMessage = LoggingHelpers.InfoActionOnObject(assessment.Id, _objectType, LoggingHelpers.OperationType.Edit, LoggingHelpers.OperationStatus.Failed);
                 _logger.LogError(ex, ResultMessage);
                 ActionSuccessful = false;
             }

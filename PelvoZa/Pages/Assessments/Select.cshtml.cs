@@ -35,7 +35,7 @@ namespace PelvoZa.Pages.Assessments
 		{
 			try
 			{
-				_logger.LogDebug(LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Select, LoggingHelpers.ActionResult.Running));
+				_logger.LogDebug(LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Select, LoggingHelpers.OperationStatus.Running));
 
 				// A null result means no assessment has this id, and the cookies are left
 				// untouched.
@@ -53,14 +53,14 @@ namespace PelvoZa.Pages.Assessments
 				await _cookieService.CloseAssessmentAsync(Response.Cookies);
 				await _cookieService.SetAssessmentAsync(Response.Cookies, dto.Id, dto.Name);
 				
-				_logger.LogInformation(LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Select, LoggingHelpers.ActionResult.Successful));
+				_logger.LogInformation(LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Select, LoggingHelpers.OperationStatus.Successful));
 			}
 			catch (System.Exception ex)
 			{
 				// Failures in the lookup or the cookie writes land here and are logged with the
 				// exception.
 				ActionSuccessful = false;
-				ResultMessage = LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Select, LoggingHelpers.ActionResult.Failed);
+				ResultMessage = LoggingHelpers.InfoActionOnObject(assessmentId, _objectType, LoggingHelpers.OperationType.Select, LoggingHelpers.OperationStatus.Failed);
 				_logger.LogError(ex, ResultMessage);
 				return RedirectToPage(HostsRedirects.List, new { assessmentId, ResultMessage, ActionSuccessful });
 			}

@@ -7,7 +7,6 @@ using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;
 using System.Threading.Tasks;
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 
 namespace PelvoZa.Pages.Assessments;
 
@@ -36,7 +35,7 @@ public class ViewModel : MeldeVexPageModel
 
         try
         {
-            _logger.LogDebug(InfoActionOnObject(assessmentId, _objectType, OperationType.View, ActionResult.Running));
+            _logger.LogDebug(InfoActionOnObject(assessmentId, _objectType, OperationType.View, OperationStatus.Running));
 
             Assessment = await _assessmentService.GetAsync(assessmentId);
             if (Assessment == null)
@@ -53,12 +52,12 @@ public class ViewModel : MeldeVexPageModel
             // Breadcrumb is loaded only after the assessment is found; a failure here still
             // reaches the catch and the page renders without it.
             Breadcrumb = await _metadataService.GetBreadcrumbFromAssessmentIdAsync(assessmentId);
-            _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.View, ActionResult.Successful));
+            _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.View, OperationStatus.Successful));
         }
         catch (System.Exception ex)
         {
             ActionSuccessful = false;
-            ResultMessage = InfoActionOnObject(assessmentId, _objectType, OperationType.View, ActionResult.Failed);
+            ResultMessage = InfoActionOnObject(assessmentId, _objectType, OperationType.View, OperationStatus.Failed);
 
             _logger.LogError(ex, ResultMessage);
         }

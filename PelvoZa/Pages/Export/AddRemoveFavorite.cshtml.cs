@@ -4,7 +4,6 @@ using Microsoft.Extensions.Logging;
 using ServiceLayer.Interfaces;
 
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 using static PelvoZa.Helpers.RedirectHelpers;
 
 namespace PelvoZa.Pages.Export;
@@ -30,12 +29,12 @@ public class AddRemoveFavoriteModel : MeldeVexPageModel
         {
             await _exportService.AddRemoveFavoriteAsync(addToFavorite, exporterName, User.FindFirstValue(ClaimTypes.NameIdentifier));
             ActionSuccessful = true;
-            ResultMessage = InfoActionOnObject(exporterName, ObjectType.Exporter, OperationType.AddRemoveFavorite, ActionResult.Successful);
+            ResultMessage = InfoActionOnObject(exporterName, ObjectType.Exporter, OperationType.AddRemoveFavorite, OperationStatus.Successful);
             _logger.LogInformation(ResultMessage);
         }
         catch (Exception ex)
         {
-            ResultMessage = InfoActionOnObject(exporterName, ObjectType.Exporter, OperationType.AddRemoveFavorite, ActionResult.Failed);
+            ResultMessage = InfoActionOnObject(exporterName, ObjectType.Exporter, OperationType.AddRemoveFavorite, OperationStatus.Failed);
             _logger.LogError(ex, ResultMessage);
         }
 

@@ -5,7 +5,6 @@ using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;
 using static PelvoZa.Helpers.RedirectHelpers;
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 
 namespace PelvoZa.Pages.Hosts
 {
@@ -76,7 +75,7 @@ namespace PelvoZa.Pages.Hosts
 
             try
             {
-                _logger.LogDebug(InfoActionOnObject(host.Id, _objectType, OperationType.Add, ActionResult.Running));
+                _logger.LogDebug(InfoActionOnObject(host.Id, _objectType, OperationType.Add, OperationStatus.Running));
                 host.AssessmentId = assessmentId;
                 // The returned value is treated as the new host's ID; 0 means nothing was added
                 // and the page is shown again instead of redirecting.
@@ -84,19 +83,19 @@ namespace PelvoZa.Pages.Hosts
                 if (i == 0)
                 {
                     ActionSuccessful = false;
-                    ResultMessage = InfoActionOnObject(i, _objectType, OperationType.Add, ActionResult.Failed);
+                    ResultMessage = InfoActionOnObject(i, _objectType, OperationType.Add, OperationStatus.Failed);
                     _logger.LogError(ResultMessage);
                     return Page();
                 }
                 ActionSuccessful = true;
-                ResultMessage = InfoActionOnObject(i, _objectType, OperationType.Add, ActionResult.Successful);
+                ResultMessage = InfoActionOnObject(i, _objectType, OperationType.Add, OperationStatus.Successful);
                 _logger.LogInformation(ResultMessage);
             }
             catch (Exception e)
             {
                 ActionSuccessful = false;
                 // Uses host.Id rather than the returned value, since the add never completed.
-                ResultMessage = InfoActionOnObject(host.Id, _objectType, OperationType.Add, ActionResult.Failed);
+                ResultMessage = InfoActionOnObject(host.Id, _objectType, OperationType.Add, OperationStatus.Failed);
                 _logger.LogError(e, ResultMessage);
             }
 

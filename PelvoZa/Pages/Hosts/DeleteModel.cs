@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using static PelvoZa.Helpers.RedirectHelpers;
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 using PelvoZa.Helpers;
 using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;
@@ -55,12 +54,12 @@ namespace PelvoZa.Pages.Hosts
                 // Only reached for an existing host, so the breadcrumb is built from a host that
                 // is known to exist.
                 Breadcrumb = await _metadataService.GetBreadcrumbFromHostIdAsync(id);
-                _logger.LogInformation(InfoActionOnObject(id, _objectType, OperationType.Load, ActionResult.Successful));
+                _logger.LogInformation(InfoActionOnObject(id, _objectType, OperationType.Load, OperationStatus.Successful));
             }
             catch (Exception e)
             {
                 ActionSuccessful = false;
-                ResultMessage = InfoActionOnObject(id, _objectType, OperationType.Load, ActionResult.Failed);
+                ResultMessage = InfoActionOnObject(id, _objectType, OperationType.Load, OperationStatus.Failed);
                 _logger.LogError(e, ResultMessage);
             }
 
@@ -89,7 +88,7 @@ namespace PelvoZa.Pages.Hosts
             int assessmentId = 0;
             try
             {
-                _logger.LogDebug(InfoActionOnObject(id, _objectType, OperationType.Delete, ActionResult.Running));
+                _logger.LogDebug(InfoActionOnObject(id, _objectType, OperationType.Delete, OperationStatus.Running));
                 var host = await _hostService.GetAsync(id);
                 // The assessment ID is read before deleting, because afterwards the host may no
                 // longer resolve to its assessment.
@@ -99,18 +98,18 @@ namespace PelvoZa.Pages.Hosts
                 ActionSuccessful = await _hostService.DeleteAsync(host);
                 if (ActionSuccessful)
                 {
-                    ResultMessage = InfoActionOnObject(id, _objectType, OperationType.Delete, ActionResult.Successful);
+                    ResultMessage = InfoActionOnObject(id, _objectType, OperationType.Delete, OperationStatus.Successful);
                     _logger.LogInformation(ResultMessage);
                 }
                 else
                 {
-                    ResultMessage = InfoActionOnObject(id, _objectType, OperationType.Delete, ActionResult.Failed);
+                    ResultMessage = InfoActionOnObject(id, _objectType, OperationType.Delete, OperationStatus.Failed);
                     _logger.LogError(ResultMessage);
                 }
             }
             catch (Exception e)
             {
-                ResultMessage = InfoActionOnObject(id, _objectType, OperationType.Delete, ActionResult.Failed);
+                ResultMessage = InfoActionOnObject(id, _objectType, OperationType.Delete, OperationStatus.Failed);
                 _logger.LogError(e, ResultMessage);
                 ActionSuccessful = false;
             }

@@ -5,7 +5,6 @@ using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;
 using static PelvoZa.Helpers.RedirectHelpers;
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 
 namespace PelvoZa.Pages.Hosts
 {
@@ -60,12 +59,12 @@ namespace PelvoZa.Pages.Hosts
                     return Page();
                 }
                 Breadcrumb = await _metadataService.GetBreadcrumbFromHostIdAsync(id);
-                _logger.LogInformation(InfoActionOnObject(id, _objectType, OperationType.Load, ActionResult.Successful));
+                _logger.LogInformation(InfoActionOnObject(id, _objectType, OperationType.Load, OperationStatus.Successful));
             }
             catch (Exception e)
             {
                 ActionSuccessful = false;
-                ResultMessage = InfoActionOnObject(id, _objectType, OperationType.Load, ActionResult.Failed);
+                ResultMessage = InfoActionOnObject(id, _objectType, OperationType.Load, OperationStatus.Failed);
                 _logger.LogError(e, ResultMessage);
             }
 
@@ -87,18 +86,18 @@ namespace PelvoZa.Pages.Hosts
 
             try
             {
-                _logger.LogDebug(InfoActionOnObject(host.Id, _objectType, OperationType.Edit, ActionResult.Running));
+                _logger.LogDebug(InfoActionOnObject(host.Id, _objectType, OperationType.Edit, OperationStatus.Running));
                 // No return value is checked; any completion without an exception is reported as
                 // success.
                 await _hostService.UpdateAsync(host);
                 ActionSuccessful = true;
-                ResultMessage = InfoActionOnObject(host.Id, _objectType, OperationType.Edit, ActionResult.Successful);
+                ResultMessage = InfoActionOnObject(host.Id, _objectType, OperationType.Edit, OperationStatus.Successful);
                 _logger.LogInformation(ResultMessage);
             }
             catch (Exception e)
             {
                 ActionSuccessful = false;
-                ResultMessage = InfoActionOnObject(host.Id, _objectType, OperationType.Edit, ActionResult.Failed);
+                ResultMessage = InfoActionOnObject(host.Id, _objectType, OperationType.Edit, OperationStatus.Failed);
                 _logger.LogError(e, ResultMessage);
             }
 

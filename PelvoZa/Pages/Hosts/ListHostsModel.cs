@@ -5,7 +5,6 @@ using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;
 using static PelvoZa.Helpers.RedirectHelpers;
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 namespace PelvoZa.Pages.Hosts
 {
     /// <summary>
@@ -143,7 +142,7 @@ namespace PelvoZa.Pages.Hosts
                 await _hostService.IdentifyNewAndDecomissionedHostsAsync(CurrentAssessmentId, pai.Value);
                 ActionSuccessful = true;
                 ResultMessage = "Identified new and decommissioned hosts";
-                _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndDecommissionedHosts, ActionResult.Successful));
+                _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndDecommissionedHosts, OperationStatus.Successful));
                 // Uses the handler parameter assessmentId, which equals CurrentAssessmentId set at
                 // the start of the method.
                 return RedirectToPage(HostsRedirects.List, new { assessmentId, resultMessage = ResultMessage, actionSuccessful = ActionSuccessful });
@@ -151,7 +150,7 @@ namespace PelvoZa.Pages.Hosts
             catch (Exception e)
             {
                 ActionSuccessful = false;
-                ResultMessage = InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndDecommissionedHosts, ActionResult.Failed);
+                ResultMessage = InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndDecommissionedHosts, OperationStatus.Failed);
                 Serilog.Log.Error(e, ResultMessage);
                 return RedirectToPage(HostsRedirects.List, new { assessmentId = CurrentAssessmentId, resultMessage = ResultMessage, actionSuccessful = ActionSuccessful });
             }

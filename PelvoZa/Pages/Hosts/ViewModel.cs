@@ -2,7 +2,6 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using static PelvoZa.Helpers.RedirectHelpers;
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 using PelvoZa.Helpers;
 using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;
@@ -36,7 +35,7 @@ namespace PelvoZa.Pages.Hosts
             ResultMessage = resultMessage;
             try
             {
-                _logger.LogDebug(InfoActionOnObject(id, _objectType, OperationType.View, ActionResult.Running));
+                _logger.LogDebug(InfoActionOnObject(id, _objectType, OperationType.View, OperationStatus.Running));
                 Host = await _hostService.GetAsync(id);
                 // A missing host redirects to the list without an assessment ID, so the list opens
                 // with assessment 0.
@@ -48,12 +47,12 @@ namespace PelvoZa.Pages.Hosts
                     return RedirectToPage(HostsRedirects.List, new { resultMessage = ResultMessage, actionSuccessful = ActionSuccessful});
                 }
                 Breadcrumb = await _metadataService.GetBreadcrumbFromHostIdAsync(id);
-                _logger.LogInformation(InfoActionOnObject(id, _objectType, OperationType.View, ActionResult.Successful));
+                _logger.LogInformation(InfoActionOnObject(id, _objectType, OperationType.View, OperationStatus.Successful));
             }
             catch (Exception e)
             {
                 ActionSuccessful = false;
-                ResultMessage = InfoActionOnObject(id, _objectType, OperationType.View, ActionResult.Failed);
+                ResultMessage = InfoActionOnObject(id, _objectType, OperationType.View, OperationStatus.Failed);
                 _logger.LogError(e, ResultMessage);
             }
             return Page();

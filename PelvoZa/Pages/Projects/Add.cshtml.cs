@@ -28,7 +28,7 @@ public class AddModel(IProjectService projectService, ILogger<AddModel> logger) 
         }
 
         int id = await projectService.AddAsync(Project);
-        ResultMessage = LoggingHelpers.InfoActionOnObject(id, LoggingHelpers.ObjectType.Project, LoggingHelpers.OperationType.Add, LoggingHelpers.ActionResult.Successful);
+        ResultMessage = LoggingHelpers.InfoActionOnObject(id, LoggingHelpers.ObjectType.Project, LoggingHelpers.OperationType.Add, LoggingHelpers.OperationStatus.Successful);
         logger.LogInformation(ResultMessage);
         return RedirectToPage(RedirectHelpers.ProjectRedirects.List, new { resultMessage = ResultMessage, actionSuccessful = true });
     }

@@ -4,7 +4,6 @@ using Serilog;
 using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 
 namespace PelvoZa.Pages.Vulnerabilities
 {
@@ -225,12 +224,12 @@ namespace PelvoZa.Pages.Vulnerabilities
                 await _vulnerabilityService.IdentifyNewAndFixedVulnerabilitiesAsync(this.CurrentAssessmentId, (int)previousAssessmentId);
                 this.ActionSuccessful = true;
                 this.ResultMessage = $"Identified new and fixed vulnerabilities";
-                _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndFixedVulnerabilities, ActionResult.Successful));
+                _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndFixedVulnerabilities, OperationStatus.Successful));
             }
             catch (Exception ex)
             {
                 this.ActionSuccessful = false;
-                this.ResultMessage = InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndFixedVulnerabilities, ActionResult.Failed);
+                this.ResultMessage = InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndFixedVulnerabilities, OperationStatus.Failed);
                 Log.Error(ex, ResultMessage);
             }
 

@@ -3,7 +3,6 @@ using PelvoZa.Helpers;
 using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 
 namespace PelvoZa.Pages.Vulnerabilities
 {
@@ -35,7 +34,7 @@ namespace PelvoZa.Pages.Vulnerabilities
             this.ResultMessage = resultMessage;
             try
             {
-                _logger.LogDebug(InfoActionOnObject(id, _objectType, OperationType.View, ActionResult.Running));
+                _logger.LogDebug(InfoActionOnObject(id, _objectType, OperationType.View, OperationStatus.Running));
                 Vulnerability = await _vulnerabilityService.GetAsync(id);
                 // An unknown id leads back to the list without assessmentId, which defaults to 0.
                 // The list page then treats that as an unknown assessment.
@@ -54,12 +53,12 @@ namespace PelvoZa.Pages.Vulnerabilities
                 }
 
                 Breadcrumb = await _metadataService.GetBreadcrumbFromVulnerabilityIdAsync(id);
-                _logger.LogInformation(InfoActionOnObject(id, _objectType, OperationType.View, ActionResult.Successful));
+                _logger.LogInformation(InfoActionOnObject(id, _objectType, OperationType.View, OperationStatus.Successful));
             }
             catch (Exception ex)
             {
                 this.ActionSuccessful = false;
-                this.ResultMessage = InfoActionOnObject(id, _objectType, OperationType.View, ActionResult.Failed);
+                this.ResultMessage = InfoActionOnObject(id, _objectType, OperationType.View, OperationStatus.Failed);
                 _logger.LogError(ex, ResultMessage);
             }
 

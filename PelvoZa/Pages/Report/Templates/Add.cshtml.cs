@@ -6,7 +6,6 @@ using ServiceLayer.Interfaces;
 using PelvoZa.Helpers;
 
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 using static PelvoZa.Helpers.RedirectHelpers;
 using System;
 
@@ -49,13 +48,13 @@ namespace PelvoZa.Pages.Report.Templates
 
             try
             {
-                _logger.LogDebug(InfoActionOnObject(template.Id, _objectType, OperationType.Add, ActionResult.Running));
+                _logger.LogDebug(InfoActionOnObject(template.Id, _objectType, OperationType.Add, OperationStatus.Running));
 
                 int templateId = await templateService.AddAsync(template);
 
                 if (templateId > 0)
                 {
-                    ResultMessage = InfoActionOnObject(templateId, _objectType, OperationType.Add, ActionResult.Successful);
+                    ResultMessage = InfoActionOnObject(templateId, _objectType, OperationType.Add, OperationStatus.Successful);
                     ActionSuccessful = true;
 
                     _logger.LogInformation(ResultMessage);
@@ -63,7 +62,7 @@ namespace PelvoZa.Pages.Report.Templates
                     return RedirectToPage(TemplatesRedirects.List, new { resultMessage = ResultMessage, actionSuccessful = ActionSuccessful });
                 }
 
-                ResultMessage = InfoActionOnObject(templateId, _objectType, OperationType.Add, ActionResult.Failed);
+                ResultMessage = InfoActionOnObject(templateId, _objectType, OperationType.Add, OperationStatus.Failed);
                 ActionSuccessful = false;
 
                 _logger.LogError(ResultMessage);
@@ -72,7 +71,7 @@ namespace PelvoZa.Pages.Report.Templates
             }
             catch (Exception ex)
             {
-                _logger.LogError(ex, InfoActionOnObject(template.Id, _objectType, OperationType.Add, ActionResult.Failed));
+                _logger.LogError(ex, InfoActionOnObject(template.Id, _objectType, OperationType.Add, OperationStatus.Failed));
 
                 throw;
             }

@@ -7,7 +7,6 @@ using ServiceLayer.Interfaces;
 using PelvoZa.Helpers;
 
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 using static PelvoZa.Helpers.RedirectHelpers;
 
 namespace PelvoZa.Pages.Report.Templates
@@ -28,19 +27,19 @@ namespace PelvoZa.Pages.Report.Templates
         {
             try
             {
-                _logger.LogInformation(InfoActionOnObject(templateId, _objectType, OperationType.AddRemoveFavorite, ActionResult.Running));
+                _logger.LogInformation(InfoActionOnObject(templateId, _objectType, OperationType.AddRemoveFavorite, OperationStatus.Running));
 
                 string userId = this.User.FindFirstValue("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier");
 
                 await _templateService.AddRemoveFavoriteAsync(addToFavorite, templateId, userId);
 
-                _logger.LogInformation(InfoActionOnObject(templateId, _objectType, OperationType.AddRemoveFavorite, ActionResult.Successful));
+                _logger.LogInformation(InfoActionOnObject(templateId, _objectType, OperationType.AddRemoveFavorite, OperationStatus.Successful));
             }
             catch (Exception ex)
             {
                 ActionSuccessful = false;
 
-                ResultMessage = InfoActionOnObject(templateId, _objectType, OperationType.AddRemoveFavorite, ActionResult.Failed);
+                ResultMessage = InfoActionOnObject(templateId, _objectType, OperationType.AddRemoveFavorite, OperationStatus.Failed);
 
                 _logger.LogError(ex, ResultMessage);
             }

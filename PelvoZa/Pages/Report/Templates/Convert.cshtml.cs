@@ -10,7 +10,6 @@ using ServiceLayer.Interfaces;
 using PelvoZa.Helpers;
 
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 
 namespace PelvoZa.Pages.Report.Templates
 {
@@ -56,7 +55,7 @@ namespace PelvoZa.Pages.Report.Templates
 
             try
             {
-                _logger.LogDebug(InfoActionOnObject(0, _objectType, OperationType.Convert, ActionResult.Running));
+                _logger.LogDebug(InfoActionOnObject(0, _objectType, OperationType.Convert, OperationStatus.Running));
 
                 var fileLength = TemplateFile.Length;
 

@@ -6,7 +6,6 @@ using ServiceLayer.Interfaces;
 using PelvoZa.Helpers;
 
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 using static PelvoZa.Helpers.RedirectHelpers;
 
 namespace PelvoZa.Pages.Report.Templates
@@ -48,7 +47,7 @@ namespace PelvoZa.Pages.Report.Templates
                     return NotFound();
                 }
 
-                _logger.LogInformation(InfoActionOnObject(id, _objectType, OperationType.Load, ActionResult.Successful));
+                _logger.LogInformation(InfoActionOnObject(id, _objectType, OperationType.Load, OperationStatus.Successful));
 
                 return Page();
             }
@@ -71,11 +70,11 @@ namespace PelvoZa.Pages.Report.Templates
 
             try
             {
-                _logger.LogDebug(InfoActionOnObject(template.Id, _objectType, OperationType.Edit, ActionResult.Running));
+                _logger.LogDebug(InfoActionOnObject(template.Id, _objectType, OperationType.Edit, OperationStatus.Running));
 
                 await templateService.UpdateAsync(template);
 
-                ResultMessage = InfoActionOnObject(template.Id, _objectType, OperationType.Edit, ActionResult.Successful);
+                ResultMessage = InfoActionOnObject(template.Id, _objectType, OperationType.Edit, OperationStatus.Successful);
 
                 _logger.LogInformation(ResultMessage);
 
@@ -83,7 +82,7 @@ namespace PelvoZa.Pages.Report.Templates
             }
             catch (System.Exception ex)
             {
-                ResultMessage = InfoActionOnObject(template.Id, _objectType, OperationType.Edit, ActionResult.Failed);
+                ResultMessage = InfoActionOnObject(template.Id, _objectType, OperationType.Edit, OperationStatus.Failed);
 
                 _logger.LogError(ex, ResultMessage);
 

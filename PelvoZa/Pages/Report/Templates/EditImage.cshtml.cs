@@ -11,7 +11,6 @@ using ServiceLayer.Interfaces;
 using PelvoZa.Helpers;
 
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 using static PelvoZa.Helpers.RedirectHelpers;
 
 namespace PelvoZa.Pages.Report.Templates
@@ -56,7 +55,7 @@ namespace PelvoZa.Pages.Report.Templates
                     return NotFound();
                 }
 
-                _logger.LogInformation(InfoActionOnObject(id, _objectType, OperationType.Load, ActionResult.Successful));
+                _logger.LogInformation(InfoActionOnObject(id, _objectType, OperationType.Load, OperationStatus.Successful));
 
                 return Page();
             }
@@ -143,7 +142,7 @@ namespace PelvoZa.Pages.Report.Templates
 
             try
             {
-                _logger.LogDebug(InfoActionOnObject(id, _objectType, OperationType.Edit, ActionResult.Running));
+                _logger.LogDebug(InfoActionOnObject(id, _objectType, OperationType.Edit, OperationStatus.Running));
 
                 var fileLength = TemplateImage.Length;
 
