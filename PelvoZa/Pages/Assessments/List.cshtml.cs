@@ -21,9 +21,9 @@ namespace PelvoZa.Pages.Assessments
 
         public List<string> TableColumns { get { return new List<string>() { "", "ID", "Name", "Customer", "Description", "Notes", "Start date", "End date" }; } }
 
-        public List<string> HiddenColumnsInModul { get { return new List<string>() { "", "ID" }; } }
+        public List<string> HiddenColumnsInModal { get { return new List<string>() { "", "ID" }; } }
 
-        public int ModualRowWidth { get { return 5; } }
+        public int ModalRowWidth { get { return 5; } }
 
         public async Task<IActionResult> OnGetAsync(
             int projectId,

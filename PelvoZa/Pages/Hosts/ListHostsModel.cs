@@ -58,7 +58,7 @@ namespace PelvoZa.Pages.Hosts
         /// <summary>
         /// Column titles that are hidden in the modal table.
         /// </summary>
-        public List<string> HiddenColumnsInModul
+        public List<string> HiddenColumnsInModal
         {
             get
             {
@@ -68,7 +68,7 @@ namespace PelvoZa.Pages.Hosts
             }
         }
 
-        public int ModualRowWidth => 5;
+        public int ModalRowWidth => 5;
         #endregion
 
 

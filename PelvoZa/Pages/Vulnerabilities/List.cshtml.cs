@@ -113,13 +113,13 @@ namespace PelvoZa.Pages.Vulnerabilities
         /// Columns left out of the modal. They are matched by exact header text, so renaming a
         /// header in TableColumns also means changing it here.
         /// </summary>
-        public List<string> HiddenColumnsInModul =>
+        public List<string> HiddenColumnsInModal =>
         [
             "",
             "Vulnerability ID",
             "Host ID",
         ];
-        public int ModualRowWidth
+        public int ModalRowWidth
         {
             get
             {
