@@ -32,12 +32,12 @@ try
     // This separate configuration is read before the host exists, so the logger is ready for the
     // certificate and Kestrel setup. Because optional is false, a missing appsettings.json throws
     // into the outer catch.
-    var builderFirst = new ConfigurationBuilder();
-    builderFirst.AddJsonFile("appsettings.json", false);
+    var configurationBuilder = new ConfigurationBuilder();
+    configurationBuilder.AddJsonFile("appsettings.json", false);
 
-    var determineLogLevel = builderFirst.Build();
+    var startupConfiguration = configurationBuilder.Build();
     var logger = new LoggerConfiguration()
-        .ReadFrom.Configuration(determineLogLevel)
+        .ReadFrom.Configuration(startupConfiguration)
         .Enrich.FromLogContext()
         .Enrich.WithEnvironmentName()
         .Enrich.WithEnvironmentUserName()
@@ -54,7 +54,7 @@ try
 
     // This runs before LoadServices. Certificate lookup or creation happens here and can end
     // startup before any service is registered.
-    ConfigureWebHost(builder, determineLogLevel);
+    ConfigureWebHost(builder, startupConfiguration);
 
     void LoadServices(WebApplicationBuilder builder)
     {

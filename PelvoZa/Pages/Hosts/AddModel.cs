@@ -79,16 +79,16 @@ namespace PelvoZa.Pages.Hosts
                 host.AssessmentId = assessmentId;
                 // The returned value is treated as the new host's ID; 0 means nothing was added
                 // and the page is shown again instead of redirecting.
-                int i = await _hostService.AddAsync(host);
-                if (i == 0)
+                int newId = await _hostService.AddAsync(host);
+                if (newId == 0)
                 {
                     ActionSuccessful = false;
-                    ResultMessage = InfoActionOnObject(i, _objectType, OperationType.Add, OperationStatus.Failed);
+                    ResultMessage = InfoActionOnObject(newId, _objectType, OperationType.Add, OperationStatus.Failed);
                     _logger.LogError(ResultMessage);
                     return Page();
                 }
                 ActionSuccessful = true;
-                ResultMessage = InfoActionOnObject(i, _objectType, OperationType.Add, OperationStatus.Successful);
+                ResultMessage = InfoActionOnObject(newId, _objectType, OperationType.Add, OperationStatus.Successful);
                 _logger.LogInformation(ResultMessage);
             }
             catch (Exception e)

@@ -85,16 +85,16 @@ namespace PelvoZa.Pages.Hosts
             _logger.LogDebug(InfoLoadingPage("list hosts", $"Assessment ID: {assessmentId}"));
             Breadcrumb = await _metadataService.GetBreadcrumbFromAssessmentIdAsync(assessmentId);
 
-            var pa = await _assessmentService.GetPreviousAssessment(assessmentId);
+            var previousAssessment = await _assessmentService.GetPreviousAssessment(assessmentId);
             // A placeholder with ID 0 stands in for a missing previous assessment, so the page
             // never has to handle a null PreviousAssessment.
-            if(pa == null)
+            if(previousAssessment == null)
             {
                 PreviousAssessment = new AssessmentDto { Name = "No previous assessment", Id = 0};
             }
             else
             {
-                PreviousAssessment = pa;
+                PreviousAssessment = previousAssessment;
             }
 
             return Page();
@@ -112,13 +112,13 @@ namespace PelvoZa.Pages.Hosts
             _logger.LogDebug(InfoLoadingPage("identifying new and decommissioned hosts", $"Assessment ID: {CurrentAssessmentId}"));
             // Set to 0 before the try block so it is assigned if the lookup throws; the catch
             // redirects, so 0 never reaches the comparison.
-            int? pai = 0;
+            int? previousAssessmentId = 0;
             try
             {
-                pai = await _assessmentService.GetPreviousAssessmentId(CurrentAssessmentId);
+                previousAssessmentId = await _assessmentService.GetPreviousAssessmentId(CurrentAssessmentId);
                 // An assessment whose previous assessment is itself is rejected like a missing
                 // one, because it would be compared with itself.
-                if(pai == null || pai == CurrentAssessmentId)
+                if(previousAssessmentId == null || previousAssessmentId == CurrentAssessmentId)
                 {
                     ActionSuccessful = false;
                     ResultMessage = "Error, no previous assessment configured. Please select a previous assessment before running this function";
@@ -137,9 +137,9 @@ namespace PelvoZa.Pages.Hosts
 
             try
             {
-                // pai is non-null and differs from the current ID here, because of the check
-                // above.
-                await _hostService.IdentifyNewAndDecomissionedHostsAsync(CurrentAssessmentId, pai.Value);
+                // previousAssessmentId is non-null and differs from the current ID here, because of
+                // the check above.
+                await _hostService.IdentifyNewAndDecomissionedHostsAsync(CurrentAssessmentId, previousAssessmentId.Value);
                 ActionSuccessful = true;
                 ResultMessage = "Identified new and decommissioned hosts";
                 _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndDecommissionedHosts, OperationStatus.Successful));
