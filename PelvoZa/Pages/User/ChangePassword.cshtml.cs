@@ -1,4 +1,5 @@
 using System.ComponentModel.DataAnnotations;
+using System.Security.Claims;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
 using FenveTix.Entities;
@@ -52,11 +53,9 @@ namespace PelvoZa.Pages.User
         /// </summary>
         public async Task<IActionResult> OnPostAsync(string? currentPassword, string? newPassword, string? newPasswordConfirm)
         {
-            var httpContext = HttpContext;
-            var claimsPrincipal = httpContext.User;
             // The claim type URI is the standard name-identifier claim; if absent, userId stays
             // null and later lookups and log messages carry null.
-            var userId = claimsPrincipal.FindFirst("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier")?.Value;
+            var userId = User.FindFirst(ClaimTypes.NameIdentifier)?.Value;
 
 
             // Model validation runs first, so the Compare attribute already rejects mismatched

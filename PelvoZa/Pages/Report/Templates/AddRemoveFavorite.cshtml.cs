@@ -29,7 +29,7 @@ namespace PelvoZa.Pages.Report.Templates
             {
                 _logger.LogInformation(InfoActionOnObject(templateId, _objectType, OperationType.AddRemoveFavorite, OperationStatus.Running));
 
-                string userId = this.User.FindFirstValue("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier");
+                string userId = this.User.FindFirstValue(ClaimTypes.NameIdentifier);
 
                 await _templateService.AddRemoveFavoriteAsync(addToFavorite, templateId, userId);
 
