@@ -361,8 +361,6 @@ try
 
     var app = builder.Build();
 
-    var env = app.Services.GetService<IWebHostEnvironment>();
-
     //Localization
     string[] supportedLanguages = new[] { "en-US", "en" };
     // en-US is the default; requests for other cultures fall back to it.

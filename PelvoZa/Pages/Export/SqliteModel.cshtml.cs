@@ -35,7 +35,7 @@ public class SqliteModel : ExportBaseClass
     public async Task<IActionResult> OnGetAsync(int assessmentId)
     {
         AssessmentId = assessmentId;
-        _logger.LogDebug($"{LoggingHelpers.InfoLoadingPage($"Export {Tool}", $"Assessment ID: {assessmentId}")}");
+        _logger.LogDebug(LoggingHelpers.InfoLoadingPage($"Export {Tool}", $"Assessment ID: {assessmentId}"));
         ExporterDto = await _exportService.GetExporterInformationAsync(Tool);
         return Page();
     }

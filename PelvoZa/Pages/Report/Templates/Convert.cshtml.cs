@@ -57,8 +57,6 @@ namespace PelvoZa.Pages.Report.Templates
             {
                 _logger.LogDebug(InfoActionOnObject(0, _objectType, OperationType.Convert, OperationStatus.Running));
 
-                var fileLength = TemplateFile.Length;
-
                 string convertedFileName = Path.GetFileNameWithoutExtension(TemplateFile.FileName)
                             + "_converted"
                             + Path.GetExtension(TemplateFile.FileName);

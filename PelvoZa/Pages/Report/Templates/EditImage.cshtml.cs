@@ -144,8 +144,6 @@ namespace PelvoZa.Pages.Report.Templates
             {
                 _logger.LogDebug(InfoActionOnObject(id, _objectType, OperationType.Edit, OperationStatus.Running));
 
-                var fileLength = TemplateImage.Length;
-
                 if (!_imageExtensions.Contains(Path.GetExtension(TemplateImage.FileName).ToLowerInvariant()))
                 {
                     ResultMessage = $"Image (template ID: {id}) not changed: the file is not a PNG, JPEG, GIF, BMP or WebP image";
