@@ -11,7 +11,7 @@ namespace PelvoZa.Pages.Assessments
         
         private readonly ICookieService _cookieService;
         private readonly ILogger<CloseModel> _logger;
-        private readonly LoggingHelpers.ObjectType _objectType;
+        private readonly LoggingHelpers.ObjectType _objectType = LoggingHelpers.ObjectType.Assessment;
 
 
         public CloseModel(ICookieService cookieService, ILogger<CloseModel> logger)

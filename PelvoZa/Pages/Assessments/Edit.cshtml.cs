@@ -12,7 +12,7 @@ namespace PelvoZa.Pages.Assessments
         private readonly IMetadataService _metadataService;
         private readonly IAssessmentService _assessmentService;
         private readonly ILogger<EditModel> _logger;
-        private readonly LoggingHelpers.ObjectType _objectType;
+        private readonly LoggingHelpers.ObjectType _objectType = LoggingHelpers.ObjectType.Assessment;
 
         public EditModel(
             IMetadataService metadataService,

@@ -19,7 +19,7 @@ namespace PelvoZa.Pages.Assessments
 		private readonly IAssessmentService _assessmentService;
 		private readonly ICookieService _cookieService;
 		private readonly ILogger<SelectModel> _logger;
-		private readonly LoggingHelpers.ObjectType _objectType;
+		private readonly LoggingHelpers.ObjectType _objectType = LoggingHelpers.ObjectType.Assessment;
 
 		public SelectModel(IAssessmentService assessmentService, ICookieService cookieService, ILogger<SelectModel> logger)
 		{
