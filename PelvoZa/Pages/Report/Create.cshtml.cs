@@ -140,7 +140,7 @@ public class CreateModel : MeldeVexPageModel
             // works when the message is in English; any other error is shown as it stands.
             if (ex.Message.Contains("because it is being used by another process.", StringComparison.InvariantCultureIgnoreCase))
             {
-                ResultMessage = ex.Message + $" This normally happens when an user has the template opened in Microsoft Word.";
+                ResultMessage = ex.Message + " This normally happens when an user has the template opened in Microsoft Word.";
             }
             else
             {

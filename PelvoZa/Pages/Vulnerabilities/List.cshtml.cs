@@ -223,7 +223,7 @@ namespace PelvoZa.Pages.Vulnerabilities
                 // The cast is safe here because null was rejected above.
                 await _vulnerabilityService.IdentifyNewAndFixedVulnerabilitiesAsync(this.CurrentAssessmentId, (int)previousAssessmentId);
                 this.ActionSuccessful = true;
-                this.ResultMessage = $"Identified new and fixed vulnerabilities";
+                this.ResultMessage = "Identified new and fixed vulnerabilities";
                 _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndFixedVulnerabilities, OperationStatus.Successful));
             }
             catch (Exception ex)

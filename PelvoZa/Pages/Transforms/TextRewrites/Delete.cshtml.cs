@@ -49,7 +49,7 @@ namespace PelvoZa.Pages.Transforms.TextRewrites
             {
                 result = _apiClientService.DeleteTransformTextRewrite(id).Result;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
