@@ -5,7 +5,6 @@ using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;
 using static PelvoZa.Helpers.RedirectHelpers;
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 namespace PelvoZa.Pages.Hosts
 {
     /// <summary>
@@ -59,7 +58,7 @@ namespace PelvoZa.Pages.Hosts
         /// <summary>
         /// Column titles that are hidden in the modal table.
         /// </summary>
-        public List<string> HiddenColumnsInModul
+        public List<string> HiddenColumnsInModal
         {
             get
             {
@@ -69,7 +68,7 @@ namespace PelvoZa.Pages.Hosts
             }
         }
 
-        public int ModualRowWidth => 5;
+        public int ModalRowWidth => 5;
         #endregion
 
 
@@ -86,16 +85,16 @@ namespace PelvoZa.Pages.Hosts
             _logger.LogDebug(InfoLoadingPage("list hosts", $"Assessment ID: {assessmentId}"));
             Breadcrumb = await _metadataService.GetBreadcrumbFromAssessmentIdAsync(assessmentId);
 
-            var pa = await _assessmentService.GetPreviousAssessment(assessmentId);
+            var previousAssessment = await _assessmentService.GetPreviousAssessment(assessmentId);
             // A placeholder with ID 0 stands in for a missing previous assessment, so the page
             // never has to handle a null PreviousAssessment.
-            if(pa == null)
+            if(previousAssessment == null)
             {
                 PreviousAssessment = new AssessmentDto { Name = "No previous assessment", Id = 0};
             }
             else
             {
-                PreviousAssessment = pa;
+                PreviousAssessment = previousAssessment;
             }
 
             return Page();
@@ -113,13 +112,13 @@ namespace PelvoZa.Pages.Hosts
             _logger.LogDebug(InfoLoadingPage("identifying new and decommissioned hosts", $"Assessment ID: {CurrentAssessmentId}"));
             // Set to 0 before the try block so it is assigned if the lookup throws; the catch
             // redirects, so 0 never reaches the comparison.
-            int? pai = 0;
+            int? previousAssessmentId = 0;
             try
             {
-                pai = await _assessmentService.GetPreviousAssessmentId(CurrentAssessmentId);
+                previousAssessmentId = await _assessmentService.GetPreviousAssessmentId(CurrentAssessmentId);
                 // An assessment whose previous assessment is itself is rejected like a missing
                 // one, because it would be compared with itself.
-                if(pai == null || pai == CurrentAssessmentId)
+                if(previousAssessmentId == null || previousAssessmentId == CurrentAssessmentId)
                 {
                     ActionSuccessful = false;
                     ResultMessage = "Error, no previous assessment configured. Please select a previous assessment before running this function";
@@ -138,12 +137,12 @@ namespace PelvoZa.Pages.Hosts
 
             try
             {
-                // pai is non-null and differs from the current ID here, because of the check
-                // above.
-                await _hostService.IdentifyNewAndDecomissionedHostsAsync(CurrentAssessmentId, pai.Value);
+                // previousAssessmentId is non-null and differs from the current ID here, because of
+                // the check above.
+                await _hostService.IdentifyNewAndDecomissionedHostsAsync(CurrentAssessmentId, previousAssessmentId.Value);
                 ActionSuccessful = true;
                 ResultMessage = "Identified new and decommissioned hosts";
-                _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndDecommissionedHosts, ActionResult.Successful));
+                _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndDecommissionedHosts, OperationStatus.Successful));
                 // Uses the handler parameter assessmentId, which equals CurrentAssessmentId set at
                 // the start of the method.
                 return RedirectToPage(HostsRedirects.List, new { assessmentId, resultMessage = ResultMessage, actionSuccessful = ActionSuccessful });
@@ -151,7 +150,7 @@ namespace PelvoZa.Pages.Hosts
             catch (Exception e)
             {
                 ActionSuccessful = false;
-                ResultMessage = InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndDecommissionedHosts, ActionResult.Failed);
+                ResultMessage = InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndDecommissionedHosts, OperationStatus.Failed);
                 Serilog.Log.Error(e, ResultMessage);
                 return RedirectToPage(HostsRedirects.List, new { assessmentId = CurrentAssessmentId, resultMessage = ResultMessage, actionSuccessful = ActionSuccessful });
             }

@@ -4,7 +4,6 @@ using Serilog;
 using ServiceLayer.DTOs;
 using ServiceLayer.Interfaces;
 using static PelvoZa.Helpers.LoggingHelpers;
-using ActionResult = PelvoZa.Helpers.LoggingHelpers.ActionResult;
 
 namespace PelvoZa.Pages.Vulnerabilities
 {
@@ -114,13 +113,13 @@ namespace PelvoZa.Pages.Vulnerabilities
         /// Columns left out of the modal. They are matched by exact header text, so renaming a
         /// header in TableColumns also means changing it here.
         /// </summary>
-        public List<string> HiddenColumnsInModul =>
+        public List<string> HiddenColumnsInModal =>
         [
             "",
             "Vulnerability ID",
             "Host ID",
         ];
-        public int ModualRowWidth
+        public int ModalRowWidth
         {
             get
             {
@@ -224,13 +223,13 @@ namespace PelvoZa.Pages.Vulnerabilities
                 // The cast is safe here because null was rejected above.
                 await _vulnerabilityService.IdentifyNewAndFixedVulnerabilitiesAsync(this.CurrentAssessmentId, (int)previousAssessmentId);
                 this.ActionSuccessful = true;
-                this.ResultMessage = $"Identified new and fixed vulnerabilities";
-                _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndFixedVulnerabilities, ActionResult.Successful));
+                this.ResultMessage = "Identified new and fixed vulnerabilities";
+                _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndFixedVulnerabilities, OperationStatus.Successful));
             }
             catch (Exception ex)
             {
                 this.ActionSuccessful = false;
-                this.ResultMessage = InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndFixedVulnerabilities, ActionResult.Failed);
+                this.ResultMessage = InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndFixedVulnerabilities, OperationStatus.Failed);
                 Log.Error(ex, ResultMessage);
             }
 
