@@ -93,7 +93,7 @@ try
         builder.Services.AddScoped<IUpdaterService, UpdaterService>();
         builder.Services.AddScoped<ITransformService, TransformService>();
         builder.Services.AddScoped<ITransformTextRewriteService, TransformTextRewriteService>();
-        builder.Services.AddScoped<ServiceLayer.HTTPClientService>();
+        builder.Services.AddScoped<ServiceLayer.TextRewritePageService>();
         builder.Services.AddScoped<ITransformInputService, TransformInputService>();
         builder.Services.AddScoped<IProjectTransformService, ProjectTransformService>();
         builder.Services.AddScoped<ISqliteLabService, SqliteLabService>();

@@ -237,8 +237,8 @@ namespace ServiceLayer.Importers
 
                     vulnerability.IssueBackground = issueBackground;
                     vulnerability.IssueDetail = issueDetail;
-                    vulnerability.Response = XmlStringSantizerHelpers.SanitizeWord(HtmlHelpers.HtmlEncode(responseBase));
-                    vulnerability.Request = XmlStringSantizerHelpers.SanitizeWord(HtmlHelpers.HtmlEncode(requestBase));
+                    vulnerability.Response = XmlStringSanitizerHelpers.SanitizeWord(HtmlHelpers.HtmlEncode(responseBase));
+                    vulnerability.Request = XmlStringSanitizerHelpers.SanitizeWord(HtmlHelpers.HtmlEncode(requestBase));
                     vulnerability.RemediationBackground = remediationBackground;
                     vulnerability.RemediationDetail = remediationDetail;
                     vulnerability.MoreInformation = references;

@@ -11,10 +11,10 @@ namespace PelvoZa.Pages.Transforms.TextRewrites
 {
     public class DeleteModel : PageModel
     {
-        private readonly HTTPClientService _apiClientService;
+        private readonly TextRewritePageService _apiClientService;
         private readonly IConfiguration _configuration;
 
-        public DeleteModel(HTTPClientService apiClientService, IConfiguration configuration)
+        public DeleteModel(TextRewritePageService apiClientService, IConfiguration configuration)
         {
             _apiClientService = apiClientService;
             _configuration = configuration;

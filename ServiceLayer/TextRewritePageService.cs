@@ -9,12 +9,12 @@ namespace ServiceLayer;
 /// The text rewrites as the transform pages ask for them, answered in-process by the text rewrite
 /// service.
 /// </summary>
-public class HTTPClientService
+public class TextRewritePageService
 {
     private readonly ITransformTextRewriteService _textRewriteService;
     private readonly IMapper _mapper;
 
-    public HTTPClientService(ITransformTextRewriteService textRewriteService, IMapper mapper)
+    public TextRewritePageService(ITransformTextRewriteService textRewriteService, IMapper mapper)
     {
         _textRewriteService = textRewriteService;
         _mapper = mapper;

@@ -5,7 +5,7 @@ namespace ServiceLayer.Helpers;
 /// <summary>
 /// Makes text safe to write into Word and Excel files, whose XML can't hold every character.
 /// </summary>
-public static class XmlStringSantizerHelpers
+public static class XmlStringSanitizerHelpers
 {
 	/// <summary>
 	/// The most characters an Excel cell holds.
