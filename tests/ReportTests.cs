@@ -33,7 +33,7 @@ public class ReportTests
         var previousId = await assessments.AddAsync(new AssessmentDto { Name = "previous", ProjectId = project.Id });
         var assessmentId = await assessments.AddAsync(new AssessmentDto { Name = "current", ProjectId = project.Id });
         await portal.Service<IImportService>().GetImporter(ImporterHelpers.OpenVas).ImportAsync("Data/openvas.xml", assessmentId, false, false, false, true, true, true, true, true);
-        await portal.Service<IHostService>().IdentifyNewAndDecomissionedHostsAsync(assessmentId, previousId);
+        await portal.Service<IHostService>().IdentifyNewAndDecommissionedHostsAsync(assessmentId, previousId);
         return (portal, browser, assessmentId);
     }
 

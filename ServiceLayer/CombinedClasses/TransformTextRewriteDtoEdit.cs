@@ -13,5 +13,5 @@ public class TransformTextRewriteDtoEdit : TransformTextRewriteDto
     public bool IsAdd { get; set; }
     public string Text { get; set; }
     public string WeTransformCode { get; set; }
-    public string AfterTransfor { get; set; }
+    public string AfterTransform { get; set; }
 }

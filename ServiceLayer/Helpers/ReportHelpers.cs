@@ -62,8 +62,8 @@ public static class ReportHelpers
         // "from" is found as a whole word, so a column name holding it does not count. When the
         // query has no "from", the index is 0 and Substring then throws.
         var iStartColumns = Regex.Match(query, $@"\b{sKeyword}\b", RegexOptions.IgnoreCase).Index;
-        var strPart0 = query.Substring(0, iStartColumns).TrimEnd();
-        var iStartSpaceBeforeColumnName = strPart0.LastIndexOf(' ');
+        var columnsPart = query.Substring(0, iStartColumns).TrimEnd();
+        var iStartSpaceBeforeColumnName = columnsPart.LastIndexOf(' ');
         // The column name sits between the last space before "from" and "from". For "select Name
         // from T", the part before "from" is "select Name", the last space is at index 6 and
         // "from" is at 12, so Substring(6, 6) trimmed gives "Name".

@@ -1,8 +1,6 @@
+using FenveTix.Entities;
 using FenveTix.Helpers.EnumCollection;
-using Host = ServiceLayer.DTOs.HostDto;
-using Vulnerability = ServiceLayer.DTOs.VulnerabilityDto;
-using HostLocal = FenveTix.Entities.Host;
-using VulnerabilityLocal = FenveTix.Entities.Vulnerability;
+using ServiceLayer.DTOs;
 namespace ServiceLayer.Helpers;
 
 public static class TagHelpers
@@ -12,7 +10,7 @@ public static class TagHelpers
     /// sorted with the default comparer. No duplicate check is made, so the same tag can appear
     /// twice.
     /// </summary>
-    public static void AddTag(this Host host, string tag)
+    public static void AddTag(this HostDto host, string tag)
     {
         if (string.IsNullOrEmpty(host.Tags))
         {
@@ -27,7 +25,7 @@ public static class TagHelpers
         host.Tags = string.Join(",", list);
     }
 
-    public static void RemoveTag(this Host host, string tag)
+    public static void RemoveTag(this HostDto host, string tag)
     {
         if (!string.IsNullOrEmpty(host.Tags))
         {
@@ -43,7 +41,7 @@ public static class TagHelpers
     /// Only the status tags open, confirmed, reviewed and closed are removed, ignoring case; all
     /// other tags are kept. If every tag is removed, Tags becomes an empty string, not null.
     /// </summary>
-    public static void RemoveStatusTags(this Host host)
+    public static void RemoveStatusTags(this HostDto host)
     {
         if (!string.IsNullOrEmpty(host.Tags))
         {
@@ -61,7 +59,7 @@ public static class TagHelpers
     /// This works the same way as the DTO overload, but for the entity. Keep the two in step so
     /// tags look the same on both sides.
     /// </summary>
-    public static void AddTag(this HostLocal host, string tag)
+    public static void AddTag(this Host host, string tag)
     {
         if (string.IsNullOrEmpty(host.Tags))
         {
@@ -74,7 +72,7 @@ public static class TagHelpers
         host.Tags = string.Join(",", list);
     }
 
-    public static void RemoveTag(this HostLocal host, string tag)
+    public static void RemoveTag(this Host host, string tag)
     {
         if (!string.IsNullOrEmpty(host.Tags))
         {
@@ -84,7 +82,7 @@ public static class TagHelpers
         }
     }
 
-    public static void RemoveStatusTags(this HostLocal host)
+    public static void RemoveStatusTags(this Host host)
     {
         if (!string.IsNullOrEmpty(host.Tags))
         {
@@ -105,6 +103,47 @@ public static class TagHelpers
 
     /// <summary>
     /// The tag rules here are the same as for hosts.
+    /// </summary>
+    public static void AddTag(this VulnerabilityDto vulnerability, string tag)
+    {
+        if (string.IsNullOrEmpty(vulnerability.Tags))
+        {
+            vulnerability.Tags = tag;
+            return;
+        }
+        var list = vulnerability.Tags.Split(',').ToList();
+        list.Add(tag);
+        list.Sort();
+        vulnerability.Tags = string.Join(",", list);
+    }
+
+    public static void RemoveTag(this VulnerabilityDto vulnerability, string tag)
+    {
+        if (!string.IsNullOrEmpty(vulnerability.Tags))
+        {
+            var list = vulnerability.Tags.Split(',').ToList();
+            list.Remove(tag);
+            vulnerability.Tags = string.Join(",", list);
+        }
+    }
+
+    public static void RemoveStatusTags(this VulnerabilityDto vulnerability)
+    {
+        if (!string.IsNullOrEmpty(vulnerability.Tags))
+        {
+            var list = vulnerability.Tags.Split(',').ToList();
+
+            list.RemoveAll(t => t.Equals(Tag.open.ToString(), StringComparison.OrdinalIgnoreCase) ||
+            t.Equals(Tag.confirmed.ToString(), StringComparison.OrdinalIgnoreCase) ||
+            t.Equals(Tag.reviewed.ToString(), StringComparison.OrdinalIgnoreCase) ||
+            t.Equals(Tag.closed.ToString(), StringComparison.OrdinalIgnoreCase));
+
+            vulnerability.Tags = string.Join(",", list);
+        }
+    }
+
+    /// <summary>
+    /// This is the entity version of the finding overload and follows the same rules.
     /// </summary>
     public static void AddTag(this Vulnerability vulnerability, string tag)
     {
@@ -129,59 +168,18 @@ public static class TagHelpers
         }
     }
 
-    public static void RemoveStatusTags(this Vulnerability host)
-    {
-        if (!string.IsNullOrEmpty(host.Tags))
-        {
-            var list = host.Tags.Split(',').ToList();
-
-            list.RemoveAll(t => t.Equals(Tag.open.ToString(), StringComparison.OrdinalIgnoreCase) ||
-            t.Equals(Tag.confirmed.ToString(), StringComparison.OrdinalIgnoreCase) ||
-            t.Equals(Tag.reviewed.ToString(), StringComparison.OrdinalIgnoreCase) ||
-            t.Equals(Tag.closed.ToString(), StringComparison.OrdinalIgnoreCase));
-
-            host.Tags = string.Join(",", list);
-        }
-    }
-
-    /// <summary>
-    /// This is the entity version of the finding overload and follows the same rules.
-    /// </summary>
-    public static void AddTag(this VulnerabilityLocal vulnerability, string tag)
-    {
-        if (string.IsNullOrEmpty(vulnerability.Tags))
-        {
-            vulnerability.Tags = tag;
-            return;
-        }
-        var list = vulnerability.Tags.Split(',').ToList();
-        list.Add(tag);
-        list.Sort();
-        vulnerability.Tags = string.Join(",", list);
-    }
-
-    public static void RemoveTag(this VulnerabilityLocal vulnerability, string tag)
+    public static void RemoveStatusTags(this Vulnerability vulnerability)
     {
         if (!string.IsNullOrEmpty(vulnerability.Tags))
         {
             var list = vulnerability.Tags.Split(',').ToList();
-            list.Remove(tag);
-            vulnerability.Tags = string.Join(",", list);
-        }
-    }
-
-    public static void RemoveStatusTags(this VulnerabilityLocal host)
-    {
-        if (!string.IsNullOrEmpty(host.Tags))
-        {
-            var list = host.Tags.Split(',').ToList();
 
             list.RemoveAll(t => t.Equals(Tag.open.ToString(), StringComparison.OrdinalIgnoreCase) ||
             t.Equals(Tag.confirmed.ToString(), StringComparison.OrdinalIgnoreCase) ||
             t.Equals(Tag.reviewed.ToString(), StringComparison.OrdinalIgnoreCase) ||
             t.Equals(Tag.closed.ToString(), StringComparison.OrdinalIgnoreCase));
 
-            host.Tags = string.Join(",", list);
+            vulnerability.Tags = string.Join(",", list);
         }
     }
 }

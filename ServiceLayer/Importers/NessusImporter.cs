@@ -211,19 +211,19 @@ namespace ServiceLayer.Importers
                                 // ReportHost with the same IP reuse this row.
                                 if (hostShouldBeAddedToDatabase)
                                 {
-                                    var goodCodeAddHostId = await _hostService.AddAsync(hostDto);
-                                    hostDto.Id = goodCodeAddHostId;
+                                    var hostId = await _hostService.AddAsync(hostDto);
+                                    hostDto.Id = hostId;
                                     hostsInDatabaseDictionary.Add(hostDto.Ip, hostDto);
                                     importedHostIps.Add(hostDto.Ip);
                                 }
 
                                 // Import new host vulnerabilities identified in the nessus file, but that do not exist in database yet
-                                var listOfVulerabilitiesToAddToDatabase = newHostVulnerabilitiesNotInDatabaseYet.Values.ToList();
+                                var vulnerabilitiesToAddToDatabase = newHostVulnerabilitiesNotInDatabaseYet.Values.ToList();
                                 // Findings are saved per host, so an exception part way through
                                 // the file leaves the earlier hosts and findings committed. The
                                 // catch block below still reports counts for that partial work.
-                                await _hostService.AddVulnerabilitiesAsync(hostDto, listOfVulerabilitiesToAddToDatabase);
-                                importingResult.NumberOfImportedVulnerabilities += listOfVulerabilitiesToAddToDatabase.Count();
+                                await _hostService.AddVulnerabilitiesAsync(hostDto, vulnerabilitiesToAddToDatabase);
+                                importingResult.NumberOfImportedVulnerabilities += vulnerabilitiesToAddToDatabase.Count();
                             }
                             hostElement = null;
                         }

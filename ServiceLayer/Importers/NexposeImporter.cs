@@ -140,15 +140,15 @@ namespace ServiceLayer.Importers
                         // equals filtered plus kept.
                         importingResult.NumberOfIdentifiedVulnerabilities++;
 
-                        var nexposeVulnerabiltyId = test.Attribute("id").Value.Trim();
+                        var nexposeVulnerabilityId = test.Attribute("id").Value.Trim();
 
-                        Vulnerability hostVulnerability = GetVulnerabilityFromTemplateVulnerability(nexposeVulnerabiltyId);
+                        Vulnerability hostVulnerability = GetVulnerabilityFromTemplateVulnerability(nexposeVulnerabilityId);
                         // One unknown test ID stops the whole import at this node. Hosts and
                         // findings saved for earlier nodes stay saved. The host counts and timings
                         // are not filled in on this return path.
                         if (hostVulnerability == null)
                         {
-                            string error = $"Result contain a finding with ID {nexposeVulnerabiltyId}. Could not find vulnerability information for this ID.";
+                            string error = $"Result contain a finding with ID {nexposeVulnerabilityId}. Could not find vulnerability information for this ID.";
                             this._logger.LogError(error);
 
                             importingResult.ActionSuccessful = false;
@@ -300,10 +300,10 @@ namespace ServiceLayer.Importers
                                 {
                                     importingResult.NumberOfIdentifiedVulnerabilities++;
 
-                                    var nexposeVulnerabiltyId = serviceFinding.Attribute("id").Value.Trim();
+                                    var nexposeVulnerabilityId = serviceFinding.Attribute("id").Value.Trim();
 
-                                    var hostVulnerability = GetVulnerabilityFromTemplateVulnerability(nexposeVulnerabiltyId)
-                                        ?? throw new InvalidDataException($"Result contain a finding with ID {nexposeVulnerabiltyId}. Could not find vulnerability information for this ID.");
+                                    var hostVulnerability = GetVulnerabilityFromTemplateVulnerability(nexposeVulnerabilityId)
+                                        ?? throw new InvalidDataException($"Result contain a finding with ID {nexposeVulnerabilityId}. Could not find vulnerability information for this ID.");
                                     hostVulnerability.ScanTool = ImporterHelpers.Nexpose;
                                     hostVulnerability.Port = port;
                                     hostVulnerability.Protocol = protocol;

@@ -21,5 +21,5 @@ public interface IHostService
     Task<int> CountAsync(int id, bool isAssessment);
     Task<int> UpdateAsync(HostDto dto);
     Task<int> GetAssessmentIdAsync(int hostId);
-    Task<int> IdentifyNewAndDecomissionedHostsAsync(int currentAssessmentId, int previousAssessmentId);
+    Task<int> IdentifyNewAndDecommissionedHostsAsync(int currentAssessmentId, int previousAssessmentId);
 }

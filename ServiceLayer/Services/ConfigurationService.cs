@@ -178,22 +178,22 @@ public class ConfigurationService: IConfigurationService
     /// </summary>
     public async Task<bool> IsCreateReportLockedAsync()
     {
-        var userRegisterConfig = await _dataContext.Configurations
+        var reportLockConfig = await _dataContext.Configurations
             .Where(x => x.ConfigName == ConfigurationHelpers.CreateReportLock)
             .FirstOrDefaultAsync();
 
-        if (userRegisterConfig == null)
+        if (reportLockConfig == null)
         {
             await CreateConfigurationCreateReportLockAsync();
             return false;
         }
 
-        if (userRegisterConfig.ConfigValue.Contains("false", StringComparison.OrdinalIgnoreCase))
+        if (reportLockConfig.ConfigValue.Contains("false", StringComparison.OrdinalIgnoreCase))
         {
             return false;
         }
         
-        if (userRegisterConfig.ConfigValue.Contains("true", StringComparison.OrdinalIgnoreCase))
+        if (reportLockConfig.ConfigValue.Contains("true", StringComparison.OrdinalIgnoreCase))
         {
             return true;
         }
@@ -203,13 +203,13 @@ public class ConfigurationService: IConfigurationService
     
     public async Task<string> GetReportLockInformationAsync()
     {
-        var userRegisterConfig = await _dataContext.Configurations
+        var reportLockConfig = await _dataContext.Configurations
             .Where(x => x.ConfigName == ConfigurationHelpers.CreateReportLock)
             .FirstOrDefaultAsync();
 
 
         // The row is used without a null check, so call this only after the lock row exists.
-        return $"A report is being created by {userRegisterConfig.ConfigOther}. The report creation started at {userRegisterConfig.ConfigDate}";
+        return $"A report is being created by {reportLockConfig.ConfigOther}. The report creation started at {reportLockConfig.ConfigDate}";
 
     }
     

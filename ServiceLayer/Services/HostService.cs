@@ -116,14 +116,14 @@ public class HostService : IHostService
 		
 		List<Vulnerability> vulnerabilities = [];
 		
-		foreach (var p in hosts)
+		foreach (var host in hosts)
 		{
-			foreach (var x in p.Vulnerabilities)
+			foreach (var vulnerability in host.Vulnerabilities)
 			{
-				x.Host = p;
-				x.HostId = p.Id;
+				vulnerability.Host = host;
+				vulnerability.HostId = host.Id;
 			}
-			vulnerabilities.AddRange(p.Vulnerabilities);
+			vulnerabilities.AddRange(host.Vulnerabilities);
 		}
 		// This runs after the hosts are inserted, because the findings take their HostId from the
 		// ids written back by the first bulk insert.
@@ -281,7 +281,7 @@ public class HostService : IHostService
 	/// Decommissioned tag. Returns the number of rows written by the final save, not the count of
 	/// new or decommissioned hosts.
 	/// </summary>
-	public async Task<int> IdentifyNewAndDecomissionedHostsAsync(int currentAssessmentId, int previousAssessmentId)
+	public async Task<int> IdentifyNewAndDecommissionedHostsAsync(int currentAssessmentId, int previousAssessmentId)
 	{
 		// Loaded before the deletion below, so the list can still hold decommissioned hosts that
 		// are removed from the database a few lines later.
@@ -295,9 +295,9 @@ public class HostService : IHostService
 			.Where(x => x.AssessmentId == currentAssessmentId && x.Tags.ToLower().Contains(Tag.Decommissioned.ToString().ToLower()))
 			.ToList();
 
-		foreach (var decomissionedHost in decommissionedHosts)
+		foreach (var decommissionedHost in decommissionedHosts)
 		{
-			_dataContext.Hosts.Remove(decomissionedHost);
+			_dataContext.Hosts.Remove(decommissionedHost);
 		}
 
 		await _dataContext.SaveChangesAsync();
@@ -341,7 +341,7 @@ public class HostService : IHostService
 			x => x
 		);
 
-		int decomissionedHostCount = 0;
+		int decommissionedHostCount = 0;
 		
 		foreach (var previousAssessmentHost in hostsInPreviousAssessment)
 		{
@@ -381,7 +381,7 @@ public class HostService : IHostService
 				hostToAdd.Vulnerabilities.Add(hostDecommissionedVulnerability);
 
 				_dataContext.Hosts.Add(hostToAdd);
-				decomissionedHostCount++;
+				decommissionedHostCount++;
 			}
 		}
 

@@ -302,13 +302,13 @@ namespace ServiceLayer.Services
                     else
                     {
                         // Create list of found required plugin IDs
-                        var missingPluginIds = requiredPluginIds
+                        var foundPluginIds = requiredPluginIds
                             .Where(pluginId => hostVulnerabilities.Select(x => x.PluginId).Contains(pluginId))
                             .ToList();
 
                         // Create list of missing required plugin IDs
                         var requiredPluginIdsAreNotFound = requiredPluginIds
-                            .Except(missingPluginIds)
+                            .Except(foundPluginIds)
                             .ToList();
 
                         // Create log
@@ -344,7 +344,7 @@ namespace ServiceLayer.Services
                         );
 
                     // Create variable to store target vulnerabilities
-                    var tagetVulnerabilities = new List<Vulnerability>();
+                    var targetVulnerabilities = new List<Vulnerability>();
 
                     // When the output plugin ID is new, a fresh target finding is created on every
                     // qualifying host, even if the host already has a finding with that plugin ID.
@@ -377,8 +377,8 @@ namespace ServiceLayer.Services
                             .Where(x => x.HostId == host.Id && x.Id == vulnId)
                             .FirstOrDefaultAsync();
 
-                        // Add tagetVulnerability to the list or target vulnerabilities
-                        tagetVulnerabilities.Add(targetVulnerability);
+                        // Add targetVulnerability to the list or target vulnerabilities
+                        targetVulnerabilities.Add(targetVulnerability);
                     }
                     else
                     {
@@ -394,12 +394,12 @@ namespace ServiceLayer.Services
                             );
 
                         // Populate variable with all vulnerabilities that have the same plugin ID as transform output plugin ID
-                        var outoutPluginVulnerabilities = hostVulnerabilities
+                        var outputPluginVulnerabilities = hostVulnerabilities
                             .Where(x => x.PluginId == transform.OutputPluginId)
                             .ToList();
 
                         // Check if there is no target vulnerability
-                        if (outoutPluginVulnerabilities.Count == 0)
+                        if (outputPluginVulnerabilities.Count == 0)
                         {
                             // Create log
                             await WriteLogAsync(
@@ -428,10 +428,10 @@ namespace ServiceLayer.Services
                             continue;
                         }
                         // Check if there is one target vulnerability
-                        else if (outoutPluginVulnerabilities.Count == 1)
+                        else if (outputPluginVulnerabilities.Count == 1)
                         {
                             // Populate target vulnerability
-                            tagetVulnerabilities = outoutPluginVulnerabilities;
+                            targetVulnerabilities = outputPluginVulnerabilities;
 
                             // Create log
                             await WriteLogAsync(
@@ -441,13 +441,13 @@ namespace ServiceLayer.Services
                                 projectId,
                                 ProjectTransformLogType.Success,
                                 ProjectTransformRunStage.PrepareTarget,
-                                $"Host \"{host.Name}\": Target vulnerability with plugin ID: {outoutPluginVulnerabilities[0].PluginId} loaded.");
+                                $"Host \"{host.Name}\": Target vulnerability with plugin ID: {outputPluginVulnerabilities[0].PluginId} loaded.");
                         }
                         // Check if there are more than one target vulnerabilities
-                        else if (outoutPluginVulnerabilities.Count > 1)
+                        else if (outputPluginVulnerabilities.Count > 1)
                         {
                             // Populate target vulnerability
-                            tagetVulnerabilities = outoutPluginVulnerabilities;
+                            targetVulnerabilities = outputPluginVulnerabilities;
 
                             // Create log
                             await WriteLogAsync(
@@ -514,7 +514,7 @@ namespace ServiceLayer.Services
                     else
                     {
                         // Go over all target vulnerabilities and rewrite texts
-                        foreach (var targetVulnerability in tagetVulnerabilities)
+                        foreach (var targetVulnerability in targetVulnerabilities)
                         {
                             // Create log
                             await WriteLogAsync(

@@ -258,15 +258,15 @@ public class TransformService : ITransformService
     /// </summary>
     public async Task<bool> CleanUpTemporaryTransformsAsync()
     {
-        var queryable = await _dataContext.Transforms
+        var temporaryTransforms = await _dataContext.Transforms
             .Include(x => x.Inputs)
             .Include(x => x.TextRewrite)
             .Where(x => x.IsTemporary == true)
             .ToListAsync();
 
-        if (queryable != null)
+        if (temporaryTransforms != null)
         {
-            _dataContext.Transforms.RemoveRange(queryable);
+            _dataContext.Transforms.RemoveRange(temporaryTransforms);
             await _dataContext.SaveChangesAsync();
             return true;
         }

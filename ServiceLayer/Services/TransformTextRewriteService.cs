@@ -44,10 +44,10 @@ namespace ServiceLayer.Services
         {
             // Returns false when no row has the DTO's Id, so deleting a missing rule is not an
             // error.
-            var d = await _dataContext.TransformTextRewrites.Where(x => x.Id == dto.Id).FirstOrDefaultAsync();
-            if (d != null)
+            var textRewrite = await _dataContext.TransformTextRewrites.Where(x => x.Id == dto.Id).FirstOrDefaultAsync();
+            if (textRewrite != null)
             {
-                _dataContext.TransformTextRewrites.Remove(d);
+                _dataContext.TransformTextRewrites.Remove(textRewrite);
                 await _dataContext.SaveChangesAsync();
                 return true;
             }
@@ -58,12 +58,11 @@ namespace ServiceLayer.Services
         public async Task<List<TransformTextRewriteDto>> GetAsync(PaginationAndSortingParameters paginationAndSortingParameters)
         {
             // Sorting is applied before Skip and Take so that paging is done over the sorted rows.
-            var f = _dataContext.TransformTextRewrites.Select(x => x)
+            return await _dataContext.TransformTextRewrites.Select(x => x)
                     .SortColumns(paginationAndSortingParameters.SortColumn, paginationAndSortingParameters.SortDirection)
                     .Skip(paginationAndSortingParameters.Skip).Take(paginationAndSortingParameters.PageSize)
-                    .ProjectTo<TransformTextRewriteDto>(_mapper.ConfigurationProvider);
-
-            return await f.ToListAsync();
+                    .ProjectTo<TransformTextRewriteDto>(_mapper.ConfigurationProvider)
+                    .ToListAsync();
         }
 
         public async Task<TransformTextRewriteDto> GetAsync(int id)
@@ -76,18 +75,17 @@ namespace ServiceLayer.Services
         public async Task<int> UpdateAsync(TransformTextRewriteDto dto)
         {
             // FirstAsync throws when no row has the DTO's Id.
-            var f = await _dataContext.TransformTextRewrites.Where(x => x.Id == dto.Id).FirstAsync();
-            _mapper.Map(dto, f);
-            f.Updated = DateTime.Now;
-            _dataContext.TransformTextRewrites.Update(f);
+            var textRewrite = await _dataContext.TransformTextRewrites.Where(x => x.Id == dto.Id).FirstAsync();
+            _mapper.Map(dto, textRewrite);
+            textRewrite.Updated = DateTime.Now;
+            _dataContext.TransformTextRewrites.Update(textRewrite);
             // Returns the number of rows written, not the Id.
             return await _dataContext.SaveChangesAsync();
         }
 
         public async Task<int> CountAsync()
         {
-            int count = await _dataContext.TransformTextRewrites.CountAsync();
-            return count;
+            return await _dataContext.TransformTextRewrites.CountAsync();
         }
 
         /// <summary>

@@ -65,9 +65,9 @@ namespace ServiceLayer.Services
         /// </summary>
         public List<AvailableVersion> ParseChangeLog(string changeLog)
         {
-            var s1 = @"[";
-            var s2 = @"]";
-            var s3 = @"[";
+            var entryStart = @"[";
+            var versionEnd = @"]";
+            var nextEntryStart = @"[";
             int offset = 0;
 
             List<AvailableVersion> availableVersions = new List<AvailableVersion>();
@@ -79,14 +79,14 @@ namespace ServiceLayer.Services
             // Stops once no further "[" follows the current entry or no "[" is found.
             while (nextIndex != -1 && index != -1)
             {
-                index = changeLog.IndexOf(s1, offset);
-                int index2 = changeLog.IndexOf(s2, offset);
+                index = changeLog.IndexOf(entryStart, offset);
+                int versionEndIndex = changeLog.IndexOf(versionEnd, offset);
                 // With no "[" or no "]" left there is no further entry.
-                if (index == -1 || index2 == -1)
+                if (index == -1 || versionEndIndex == -1)
                 {
                     break;
                 }
-                nextIndex = changeLog.IndexOf(s3, index2);
+                nextIndex = changeLog.IndexOf(nextEntryStart, versionEndIndex);
                 var dashIndex = changeLog.IndexOf(dash, index);
                 var newLineIndex = changeLog.IndexOf(newLine, index);
 
@@ -106,7 +106,7 @@ namespace ServiceLayer.Services
                 offset = nextIndex;
                 if (index != -1)
                 {
-                    string result = changeLog.Substring(index + s1.Length, index2 - (index + s1.Length));
+                    string result = changeLog.Substring(index + entryStart.Length, versionEndIndex - (index + entryStart.Length));
                     string remainingText;
                     if (nextIndex == -1)
                     {

@@ -140,7 +140,7 @@ namespace PelvoZa.Pages.Hosts
             {
                 // pai is non-null and differs from the current ID here, because of the check
                 // above.
-                await _hostService.IdentifyNewAndDecomissionedHostsAsync(CurrentAssessmentId, pai.Value);
+                await _hostService.IdentifyNewAndDecommissionedHostsAsync(CurrentAssessmentId, pai.Value);
                 ActionSuccessful = true;
                 ResultMessage = "Identified new and decommissioned hosts";
                 _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndDecommissionedHosts, ActionResult.Successful));
