@@ -68,8 +68,7 @@ public static class ReportHelpers
         // from T", the part before "from" is "select Name", the last space is at index 6 and
         // "from" is at 12, so Substring(6, 6) trimmed gives "Name".
         var length = iStartColumns - iStartSpaceBeforeColumnName;
-        var columnName = query.Substring(iStartSpaceBeforeColumnName, length).Trim();
-        return columnName;
+        return query.Substring(iStartSpaceBeforeColumnName, length).Trim();
     }
     public static DataTable ToDataTable(List<ReportQueryData> items)
     {
@@ -108,9 +107,7 @@ public static class ReportHelpers
         int fromIndex = Regex.Match(query, $@"\b{fromKeyword}\b", RegexOptions.IgnoreCase).Index;
 
         // Extract the substring between 'select' and 'from'
-        string extractedString = query.Substring(selectIndex, fromIndex - selectIndex);
-
-        return extractedString;
+        return query.Substring(selectIndex, fromIndex - selectIndex);
     }
     public static string AddFieldNameIdToQuery(string query)
     {
@@ -123,9 +120,7 @@ public static class ReportHelpers
         string fieldsAfterSelect = query.Substring(selectIndex);
 
         // Create a new query string with "Id" added right after 'select'
-        var resultQuery = $"SELECT Id, {fieldsAfterSelect.Trim()}";
-
-        return resultQuery;
+        return $"SELECT Id, {fieldsAfterSelect.Trim()}";
     }
 
 

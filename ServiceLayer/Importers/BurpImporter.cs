@@ -317,8 +317,7 @@ namespace ServiceLayer.Importers
                 return element.Value;
             }
             byte[] data = Convert.FromBase64String(element.Value);
-            string decodedString = Encoding.UTF8.GetString(data);
-            return decodedString;
+            return Encoding.UTF8.GetString(data);
         }
 
         

@@ -307,7 +307,7 @@ namespace ServiceLayer.Importers
 
                 // The host is read back by its new id so that later steps work with the stored
                 // record rather than the DTO built here.
-                host = await _hostService.GetAsync((int)host.Id);
+                host = await _hostService.GetAsync(host.Id);
 
                 importedHostIps.Add(hostIp);
             }

@@ -63,7 +63,7 @@ public class CookieService: ICookieService
 
     public async Task<CookieHelpers> GetCookieValuesAsync(IRequestCookieCollection cookies)
     {
-        var model = new CookieHelpers()
+        return new CookieHelpers()
         {
             ProjectIsSet = cookies.ContainsKey("CurrentProjectId"),
             SelectedProjectId = Convert.ToInt32(cookies["CurrentProjectId"]),
@@ -73,7 +73,6 @@ public class CookieService: ICookieService
             IsDemoMode = cookies["IsLicenseValid"] == true.ToString(),
             IsUpdatesAvailable = cookies["IsUpdatesAvailable"] == true.ToString()
         };
-        return model;
     }
     
     public async Task<bool> SetUpdatesAvailableAsync(IResponseCookies cookies, bool isUpdatesAvailable)

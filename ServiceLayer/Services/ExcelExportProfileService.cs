@@ -21,23 +21,19 @@ public class ExcelExportProfileService(ILogger<ExcelExportProfileService> logger
     {
         // Projection runs before ordering, so sorting uses the DTO's Name as mapped, translated
         // into the same query.
-        var list = await _dataContext.ExcelExportProfiles
+        return await _dataContext.ExcelExportProfiles
             .ProjectTo<ExcelExportProfileDto>(_mapper.ConfigurationProvider)
             .OrderBy(x=>x.Name)
             .ToListAsync();
-
-        return list;
     }
     /// <summary>
     /// Returns null when no profile has this id.
     /// </summary>
     public async Task<ExcelExportProfileDto> GetExcelExportProfileAsync(int profileId)
     {
-        var item = await _dataContext.ExcelExportProfiles
+        return await _dataContext.ExcelExportProfiles
             .ProjectTo<ExcelExportProfileDto>(_mapper.ConfigurationProvider)
             .FirstOrDefaultAsync(x => x.Id == profileId);
-
-        return item;
     }
     public async Task<int> AddAsync(ExcelExportProfileDto dto)
     {

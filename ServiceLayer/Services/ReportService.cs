@@ -199,10 +199,7 @@ namespace ServiceLayer.Services
                             if (tag.Contains("selectvalue", StringComparison.OrdinalIgnoreCase))
                             {
                                 var r = element.Element(w + "sdtContent").Element(w + "r");
-                                var OLDTEXT = ReportHelpers.GetContentControlContents(element);
-
-
-                                currentSelector = OLDTEXT;
+                                currentSelector = ReportHelpers.GetContentControlContents(element);
 
                                 await _reportQueryDataService.DeleteAllAsync(Table.ReportQueryData);
                                 await _reportQueryDataService.AddAsync(reportQueryData, Table.ReportQueryData);
@@ -235,9 +232,7 @@ namespace ServiceLayer.Services
                                 {
                                     // Repeating queries based on the main ones
                                     var repeatRowQuery = repeatingQuery + columnRepeatValue;
-                                    var reportQueryDataResult = new List<ReportQueryData>();
-                                    var reportQueryDataList = await _reportQueryDataService.ExecuteQueryAndReadResultAsync(repeatRowQuery, _tableNameString, Table.ReportQueryDataFullTable);
-                                    reportQueryDataResult = reportQueryDataList;
+                                    var reportQueryDataResult = await _reportQueryDataService.ExecuteQueryAndReadResultAsync(repeatRowQuery, _tableNameString, Table.ReportQueryDataFullTable);
 
                                     var repeatRowContent = rowContent.Element(w + "sdtContent").Elements().Select(e => Transform(wordDoc, e, reportQueryDataResult, true).Result).ToList();
                                     newContent.Add(repeatRowContent);
@@ -282,7 +277,6 @@ namespace ServiceLayer.Services
                                                     {
                                                         var paragraph = tc.Elements(w + "p").FirstOrDefault();
                                                         var run = paragraph.Elements(w + "r").FirstOrDefault();
-                                                        var test = paragraph.Value;
 
                                                         if (currentCellNumber == numberOfCellsPerRow)
                                                         {
@@ -309,9 +303,6 @@ namespace ServiceLayer.Services
 
                             if (tag.Contains("multicell-based-table", StringComparison.OrdinalIgnoreCase))
                             {
-                                int currentRowNumber = 0;
-                                int currentCellNumber = 0;
-
                                 var rowContent = ReportHelpers.GetContentControlByTag(element, "Content");
                                 var selectRows = ReportHelpers.GetContentControlByTag(element, "SelectRows");
                                 var repeatSelect = ReportHelpers.GetContentControlContents(selectRows);
@@ -336,18 +327,13 @@ namespace ServiceLayer.Services
 
                                     var slaveTableElement = new XElement(rowContent.Descendants(w + "tbl").FirstOrDefault());
 
-                                    var numberOfRows = 0;
                                     var numberOfCells = 0;
                                     var cellPosition = 0;
                                     var rowNumber = 0;
                                     foreach (XElement rowElement in slaveTableElement.Elements(w + "tr"))
                                     {
-                                        var rowNumberResult = slaveTableElement.Elements(w + "tr").Count();
-
                                         foreach (XElement cellElement in rowElement.Descendants(w + "tc"))
                                         {
-                                            var numberOfCellsResult = rowElement.Descendants(w + "tc").Count();
-
                                             XElement run = cellElement.Element(w + "p").Element(w + "r");
 
                                             try
@@ -370,8 +356,6 @@ namespace ServiceLayer.Services
 
                                         rowNumber++;
                                     }
-
-                                    var numberOfColumns = datacolumns.Count;
 
                                     result.Add(slaveTableElement);
 
@@ -406,7 +390,6 @@ namespace ServiceLayer.Services
                                 var categories = new List<string>();
                                 foreach (DataColumn c in tableData.Columns)
                                 {
-                                    var col = c.ColumnName;
                                     categories.Add(c.ColumnName);
                                 }
 
@@ -461,7 +444,6 @@ namespace ServiceLayer.Services
                                 var seriesNames = new List<string>();
                                 foreach (DataColumn c in tableData.Columns)
                                 {
-                                    var col = c.ColumnName;
                                     seriesNames.Add(c.ColumnName);
                                 }
 

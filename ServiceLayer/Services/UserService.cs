@@ -125,9 +125,7 @@ namespace ServiceLayer.Services
             // A new Id is always generated, so an Id in the DTO is never used.
             appUser.Id = Guid.NewGuid().ToString();
 
-            var identityResult = await _userManager.CreateAsync(appUser, dto.Password);
-
-            return identityResult;
+            return await _userManager.CreateAsync(appUser, dto.Password);
         }
 
         public async Task<IdentityResult> UpdateUserAsync(UserDto dto)
@@ -149,16 +147,13 @@ namespace ServiceLayer.Services
             var user = await _userManager.Users.FirstOrDefaultAsync(x => x.Id == dto.Id);
             // A reset token lets the password be set without knowing the current one.
             var token = await _userManager.GeneratePasswordResetTokenAsync(user);
-            var result = await _userManager.ResetPasswordAsync(user, token, dto.NewPassword);
-            return result;
+            return await _userManager.ResetPasswordAsync(user, token, dto.NewPassword);
         }
 
         public async Task<IdentityResult> DeleteUserAsync(string id)
         {
             var appUser = await _userManager.Users.FirstOrDefaultAsync(x => x.Id == id);
-            var identityResult = await _userManager.DeleteAsync(appUser);
-
-            return identityResult;
+            return await _userManager.DeleteAsync(appUser);
         }
 
         public async Task<bool> IsUserLicensedAsync(string userId)
