@@ -1,5 +1,6 @@
 using AutoMapper;
 using FenveTix.Entities;
+using FenveTix.Helpers.EnumCollection;
 using ServiceLayer.CombinedClasses;
 using ServiceLayer.DTOs;
 using ServiceLayer.Helpers.Excel;
@@ -23,11 +24,11 @@ namespace ServiceLayer.Helpers
             // Vulnerabilities that were loaded with the host.
             CreateMap<Host, HostDto>()
                 .ForMember(dest => dest.NumberOfVulnerabilities, opt => opt.MapFrom(s => s.Vulnerabilities.Count))
-                .ForMember(dest => dest.NumberOfCriticalVulnerabilities, opt => opt.MapFrom(s => s.Vulnerabilities.Where(x => x.SeverityNumber == 4).Count()))
-                .ForMember(dest => dest.NumberOfHighVulnerabilities, opt => opt.MapFrom(s => s.Vulnerabilities.Where(x => x.SeverityNumber == 3).Count()))
-                .ForMember(dest => dest.NumberOfMediumVulnerabilities, opt => opt.MapFrom(s => s.Vulnerabilities.Where(x => x.SeverityNumber == 2).Count()))
-                .ForMember(dest => dest.NumberOfLowVulnerabilities, opt => opt.MapFrom(s => s.Vulnerabilities.Where(x => x.SeverityNumber == 1).Count()))
-                .ForMember(dest => dest.NumberOfInformationalVulnerabilities, opt => opt.MapFrom(s => s.Vulnerabilities.Where(x => x.SeverityNumber == 0).Count()))
+                .ForMember(dest => dest.NumberOfCriticalVulnerabilities, opt => opt.MapFrom(s => s.Vulnerabilities.Where(x => x.SeverityNumber == (int)Severity.Critical).Count()))
+                .ForMember(dest => dest.NumberOfHighVulnerabilities, opt => opt.MapFrom(s => s.Vulnerabilities.Where(x => x.SeverityNumber == (int)Severity.High).Count()))
+                .ForMember(dest => dest.NumberOfMediumVulnerabilities, opt => opt.MapFrom(s => s.Vulnerabilities.Where(x => x.SeverityNumber == (int)Severity.Medium).Count()))
+                .ForMember(dest => dest.NumberOfLowVulnerabilities, opt => opt.MapFrom(s => s.Vulnerabilities.Where(x => x.SeverityNumber == (int)Severity.Low).Count()))
+                .ForMember(dest => dest.NumberOfInformationalVulnerabilities, opt => opt.MapFrom(s => s.Vulnerabilities.Where(x => x.SeverityNumber == (int)Severity.Informational).Count()))
                 .ReverseMap();
 
             CreateMap<Vulnerability, VulnerabilityDto>()
@@ -122,10 +123,10 @@ namespace ServiceLayer.Helpers
             CreateMap<Assessment, AssessmentDto>()
                 .ForMember(dest => dest.NumberOfHosts, opt => opt.MapFrom(s => s.Hosts.Count))
                 .ForMember(dest => dest.NumberOfVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Count()))
-                .ForMember(dest => dest.NumberOfCriticalVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == 4).Count()))
-                .ForMember(dest => dest.NumberOfHighVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == 3).Count()))
-                .ForMember(dest => dest.NumberOfMediumVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == 2).Count()))
-                .ForMember(dest => dest.NumberOfLowVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == 1).Count()))                
+                .ForMember(dest => dest.NumberOfCriticalVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == (int)Severity.Critical).Count()))
+                .ForMember(dest => dest.NumberOfHighVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == (int)Severity.High).Count()))
+                .ForMember(dest => dest.NumberOfMediumVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == (int)Severity.Medium).Count()))
+                .ForMember(dest => dest.NumberOfLowVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == (int)Severity.Low).Count()))                
                 .ReverseMap();
 
             // This is a one-way map with the same severity numbering as the host counts. It has no
@@ -133,11 +134,11 @@ namespace ServiceLayer.Helpers
             CreateMap<Assessment, StatisticsDto>()
                .ForMember(dest => dest.NumberOfHosts, opt => opt.MapFrom(s => s.Hosts.Count()))
                .ForMember(dest => dest.NumberOfVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Count()))
-               .ForMember(dest => dest.NumberOfCriticalVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == 4).Count()))
-               .ForMember(dest => dest.NumberOfHighVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == 3).Count()))
-               .ForMember(dest => dest.NumberOfMediumVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == 2).Count()))
-               .ForMember(dest => dest.NumberOfLowVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == 1).Count()))
-               .ForMember(dest => dest.NumberOfInformationalVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == 0).Count()))               
+               .ForMember(dest => dest.NumberOfCriticalVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == (int)Severity.Critical).Count()))
+               .ForMember(dest => dest.NumberOfHighVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == (int)Severity.High).Count()))
+               .ForMember(dest => dest.NumberOfMediumVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == (int)Severity.Medium).Count()))
+               .ForMember(dest => dest.NumberOfLowVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == (int)Severity.Low).Count()))
+               .ForMember(dest => dest.NumberOfInformationalVulnerabilities, opt => opt.MapFrom(s => s.Hosts.SelectMany(x => x.Vulnerabilities).Where(x => x.SeverityNumber == (int)Severity.Informational).Count()))               
                ;
 
             CreateMap<Project, ProjectDto>()

@@ -1,4 +1,5 @@
 using FenveTix.Entities;
+using FenveTix.Helpers.EnumCollection;
 
 namespace ServiceLayer.Helpers
 {
@@ -78,28 +79,28 @@ namespace ServiceLayer.Helpers
                 // no matching findings counts as 0 and sorts with the lowest.
                 case "# critical":
                     hostData = sortDirection == "asc"
-                        ? hostData.OrderBy(x => x.Vulnerabilities.Where(v => v.SeverityNumber == 4).Count())
-                        : hostData.OrderByDescending(x => x.Vulnerabilities.Where(v => v.SeverityNumber == 4).Count());
+                        ? hostData.OrderBy(x => x.Vulnerabilities.Where(v => v.SeverityNumber == (int)Severity.Critical).Count())
+                        : hostData.OrderByDescending(x => x.Vulnerabilities.Where(v => v.SeverityNumber == (int)Severity.Critical).Count());
                     break;
                 case "# high":
                     hostData = sortDirection == "asc"
-                        ? hostData.OrderBy(x => x.Vulnerabilities.Where(v => v.SeverityNumber == 3).Count())
-                        : hostData.OrderByDescending(x => x.Vulnerabilities.Where(v => v.SeverityNumber == 3).Count());
+                        ? hostData.OrderBy(x => x.Vulnerabilities.Where(v => v.SeverityNumber == (int)Severity.High).Count())
+                        : hostData.OrderByDescending(x => x.Vulnerabilities.Where(v => v.SeverityNumber == (int)Severity.High).Count());
                     break;
                 case "# medium":
                     hostData = sortDirection == "asc"
-                        ? hostData.OrderBy(x => x.Vulnerabilities.Where(v => v.SeverityNumber == 2).Count())
-                        : hostData.OrderByDescending(x => x.Vulnerabilities.Where(v => v.SeverityNumber == 2).Count());
+                        ? hostData.OrderBy(x => x.Vulnerabilities.Where(v => v.SeverityNumber == (int)Severity.Medium).Count())
+                        : hostData.OrderByDescending(x => x.Vulnerabilities.Where(v => v.SeverityNumber == (int)Severity.Medium).Count());
                     break;
                 case "# low":
                     hostData = sortDirection == "asc"
-                        ? hostData.OrderBy(x => x.Vulnerabilities.Where(v => v.SeverityNumber == 1).Count())
-                        : hostData.OrderByDescending(x => x.Vulnerabilities.Where(v => v.SeverityNumber == 1).Count());
+                        ? hostData.OrderBy(x => x.Vulnerabilities.Where(v => v.SeverityNumber == (int)Severity.Low).Count())
+                        : hostData.OrderByDescending(x => x.Vulnerabilities.Where(v => v.SeverityNumber == (int)Severity.Low).Count());
                     break;
                 case "# informational":
                     hostData = sortDirection == "asc"
-                        ? hostData.OrderBy(x => x.Vulnerabilities.Where(v => v.SeverityNumber == 0).Count())
-                        : hostData.OrderByDescending(x => x.Vulnerabilities.Where(v => v.SeverityNumber == 0).Count());
+                        ? hostData.OrderBy(x => x.Vulnerabilities.Where(v => v.SeverityNumber == (int)Severity.Informational).Count())
+                        : hostData.OrderByDescending(x => x.Vulnerabilities.Where(v => v.SeverityNumber == (int)Severity.Informational).Count());
                     break;
                 case "host scan start":
                     hostData = sortDirection == "asc"

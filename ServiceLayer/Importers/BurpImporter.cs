@@ -200,11 +200,11 @@ namespace ServiceLayer.Importers
                     vulnerability.ScanTool = ImporterHelpers.Burp;
                     vulnerability.HostId = host.Id;
                     vulnerability.Port = port;
-                    if (severity.Contains("information", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity(0); }
-                    else if (severity.Contains("low", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity(1); }
-                    else if (severity.Contains("medium", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity(2); }
-                    else if (severity.Contains("high", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity(3); }
-                    else if (severity.Contains("critical", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity(4); }
+                    if (severity.Contains("information", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity((int)Severity.Informational); }
+                    else if (severity.Contains("low", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity((int)Severity.Low); }
+                    else if (severity.Contains("medium", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity((int)Severity.Medium); }
+                    else if (severity.Contains("high", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity((int)Severity.High); }
+                    else if (severity.Contains("critical", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity((int)Severity.Critical); }
 
                     if (applySeverityFilter == true)
                     {

@@ -250,7 +250,7 @@ namespace ServiceLayer.Importers
                                 // Level 0 is the informational level. Only
                                 // includeInformationalSeverities can filter this entry out, and
                                 // the later severity checks never match it.
-                                hostVulnerability.SetSeverity(0);
+                                hostVulnerability.SetSeverity((int)EnumCollection.Severity.Informational);
                                 hostVulnerability.Description = $"The service {serviceName} was found to be listening on port {port.ToString()}/{protocol}";
                                 hostVulnerability.Synopsis = $"Port {port.ToString()}/{protocol} was found to be open";
                                 hostVulnerability.Solution = "Protect your target with an IP filter.";

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Xml.Linq;
 using Microsoft.Extensions.Logging;
 using FenveTix.Entities;
+using FenveTix.Helpers.EnumCollection;
 using ServiceLayer.DTOs;
 using ServiceLayer.Helpers;
 using ServiceLayer.Interfaces;
@@ -220,23 +221,23 @@ namespace ServiceLayer.Importers
             decimal.TryParse((string)result.Element("severity"), NumberStyles.Number, CultureInfo.InvariantCulture, out severity);
             if (threat.Equals("Critical", StringComparison.OrdinalIgnoreCase) || (threat.Equals("High", StringComparison.OrdinalIgnoreCase) && severity >= 9.0m))
             {
-                vuln.SetSeverity(4);
+                vuln.SetSeverity((int)Severity.Critical);
             }
             else if (threat.Equals("High", StringComparison.OrdinalIgnoreCase))
             {
-                vuln.SetSeverity(3);
+                vuln.SetSeverity((int)Severity.High);
             }
             else if (threat.Equals("Medium", StringComparison.OrdinalIgnoreCase))
             {
-                vuln.SetSeverity(2);
+                vuln.SetSeverity((int)Severity.Medium);
             }
             else if (threat.Equals("Low", StringComparison.OrdinalIgnoreCase))
             {
-                vuln.SetSeverity(1);
+                vuln.SetSeverity((int)Severity.Low);
             }
             else
             {
-                vuln.SetSeverity(0);
+                vuln.SetSeverity((int)Severity.Informational);
             }
 
             return vuln;

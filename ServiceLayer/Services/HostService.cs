@@ -376,7 +376,7 @@ public class HostService : IHostService
 						Protocol = "N/A"
 					};
 				hostDecommissionedVulnerability.Host = hostToAdd;
-				hostDecommissionedVulnerability.SetSeverity(0);
+				hostDecommissionedVulnerability.SetSeverity((int)Severity.Informational);
 				
 				hostToAdd.Vulnerabilities.Add(hostDecommissionedVulnerability);
 
