@@ -177,7 +177,7 @@ namespace ServiceLayer.Exporters
 				spreadsheet.WorkbookPart.Workbook.GetFirstChild<Sheets>().AppendChild(new Sheet()
 				{
 					Id = spreadsheet.WorkbookPart.GetIdOfPart(newWorksheetPart),
-					SheetId = (uint)worksheetNumber,
+					SheetId = worksheetNumber,
 					Name = dt.TableName
 				});
 
@@ -287,7 +287,7 @@ namespace ServiceLayer.Exporters
 
 			// Text goes through SanitizeExcel with a notice string, which suggests over-long
 			// values are cut to fit the cell length limit.
-			t.Text = cellStringValue.ToString().SanitizeExcel("RESULT TRUNCATED SINCE MAXIMUM LENGTH OF EXCEL CELL EXCEEDED");
+			t.Text = cellStringValue.SanitizeExcel("RESULT TRUNCATED SINCE MAXIMUM LENGTH OF EXCEL CELL EXCEEDED");
 			inlineString.Append(t);
 			cell.Append(inlineString);
 			excelRow.Append(cell);

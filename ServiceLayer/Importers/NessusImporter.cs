@@ -588,10 +588,10 @@ namespace ServiceLayer.Importers
                 var directoryName = Path.GetDirectoryName(targetFile);
                 // The random name keeps the temporary copy in the same directory, so the following
                 // File.Move is a rename on one volume and needs no second copy of the data.
-                var originalFilename = Path.GetRandomFileName();
-                var originalFileNameToClean = Path.Combine(directoryName, originalFilename);
+                var cleanedFileName = Path.GetRandomFileName();
+                var cleanedFilePath = Path.Combine(directoryName, cleanedFileName);
                 using (var reader = new StreamReader(targetFile))
-                using (var writer = new StreamWriter(originalFileNameToClean))
+                using (var writer = new StreamWriter(cleanedFilePath))
                 {
                     // Process the contents of the original file and write it to the temporary file
                     while (!reader.EndOfStream)
@@ -609,7 +609,7 @@ namespace ServiceLayer.Importers
                 // caller's file no longer holds the bytes it passed in. Delete before Move is
                 // required because File.Move fails when the destination already exists.
                 File.Delete(targetFile);
-                File.Move(originalFileNameToClean, targetFile);
+                File.Move(cleanedFilePath, targetFile);
                 return true;
             }
             catch (Exception)

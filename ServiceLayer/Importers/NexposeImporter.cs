@@ -157,7 +157,7 @@ namespace ServiceLayer.Importers
                             return importingResult;
                         }
 
-                        hostVulnerability.ScanTool = "Nexpose";
+                        hostVulnerability.ScanTool = ImporterHelpers.Nexpose;
                         // Node-level tests are not tied to any endpoint. They get port 0 and N/A
                         // placeholders so they can be told apart from service findings.
                         hostVulnerability.Port = 0;
@@ -242,7 +242,7 @@ namespace ServiceLayer.Importers
 
                                 var hostVulnerability = new Vulnerability();
 
-                                hostVulnerability.ScanTool = "Nexpose";
+                                hostVulnerability.ScanTool = ImporterHelpers.Nexpose;
                                 hostVulnerability.Port = port;
                                 hostVulnerability.Protocol = protocol;
                                 hostVulnerability.ServiceName = serviceName;

@@ -71,13 +71,13 @@ namespace ServiceLayer.Importers
                     string hostName = string.Empty;
                     if (site.Attribute("name") != null)
                     {
-                        hostName = (string)site.Attribute("name").Value;
+                        hostName = site.Attribute("name").Value;
                     }
 
                     string hostIp = string.Empty;
                     if (site.Attribute("host") != null)
                     {
-                        hostIp = (string)site.Attribute("host").Value;
+                        hostIp = site.Attribute("host").Value;
                     }
 
                     int port = 0;

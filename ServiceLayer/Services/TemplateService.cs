@@ -597,24 +597,24 @@ namespace ServiceLayer.Services
         {
             if (orderByClause.Contains("severitynumber", StringComparison.OrdinalIgnoreCase))
             {
-                var orderByComonents = orderByClause.Split(new char[] { ',', ' ', ')', '(' });
-                for (int i = 0; i < orderByComonents.Length; i++)
+                var orderByComponents = orderByClause.Split(new char[] { ',', ' ', ')', '(' });
+                for (int i = 0; i < orderByComponents.Length; i++)
                 {
-                    if (orderByComonents[i].Equals("severitynumber", StringComparison.OrdinalIgnoreCase))
+                    if (orderByComponents[i].Equals("severitynumber", StringComparison.OrdinalIgnoreCase))
                     {
-                        if (i + 1 == orderByComonents.Length)
+                        if (i + 1 == orderByComponents.Length)
                         {
                             orderByClause = orderByClause.Replace("severitynumber", "SeverityNumber DESC", StringComparison.OrdinalIgnoreCase);
                         }
-                        else if (string.IsNullOrEmpty(orderByComonents[i + 1]))
+                        else if (string.IsNullOrEmpty(orderByComponents[i + 1]))
                         {
                             orderByClause = orderByClause.Replace("severitynumber", "SeverityNumber DESC", StringComparison.OrdinalIgnoreCase);
                         }
-                        else if (orderByComonents[i + 1].Equals("DESC", StringComparison.OrdinalIgnoreCase))
+                        else if (orderByComponents[i + 1].Equals("DESC", StringComparison.OrdinalIgnoreCase))
                         {
                             orderByClause = orderByClause.Replace("severitynumber desc", "SeverityNumber ASC", StringComparison.OrdinalIgnoreCase);
                         }
-                        else if (orderByComonents[i + 1].Equals("ASC", StringComparison.OrdinalIgnoreCase))
+                        else if (orderByComponents[i + 1].Equals("ASC", StringComparison.OrdinalIgnoreCase))
                         {
                             orderByClause = orderByClause.Replace("severitynumber asc", "SeverityNumber DESC", StringComparison.OrdinalIgnoreCase);
                         }
