@@ -51,14 +51,14 @@ namespace ServiceLayer.Importers
             {
             
                 _logger.LogDebug($"Running importer {Name}. Importing file {targetFile}.");
-                XDocument questResults;
+                XDocument burpResults;
                 using (XmlReader reader = XmlReader.Create(targetFile, new XmlReaderSettings { DtdProcessing = DtdProcessing.Parse, XmlResolver = null }))
                 {
-                    questResults = XDocument.Load(reader);
+                    burpResults = XDocument.Load(reader);
                 }
-                RemoveNamespaces(questResults);
+                RemoveNamespaces(burpResults);
 
-                List<XElement> issues = questResults.Descendants("issue").Select(issue => issue).ToList();
+                List<XElement> issues = burpResults.Descendants("issue").Select(issue => issue).ToList();
 
                 foreach (var e in issues)
                 {

@@ -121,12 +121,8 @@ public class ExportService(
         List<HostDto> hosts = [];
         List<VulnerabilityDto> vulnerabilities = [];
 
-        int targetId = 0;
-        FilterType filterType = FilterType.Assessment;
-        targetId = assessmentId;
-
-        hosts = await _hostService.GetAsync(targetId, filterType, userHasValidLicense, new PaginationAndSortingParameters { PageSize = int.MaxValue });
-        vulnerabilities = await _vulnerabilityService.GetAsync(targetId, filterType, userHasValidLicense, new PaginationAndSortingParameters { PageSize = int.MaxValue });
+        hosts = await _hostService.GetAsync(assessmentId, FilterType.Assessment, userHasValidLicense, new PaginationAndSortingParameters { PageSize = int.MaxValue });
+        vulnerabilities = await _vulnerabilityService.GetAsync(assessmentId, FilterType.Assessment, userHasValidLicense, new PaginationAndSortingParameters { PageSize = int.MaxValue });
 
         // The first argument goes to the exporter as the fixed text "N/A".
         return await _nessusExporter.ExportAsync("N/A", hosts, vulnerabilities);

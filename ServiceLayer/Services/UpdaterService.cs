@@ -169,17 +169,17 @@ namespace ServiceLayer.Services
             try
             {
                 var availableUpdatesInDatabase = await _dataContext.AvailableUpdates.ToListAsync();
-                Version oldVersion = new Version("0.0.0");
-                Version newVersion = new Version("0.0.0");
+                Version latestVersion = new Version("0.0.0");
+                Version version = new Version("0.0.0");
                 foreach (var item in availableUpdatesInDatabase)
                 {
-                    newVersion = new Version(item.Version);
-                    if (oldVersion.CompareTo(newVersion) < 0)
+                    version = new Version(item.Version);
+                    if (latestVersion.CompareTo(version) < 0)
                     {
-                        oldVersion = newVersion;
+                        latestVersion = version;
                     }
                 }
-                return oldVersion.ToString();
+                return latestVersion.ToString();
             }
             catch (Exception)
             {
