@@ -127,57 +127,57 @@ namespace ServiceLayer.Importers
                    List<string> importedHostIps,
                    List<string> duplicateHostIps)
         {
-            Host h = new Host();
+            Host host = new Host();
 
-            h.AssessmentId = assessmentId;
+            host.AssessmentId = assessmentId;
             if (hostElement.Element("status") != null)
             {
-                // With several ipv4 addresses, the last one becomes h.Ip, but every one is added
+                // With several ipv4 addresses, the last one becomes host.Ip, but every one is added
                 // to identifiedHostIps. An ipv6 address is taken only while no ipv4 one is set, as
                 // for a host scanned over IPv6. MAC addresses are stored and not counted.
                 foreach (var address in hostElement.Elements("address"))
                 {
-                    if ((string)address.Attribute("addrtype") == "ipv4" || ((string)address.Attribute("addrtype") == "ipv6" && h.Ip == null))
+                    if ((string)address.Attribute("addrtype") == "ipv4" || ((string)address.Attribute("addrtype") == "ipv6" && host.Ip == null))
                     {
-                        h.Ip = (string)address.Attribute("addr");
-                        identifiedHostIps.Add(h.Ip);
+                        host.Ip = (string)address.Attribute("addr");
+                        identifiedHostIps.Add(host.Ip);
                     }
                     if ((string)address.Attribute("addrtype") == "mac")
                     {
 
-                        h.MacAddress = (string)address.Attribute("addr");
+                        host.MacAddress = (string)address.Attribute("addr");
 
                     }
                 }
                 if (hostElement.Element("hostnames") != null && hostElement.Element("hostnames").Element("hostname") != null)
                 {
-                    h.Name = (string)hostElement.Element("hostnames").Element("hostname").Attribute("name");
+                    host.Name = (string)hostElement.Element("hostnames").Element("hostname").Attribute("name");
                 }
                 // Without a usable hostname the IP doubles as the name. It stays null if no ipv4
                 // or ipv6 address was present.
-                if (string.IsNullOrEmpty(h.Name))
+                if (string.IsNullOrEmpty(host.Name))
                 {
-                    h.Name = h.Ip;
+                    host.Name = host.Ip;
                 }
 
                 // The host is created only when its IP is new to the assessment. Either way,
                 // findings are attached to the stored host below.
-                if (await _hostService.ExistsAsync(h.Ip, assessmentId) == false)
+                if (await _hostService.ExistsAsync(host.Ip, assessmentId) == false)
                 {
-                    await _hostService.AddAsync(new List<Host>() { h });
-                    importedHostIps.Add(h.Ip);
+                    await _hostService.AddAsync(new List<Host>() { host });
+                    importedHostIps.Add(host.Ip);
                     importingResult.NumberOfIdentifiedHosts++;
                 }
                 else
                 {
-                    duplicateHostIps.Add(h.Ip);
+                    duplicateHostIps.Add(host.Ip);
                     importingResult.NumberOfIdentifiedHosts++;
                 }
 
 
                 // The host is looked up again so that findings use the stored Id, whether it was
                 // just added or already existed.
-                HostDto hostDto = await _hostService.GetAsync(h.Ip, assessmentId);
+                HostDto hostDto = await _hostService.GetAsync(host.Ip, assessmentId);
                 XElement port = hostElement.Element("ports");
                 XElement os = hostElement.Element("os");
 

@@ -388,9 +388,9 @@ namespace ServiceLayer.Services
                                 var dbRows = tableData.AsEnumerable().ToList();
 
                                 var categories = new List<string>();
-                                foreach (DataColumn c in tableData.Columns)
+                                foreach (DataColumn column in tableData.Columns)
                                 {
-                                    categories.Add(c.ColumnName);
+                                    categories.Add(column.ColumnName);
                                 }
 
                                 var categoryNames = categories.ToArray();
@@ -398,9 +398,9 @@ namespace ServiceLayer.Services
                                 foreach (DataRow dbRow in dbRows)
                                 {
                                     var rowValues = new List<double>();
-                                    foreach (DataColumn c1 in tableData.Columns)
+                                    foreach (DataColumn dbColumn in tableData.Columns)
                                     {
-                                        rowValues.Add(Convert.ToDouble(dbRow[c1].ToString()));
+                                        rowValues.Add(Convert.ToDouble(dbRow[dbColumn].ToString()));
                                     }
                                     values.Add(rowValues.ToArray());
                                 }
@@ -442,9 +442,9 @@ namespace ServiceLayer.Services
                                 var dbRows = tableData.AsEnumerable().ToList();
 
                                 var seriesNames = new List<string>();
-                                foreach (DataColumn c in tableData.Columns)
+                                foreach (DataColumn column in tableData.Columns)
                                 {
-                                    seriesNames.Add(c.ColumnName);
+                                    seriesNames.Add(column.ColumnName);
                                 }
 
                                 var series = seriesNames.ToArray();

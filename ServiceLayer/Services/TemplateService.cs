@@ -246,28 +246,28 @@ namespace ServiceLayer.Services
                             int posParenthesis = updatedOrderByClause.IndexOf(")", StringComparison.OrdinalIgnoreCase);
                             if (posLimit == -1 && posParenthesis == -1)
                             {
-                                var updatedOrderByClause2 = ChangeSortOrderForSeverityNumber(updatedOrderByClause);
-                                text.Text = text.Text.Replace(updatedOrderByClause, updatedOrderByClause2, StringComparison.OrdinalIgnoreCase);
+                                var reversedOrderByClause = ChangeSortOrderForSeverityNumber(updatedOrderByClause);
+                                text.Text = text.Text.Replace(updatedOrderByClause, reversedOrderByClause, StringComparison.OrdinalIgnoreCase);
                             }
                             else if (posParenthesis > 0 && (posLimit == -1 || posParenthesis < posLimit))
                             {
-                                var updatedOrderByClause2 = ChangeSortOrderForSeverityNumber(updatedOrderByClause.Substring(0, posParenthesis));
+                                var reversedOrderByClause = ChangeSortOrderForSeverityNumber(updatedOrderByClause.Substring(0, posParenthesis));
                                 //A ")" character exists and the position of it appears before the position of "limit" character
-                                text.Text = text.Text.Substring(0, indexOfOrderBy) + updatedOrderByClause2 + text.Text.Substring(indexOfOrderBy + posParenthesis);
+                                text.Text = text.Text.Substring(0, indexOfOrderBy) + reversedOrderByClause + text.Text.Substring(indexOfOrderBy + posParenthesis);
                             }
                             else if (posLimit > 0 && (posParenthesis == -1 || posLimit < posParenthesis))
                             {
-                                var updatedOrderByClause2 = ChangeSortOrderForSeverityNumber(updatedOrderByClause.Substring(0, posLimit));
+                                var reversedOrderByClause = ChangeSortOrderForSeverityNumber(updatedOrderByClause.Substring(0, posLimit));
                                 //A "Limit" character exists and the position of it appears before the position of ")" character
-                                text.Text = text.Text.Substring(0, indexOfOrderBy) + updatedOrderByClause2 + text.Text.Substring(indexOfOrderBy + posLimit);
+                                text.Text = text.Text.Substring(0, indexOfOrderBy) + reversedOrderByClause + text.Text.Substring(indexOfOrderBy + posLimit);
                             }
                         }
                     }
                 }
             }
-            foreach (OpenXmlElement element2 in element.ChildElements)
+            foreach (OpenXmlElement childElement in element.ChildElements)
             {
-                ReverseOrderBySeverityNumber(element2, parentName);
+                ReverseOrderBySeverityNumber(childElement, parentName);
             }
         }
 
@@ -458,9 +458,9 @@ namespace ServiceLayer.Services
                 }
             }
 
-            foreach (OpenXmlElement element2 in element.ChildElements)
+            foreach (OpenXmlElement childElement in element.ChildElements)
             {
-                RenameSqlQueryClauses(element2, parentName);
+                RenameSqlQueryClauses(childElement, parentName);
             }
         }
 
@@ -556,9 +556,9 @@ namespace ServiceLayer.Services
                     }
                 }
             }
-            foreach (OpenXmlElement element2 in element.ChildElements)
+            foreach (OpenXmlElement childElement in element.ChildElements)
             {
-                MergeTextElements(element2, parentName);
+                MergeTextElements(childElement, parentName);
             }
         }
 
@@ -571,9 +571,9 @@ namespace ServiceLayer.Services
             {
                 element.Remove();
             }
-            foreach (OpenXmlElement element2 in element.ChildElements.ToList())
+            foreach (OpenXmlElement childElement in element.ChildElements.ToList())
             {
-                RemoveTemplateInfoElement(element2, parentName);
+                RemoveTemplateInfoElement(childElement, parentName);
             }
         }
 
@@ -587,9 +587,9 @@ namespace ServiceLayer.Services
             {
                 RenameTag(element);
             }
-            foreach (OpenXmlElement element2 in element.ChildElements)
+            foreach (OpenXmlElement childElement in element.ChildElements)
             {
-                RenameAliasAndTag(element2);
+                RenameAliasAndTag(childElement);
             }
         }
 
