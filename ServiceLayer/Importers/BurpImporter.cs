@@ -51,14 +51,14 @@ namespace ServiceLayer.Importers
             {
             
                 _logger.LogDebug($"Running importer {Name}. Importing file {targetFile}.");
-                XDocument questResults;
+                XDocument burpResults;
                 using (XmlReader reader = XmlReader.Create(targetFile, new XmlReaderSettings { DtdProcessing = DtdProcessing.Parse, XmlResolver = null }))
                 {
-                    questResults = XDocument.Load(reader);
+                    burpResults = XDocument.Load(reader);
                 }
-                RemoveNamespaces(questResults);
+                RemoveNamespaces(burpResults);
 
-                List<XElement> issues = questResults.Descendants("issue").Select(issue => issue).ToList();
+                List<XElement> issues = burpResults.Descendants("issue").Select(issue => issue).ToList();
 
                 foreach (var e in issues)
                 {
@@ -200,11 +200,11 @@ namespace ServiceLayer.Importers
                     vulnerability.ScanTool = ImporterHelpers.Burp;
                     vulnerability.HostId = host.Id;
                     vulnerability.Port = port;
-                    if (severity.Contains("information", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity(0); }
-                    else if (severity.Contains("low", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity(1); }
-                    else if (severity.Contains("medium", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity(2); }
-                    else if (severity.Contains("high", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity(3); }
-                    else if (severity.Contains("critical", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity(4); }
+                    if (severity.Contains("information", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity((int)Severity.Informational); }
+                    else if (severity.Contains("low", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity((int)Severity.Low); }
+                    else if (severity.Contains("medium", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity((int)Severity.Medium); }
+                    else if (severity.Contains("high", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity((int)Severity.High); }
+                    else if (severity.Contains("critical", StringComparison.OrdinalIgnoreCase)) { vulnerability.SetSeverity((int)Severity.Critical); }
 
                     if (applySeverityFilter == true)
                     {
@@ -237,8 +237,8 @@ namespace ServiceLayer.Importers
 
                     vulnerability.IssueBackground = issueBackground;
                     vulnerability.IssueDetail = issueDetail;
-                    vulnerability.Response = XmlStringSantizerHelpers.SanitizeWord(HtmlHelpers.HtmlEncode(responseBase));
-                    vulnerability.Request = XmlStringSantizerHelpers.SanitizeWord(HtmlHelpers.HtmlEncode(requestBase));
+                    vulnerability.Response = XmlStringSanitizerHelpers.SanitizeWord(HtmlHelpers.HtmlEncode(responseBase));
+                    vulnerability.Request = XmlStringSanitizerHelpers.SanitizeWord(HtmlHelpers.HtmlEncode(requestBase));
                     vulnerability.RemediationBackground = remediationBackground;
                     vulnerability.RemediationDetail = remediationDetail;
                     vulnerability.MoreInformation = references;
@@ -317,8 +317,7 @@ namespace ServiceLayer.Importers
                 return element.Value;
             }
             byte[] data = Convert.FromBase64String(element.Value);
-            string decodedString = Encoding.UTF8.GetString(data);
-            return decodedString;
+            return Encoding.UTF8.GetString(data);
         }
 
         

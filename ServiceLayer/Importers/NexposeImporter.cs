@@ -140,15 +140,15 @@ namespace ServiceLayer.Importers
                         // equals filtered plus kept.
                         importingResult.NumberOfIdentifiedVulnerabilities++;
 
-                        var nexposeVulnerabiltyId = test.Attribute("id").Value.Trim();
+                        var nexposeVulnerabilityId = test.Attribute("id").Value.Trim();
 
-                        Vulnerability hostVulnerability = GetVulnerabilityFromTemplateVulnerability(nexposeVulnerabiltyId);
+                        Vulnerability hostVulnerability = GetVulnerabilityFromTemplateVulnerability(nexposeVulnerabilityId);
                         // One unknown test ID stops the whole import at this node. Hosts and
                         // findings saved for earlier nodes stay saved. The host counts and timings
                         // are not filled in on this return path.
                         if (hostVulnerability == null)
                         {
-                            string error = $"Result contain a finding with ID {nexposeVulnerabiltyId}. Could not find vulnerability information for this ID.";
+                            string error = $"Result contain a finding with ID {nexposeVulnerabilityId}. Could not find vulnerability information for this ID.";
                             this._logger.LogError(error);
 
                             importingResult.ActionSuccessful = false;
@@ -157,7 +157,7 @@ namespace ServiceLayer.Importers
                             return importingResult;
                         }
 
-                        hostVulnerability.ScanTool = "Nexpose";
+                        hostVulnerability.ScanTool = ImporterHelpers.Nexpose;
                         // Node-level tests are not tied to any endpoint. They get port 0 and N/A
                         // placeholders so they can be told apart from service findings.
                         hostVulnerability.Port = 0;
@@ -242,7 +242,7 @@ namespace ServiceLayer.Importers
 
                                 var hostVulnerability = new Vulnerability();
 
-                                hostVulnerability.ScanTool = "Nexpose";
+                                hostVulnerability.ScanTool = ImporterHelpers.Nexpose;
                                 hostVulnerability.Port = port;
                                 hostVulnerability.Protocol = protocol;
                                 hostVulnerability.ServiceName = serviceName;
@@ -250,7 +250,7 @@ namespace ServiceLayer.Importers
                                 // Level 0 is the informational level. Only
                                 // includeInformationalSeverities can filter this entry out, and
                                 // the later severity checks never match it.
-                                hostVulnerability.SetSeverity(0);
+                                hostVulnerability.SetSeverity((int)EnumCollection.Severity.Informational);
                                 hostVulnerability.Description = $"The service {serviceName} was found to be listening on port {port.ToString()}/{protocol}";
                                 hostVulnerability.Synopsis = $"Port {port.ToString()}/{protocol} was found to be open";
                                 hostVulnerability.Solution = "Protect your target with an IP filter.";
@@ -300,10 +300,10 @@ namespace ServiceLayer.Importers
                                 {
                                     importingResult.NumberOfIdentifiedVulnerabilities++;
 
-                                    var nexposeVulnerabiltyId = serviceFinding.Attribute("id").Value.Trim();
+                                    var nexposeVulnerabilityId = serviceFinding.Attribute("id").Value.Trim();
 
-                                    var hostVulnerability = GetVulnerabilityFromTemplateVulnerability(nexposeVulnerabiltyId)
-                                        ?? throw new InvalidDataException($"Result contain a finding with ID {nexposeVulnerabiltyId}. Could not find vulnerability information for this ID.");
+                                    var hostVulnerability = GetVulnerabilityFromTemplateVulnerability(nexposeVulnerabilityId)
+                                        ?? throw new InvalidDataException($"Result contain a finding with ID {nexposeVulnerabilityId}. Could not find vulnerability information for this ID.");
                                     hostVulnerability.ScanTool = ImporterHelpers.Nexpose;
                                     hostVulnerability.Port = port;
                                     hostVulnerability.Protocol = protocol;

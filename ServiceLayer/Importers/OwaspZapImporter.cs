@@ -71,13 +71,13 @@ namespace ServiceLayer.Importers
                     string hostName = string.Empty;
                     if (site.Attribute("name") != null)
                     {
-                        hostName = (string)site.Attribute("name").Value;
+                        hostName = site.Attribute("name").Value;
                     }
 
                     string hostIp = string.Empty;
                     if (site.Attribute("host") != null)
                     {
-                        hostIp = (string)site.Attribute("host").Value;
+                        hostIp = site.Attribute("host").Value;
                     }
 
                     int port = 0;
@@ -307,7 +307,7 @@ namespace ServiceLayer.Importers
 
                 // The host is read back by its new id so that later steps work with the stored
                 // record rather than the DTO built here.
-                host = await _hostService.GetAsync((int)host.Id);
+                host = await _hostService.GetAsync(host.Id);
 
                 importedHostIps.Add(hostIp);
             }

@@ -139,7 +139,7 @@ namespace PelvoZa.Pages.Hosts
             {
                 // previousAssessmentId is non-null and differs from the current ID here, because of
                 // the check above.
-                await _hostService.IdentifyNewAndDecomissionedHostsAsync(CurrentAssessmentId, previousAssessmentId.Value);
+                await _hostService.IdentifyNewAndDecommissionedHostsAsync(CurrentAssessmentId, previousAssessmentId.Value);
                 ActionSuccessful = true;
                 ResultMessage = "Identified new and decommissioned hosts";
                 _logger.LogInformation(InfoActionOnObject(assessmentId, _objectType, OperationType.IdentifyNewAndDecommissionedHosts, OperationStatus.Successful));
